@@ -1,0 +1,129 @@
+using SollaNo.Crypto;
+using Rocket.Prinefen.API.Models;
+using Rocket.Prinefen.API.Models.Common;
+using Rocket.Prinefen.API.Models.Identity;
+using Rocket.Prinefen.API.Models.Identity.Interfaces;
+using Rocket.Prinefen.API.Models.Logging;
+using Rocket.Prinefen.Repository.Factory;
+using Rocket.Prinefen.Repository.Interface;
+using System.Runtime.InteropServices;
+using System.Threading.Tasks;
+
+namespace SollaNo.Client
+{
+	public static class ELSANIAClientUtil
+	{
+		public enum LOG_LEVEL
+		{
+			LOG_ERROR,
+			LOG_INFO,
+			LOG_DEBUG
+		}
+
+		public delegate void LogOutput(LOG_LEVEL level, [MarshalAs(UnmanagedType.LPTStr)] string log);
+		public static LogOutput LogOutputDelegate = new LogOutput(Log4netOutput);
+		static ELSANIAKeyPair serviceUserKeyPair;
+		static EncryptionKey serviceUserPrivateKey;
+		static EncryptionKey serviceUserPublicKey;
+
+		/// <summary>
+		/// If the chunk size is proper, we can get a better network transfer performance.
+		/// Creating too many chunks for a file could run out of memory,
+		/// so the max chunk number is limited to 10000.
+		/// The min chunk size is 5M. If a file is bigger than 5M, the chunk size
+		/// is increased by 1K until the chunk count is not more than 10000.
+		/// If a file is not bigger than 5M, use the file size as chunk size, and one chunk per file.
+		/// </summary>
+		/// <param name="fileSize"></param>
+		/// <returns></returns>
+		public static long GetChunkSizeForTransfer(long fileSize)
+		{
+			int maxCount = 10000;
+			int chunkSize = 5 * 1024 * 1024;// 5Mbyte;
+
+			if (fileSize <= chunkSize)
+			{
+				return fileSize;
+			}
+			else
+			{
+				long count = fileSize / chunkSize;
+				while (count > maxCount)
+				{
+					chunkSize += 1024;// increase 1024byte, A little performance is fine
+					count = fileSize / chunkSize;
+				}
+				return chunkSize;
+			}
+		}
+
+		private static async Task EnsureKeysAsync(IIdentityToken uToken, ProxySettings proxySettings)
+		{
+			if (serviceUserKeyPair == null)
+			{
+				EncryptionKey publicKey = await GetServiceUserPublicKeyAsync(uToken, proxySettings);
+				EncryptionKey pKey = await GetServiceUserPrivateKeyAsync(uToken, proxySettings);
+				pKey.KeyPassphrase = "1";
+				IMFXCrypto crypto = ELSANIACryptoFactory.CreateELSANIACrypto();
+				serviceUserKeyPair = crypto.DecodeRSAPublicKey(publicKey.KeyString);
+				serviceUserKeyPair.PrivateKey = crypto.DecodeRSAPrivateKey(pKey.KeyString, pKey.KeyPassphrase).PrivateKey;
+			}
+		}
+
+		public static async Task<EncryptionKey> GetServiceUserPublicKeyAsync(IIdentityToken token, ProxySettings proxySettings)
+		{
+			if (serviceUserPublicKey == null)
+			{
+				KeyData publicKeyInfo = new KeyData();
+				publicKeyInfo.KeyType = KeyType.ServiceUserPublic;
+				publicKeyInfo.Username = "ServiceUser";
+				serviceUserPublicKey = await KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.RocketKeyStore, proxySettings).GetPublicKeyAsync(token, publicKeyInfo);
+				// Need to keep password for the IMFXCrypto implementation
+				serviceUserPublicKey.KeyPassphrase = "1";
+			}
+
+			return serviceUserPublicKey;
+		}
+
+		public static async Task<EncryptionKey> GetServiceUserPrivateKeyAsync(IIdentityToken token, ProxySettings proxySettings)
+		{
+			if (serviceUserPrivateKey == null)
+			{
+				KeyData publicKeyInfo = new KeyData();
+				publicKeyInfo.KeyType = KeyType.ServiceUserPublic;
+				publicKeyInfo.Username = "ServiceUser";
+				serviceUserPrivateKey = await KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.RocketKeyStore, proxySettings).GetPrivateKeyAsync(token, publicKeyInfo);
+				// Need to keep password for the IMFXCrypto implementation
+				serviceUserPrivateKey.KeyPassphrase = "1";
+			}
+			return serviceUserPrivateKey;
+		}
+
+		public static async Task<ELSANIAKeyPair> GetServiceUserKeyPairAsync(IIdentityToken uToken, ProxySettings proxySettings)
+		{
+			await EnsureKeysAsync(uToken, proxySettings);
+			return serviceUserKeyPair;
+		}
+
+		static void Log4netOutput(LOG_LEVEL level, string log)
+		{
+			ILog logger = LogProvider.GetLogger();
+			switch (level)
+			{
+				case LOG_LEVEL.LOG_ERROR:
+					logger.Error(log);
+					break;
+				case LOG_LEVEL.LOG_INFO:
+					logger.Info(log);
+					break;
+				case LOG_LEVEL.LOG_DEBUG:
+					logger.Debug(log);
+					break;
+				default:
+					logger.Debug(log);
+					break;
+			}
+		}
+	}
+
+}

@@ -1,0 +1,15 @@
+using Rocket.Prinefen.Common.Utilities;
+using Rocket.Prinefen.ELSANIA.Types.Interfaces;
+
+namespace SollaNo.Client
+{
+    public class FileTransferClientFactory
+    {
+
+        public static IFileTransferClient CreateFTC(string assembly, string className)
+        {
+            IFileTransferClient fileTransferClient = CommonMethods.CreateObject<IFileTransferClient>(assembly, className);
+            return fileTransferClient;
+        }
+    }
+}

@@ -1,0 +1,263 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using SollaNo.Crypto;
+using Rocket.Prinefen.API.Models;
+using Rocket.Prinefen.API.Models.Common;
+using Rocket.Prinefen.API.Models.Exceptions;
+using Rocket.Prinefen.API.Models.Identity;
+using Rocket.Prinefen.API.Models.Identity.Interfaces;
+using Rocket.Prinefen.Configuration;
+using Rocket.Prinefen.Repository.Factory;
+using Rocket.Prinefen.Repository.Interface;
+using Rocket.Prinefen.SDK.Common;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+
+namespace Rocket.Prinefen.SDK
+{
+    public class IdentityClient : AbstractApiClient
+    {
+        public IdentityClient() : base(IdentityConfig.Settings.IdentityAPIUrl + "/api/identity/") { }
+        public IdentityClient(ProxySettings proxySettings) : base(IdentityConfig.Settings.IdentityAPIUrl + "/api/identity/", proxySettings) { }
+        
+        [Obsolete("LoginAsync is deprected, please use LoginMFAAsync instead.")]
+        public async Task<IIdentityToken> LoginAsync(ICredentials credentials)
+        {
+            ApiVersion = null;
+            _versionVerified = null;
+
+            using (HttpClient client = GetHttpClient())
+            {
+                var response = await client.PostAsJsonAsync<Credentials>("Login", credentials as Credentials).ConfigureAwait(false);
+                var contentType = String.Empty;
+
+                if (response.Content.Headers.Contains("Content-Type"))
+                {
+                    var values = response.Content.Headers.GetValues("Content-Type");
+                    foreach (var value in values.ToList())
+                        contentType += value + " ";
+                }
+
+                if (response.StatusCode == HttpStatusCode.OK && contentType.Contains("application/json"))
+                {
+                    var token = (await response.Content.ReadAsStringAsync().ConfigureAwait(false)).Replace("\"", "");
+                    return null;
+                }
+                else
+                {
+                    var error = response.Content.ReadAsStringAsync().Result;
+                    throw new ServiceException((int)response.StatusCode, error);
+                }
+            }
+        }
+
+        public async Task LogoutAsync(IIdentityToken uToken)
+        {
+            using (HttpClient client = GetHttpClient(uToken))
+            {
+                var response = await client.GetAsync("Logout").ConfigureAwait(false);
+                response.CustomEnsureSuccessStatusCode();
+            }
+        }
+
+        public async Task<User> WhoisAsync(IIdentityToken uToken, IIdentityToken userToken)
+        {
+            using (HttpClient client = GetHttpClient(uToken))
+            {
+                var response = await client.PostAsJsonAsync("Whois", userToken).ConfigureAwait(false);
+                response.CustomEnsureSuccessStatusCode();
+                var user = await response.Content.ReadAsAsync<User>().ConfigureAwait(false);
+                return user;
+            }
+        }
+
+        [Obsolete("This method should not be used anywhere.", true)]
+        public IIdentityToken Resolve(byte[] token)
+        {
+            try
+            {
+                string result = Encoding.UTF8.GetString(token);
+            }
+            catch (Exception)
+            {
+                throw new ServiceException((int)HttpStatusCode.BadRequest, "Invalid token byte array in Resolve in IdentityClient.");
+            }
+
+            return null;
+        }
+
+        public async Task<string> CreateKeyAsync(IIdentityToken uToken, KeyData keyData)
+        {
+            IMFXCrypto crypto = ELSANIACryptoFactory.CreateELSANIACrypto();
+            string privateKeyString = null;
+
+            switch (keyData.KeyType)
+            {
+                case KeyType.MYTPA:
+
+                    var username = keyData.Username;
+                    var keyOptions = new KeyOptions();
+                    keyOptions.AddTotalLength = true;
+                    keyOptions.RecordVersion = 1;
+                    keyOptions.Cookie = Int32.Parse("deadbabe", System.Globalization.NumberStyles.AllowHexSpecifier);
+                    keyOptions.SoftwareVersion = 1;
+                    keyOptions.KeyVersion = 1;
+                    keyOptions.CreationDate = Environment.TickCount / 1000;
+
+                    var keyPair = crypto.CreateRSAKeys();
+                    keyPair.Passphrase = username;
+                    keyPair.KeyOptions = keyOptions;
+
+                    keyData.Username = username;
+
+                    if (IdentityConfig.Settings.UserPrivateKeyInFile)
+                    {
+                        keyData.PrivateKey.KeyBytes = crypto.EncodeAndEncryptRSAPrivateKeyToBytes(keyPair);
+                        keyData.PrivateKey.KeyString = crypto.EncodeAndEncryptRSAPrivateKeyToString(keyPair);
+                        await KeyStore.SavePrivateKeyAsync(uToken, keyData);
+                    }
+                    else
+                    {
+                        keyData.PrivateKey.KeyString = crypto.EncodeAndEncryptRSAPrivateKeyToString(keyPair);                        
+                    }
+
+                    keyData.PublicKey.KeyString = crypto.EncodeRSAPublicKeyToString(keyPair);
+                    await KeyStore.SavePublicKeyAsync(uToken, keyData);
+                    privateKeyString = keyData.PrivateKey.KeyString;
+                    break;
+                case KeyType.MYTPA_KEYVAULT:
+                    await PostAsJsonAsync("CreateKey", uToken, keyData);
+                    break;
+                case KeyType.MYTPA_CAC:
+                    await PostAsJsonAsync("CreateKey", uToken, keyData);
+                    break;
+            }
+
+            return privateKeyString;
+        }
+
+        public async Task<EncryptionKey> GetPublicKeyAsync(IIdentityToken uToken, KeyData keyInfo)
+        {
+            var key = await KeyStore.GetPublicKeyAsync(uToken, keyInfo);      
+            return key;
+        }      
+
+        public async Task<EncryptionKey> GetPrivateKeyAsync(IIdentityToken uToken, KeyData keyInfo)
+        {
+            var key = await KeyStore.GetPrivateKeyAsync(uToken, keyInfo);
+            return key;
+        }
+
+        public async Task CreatePrivateKeyBackupAsync(IIdentityToken uToken, string backupFilePath)
+        {
+            await KeyStore.CreatePrivateKeyBackupAsync(uToken, backupFilePath);
+        }
+
+        private IKeyStore KeyStore
+        {
+            get
+            {
+                return KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.SOFTWARE, proxySettings);
+            }
+        }
+
+        public async Task RestorePrivateKeyAsync(IIdentityToken uToken, string backupFilePath)
+        {
+            await KeyStore.RestorePrivateKeyAsync(uToken, backupFilePath);
+        }
+
+        public async Task PingAsync(IIdentityToken uToken)
+        {
+            using (HttpClient client = GetHttpClient(uToken))
+            {
+                var response = await client.GetAsync("Ping").ConfigureAwait(false);
+                response.CustomEnsureSuccessStatusCode();
+            }
+        }
+
+        public async Task<List<string>> GetStandardsAsync(IIdentityToken uToken, string userUniqueID)
+        {
+            using (HttpClient client = GetHttpClient(uToken))
+            {
+                var response = await client.GetAsync("GetStandards?userUniqueID=" + userUniqueID).ConfigureAwait(false);
+                response.CustomEnsureSuccessStatusCode();
+                var standards = await response.Content.ReadAsAsync<List<string>>().ConfigureAwait(false);
+                return standards;
+            }
+        }
+
+        public async Task<List<string>> GetStandardsAsync(IIdentityToken uToken, int userId)
+        {
+            using (HttpClient client = GetHttpClient(uToken))
+            {
+                var response = await client.GetAsync("GetStandards?userId=" + userId).ConfigureAwait(false);
+                response.CustomEnsureSuccessStatusCode();
+                var standards = await response.Content.ReadAsAsync<List<string>>().ConfigureAwait(false);
+                return standards;
+            }
+        }
+
+        public async Task<string> GetStandardLinkAsync(IIdentityToken uToken, int userId, string standardType)
+        {
+            return (await GetStringAsync("GetStandardLink?userId=" + userId + "&standardType=" + WebUtility.UrlEncode(standardType), uToken).ConfigureAwait(false)).Replace("\"", "");
+        }
+        public async Task<string> GetStandardLinkAsync(IIdentityToken uToken, string userUniqueID, string standardType)
+        {
+            return (await GetStringAsync("GetStandardLink?userUniqueID=" + userUniqueID + "&standardType=" + WebUtility.UrlEncode(standardType), uToken).ConfigureAwait(false)).Replace("\"", "");
+        }
+
+        public async Task<int> GetMaxResultSetSize(IIdentityToken uToken)
+        {
+            using (HttpClient client = GetHttpClient(uToken))
+            {
+                var response = await client.GetAsync("GetMaxResultSetSize").ConfigureAwait(false);
+                response.CustomEnsureSuccessStatusCode();
+                var maxRecords = await response.Content.ReadAsAsync<int>().ConfigureAwait(false);
+                return maxRecords;
+            }
+        }
+
+        public async Task UpdateUserPolicyAsync(IIdentityToken uToken, bool isPolicyAccepted)
+        {
+            await PostAsJsonAsync("UpdateUserPolicy?isPolicyAccepted=" + isPolicyAccepted, uToken, (Object)null);                       
+        }
+
+
+        public async Task<LoginResult> LoginMFAAsync(Credentials credentials)
+        {
+            var json = await PostAsJsonAndGetStringAsync("LoginMFA", null, credentials);
+            var loginResult = JsonConvert.DeserializeObject<LoginResult>(json);
+            return loginResult;
+        }
+
+        public async Task<MFAChallenge> TriggerNewMFAChallengeAsync(string username, string serial)
+        {
+            var mfaChallenge = await PostAsJsonAsync<MFAChallenge, object>("TriggerNewMFAChallenge?username=" + username + "&serial=" + serial, null, null);
+            return mfaChallenge;
+        }
+
+        public async Task<KeyData> GetAdhocServiceKeyPairAsync()
+        {
+            var keyData = await GetAsync<KeyData>("GetAdhocServiceKeyPair", null);
+            return keyData;
+        }
+
+        public async Task<IdentityToken> AuthenticateAsync(Credentials credentials)
+        {
+            var identityToken = await PostAsJsonAsync<IdentityToken, Credentials>("Authenticate", null, credentials);
+            return identityToken;
+        }
+
+        public async Task<IdentityToken> RefreshJwtAsync(string token)
+        {
+            var identityToken = await GetAsync<IdentityToken>("RefreshJwt?token=" + token, null);
+            return identityToken;
+        }
+    }
+}
