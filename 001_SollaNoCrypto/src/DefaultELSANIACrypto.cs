@@ -6,13 +6,13 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using Ionic.Zip;
-using SollaNo.Crypto.BC.Asn1.Pkcs;
-using SollaNo.Crypto.BC.Asn1.X509;
-using SollaNo.Crypto.BC.Crypto;
-using SollaNo.Crypto.BC.Crypto.Parameters;
-using SollaNo.Crypto.BC.Pkcs;
-using SollaNo.Crypto.BC.Security;
-using SollaNo.Crypto.BC.X509;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Parameters;
+using Org.BouncyCastle.Pkcs;
+using Org.BouncyCastle.Security;
+using Org.BouncyCastle.X509;
 
 namespace SollaNo.Crypto
 {

@@ -7,9 +7,9 @@ namespace Rocket.Prinefen.API.Models.Annotations
         private string propertyName1 = string.Empty;
         private string propertyName2 = string.Empty;
 
-        public MappingPropertyNameAttribute(string propertyName1)
+        public MappingPropertyNameAttribute(string name)
         {
-            this.propertyName1 = propertyName1;
+            this.propertyName1 = name;
         }
 
         public MappingPropertyNameAttribute(string propertyName1, string propertyName2)

@@ -1,0 +1,10 @@
+namespace SollaNo.Crypto
+{
+    public static class ELSANIACryptoFactory
+    {
+        public static IMFXCrypto CreateELSANIACrypto()
+        {
+            return new DefaultELSANIACrypto();
+        }
+    }
+}
