@@ -197,7 +197,9 @@ namespace Rocket.Prinefen.API.Models
         Community = 2,
         System = 3,
         UserPrivateKeyOnServer = 4,
-        AdhocServiceUser = 5
+        AdhocServiceUser = 5,
+        Master = 6,
+        MYTPA_CAC = 7
     }
 
     public enum MetaDataFieldType

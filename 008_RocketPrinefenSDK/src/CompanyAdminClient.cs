@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Formatting;
 using System.Threading.Tasks;
-using Rocket.Prinefen.API.Models.Common.Interfaces;
 using Rocket.Prinefen.Configuration;
 
 namespace Rocket.Prinefen.SDK

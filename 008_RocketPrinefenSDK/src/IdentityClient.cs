@@ -10,6 +10,7 @@ using Rocket.Prinefen.Configuration;
 using Rocket.Prinefen.Repository.Factory;
 using Rocket.Prinefen.Repository.Interface;
 using Rocket.Prinefen.SDK.Common;
+using ICredentials = Rocket.Prinefen.API.Models.Identity.Interfaces.ICredentials;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -99,7 +100,7 @@ namespace Rocket.Prinefen.SDK
 
             switch (keyData.KeyType)
             {
-                case KeyType.MYTPA:
+                case KeyType.User:
 
                     var username = keyData.Username;
                     var keyOptions = new KeyOptions();
@@ -131,7 +132,7 @@ namespace Rocket.Prinefen.SDK
                     await KeyStore.SavePublicKeyAsync(uToken, keyData);
                     privateKeyString = keyData.PrivateKey.KeyString;
                     break;
-                case KeyType.MYTPA_KEYVAULT:
+                case KeyType.UserPrivateKeyOnServer:
                     await PostAsJsonAsync("CreateKey", uToken, keyData);
                     break;
                 case KeyType.MYTPA_CAC:
@@ -163,7 +164,7 @@ namespace Rocket.Prinefen.SDK
         {
             get
             {
-                return KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.SOFTWARE, proxySettings);
+                return KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.TRUCore, proxySettings);
             }
         }
 

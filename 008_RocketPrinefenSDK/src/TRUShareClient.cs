@@ -14,7 +14,6 @@ using Rocket.Prinefen.API.Models.Contact;
 using Rocket.Prinefen.API.Models.Package;
 using System.Net;
 using System.Web;
-using Rocket.Prinefen.API.Models.CSP;
 using Rocket.Prinefen.API.Models.Admin;
 using Rocket.Prinefen.SDK.Common;
 using Rocket.Prinefen.Configuration;

@@ -1,0 +1,24 @@
+using System.Threading.Tasks;
+using Rocket.Prinefen.API.Models.Identity;
+using Rocket.Prinefen.API.Models.Identity.Interfaces;
+
+namespace Rocket.Prinefen.Repository.Interface
+{
+    /// <summary>
+    /// Where the keys of users, communities and the system are kept; KeyStoreFactory loads the one the configuration names
+    /// </summary>
+    public interface IKeyStore
+    {
+        Task SavePrivateKeyAsync(IIdentityToken uToken, KeyData keyInfo);
+
+        Task SavePublicKeyAsync(IIdentityToken uToken, KeyData keyInfo);
+
+        Task<EncryptionKey> GetPrivateKeyAsync(IIdentityToken uToken, KeyData keyInfo);
+
+        Task<EncryptionKey> GetPublicKeyAsync(IIdentityToken uToken, KeyData keyInfo);
+
+        Task CreatePrivateKeyBackupAsync(IIdentityToken uToken, string backupFilePath);
+
+        Task RestorePrivateKeyAsync(IIdentityToken uToken, string backupFilePath);
+    }
+}

@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Rocket.Prinefen.API.Models;
+using Rocket.Prinefen.API.Models.Common;
+using Rocket.Prinefen.API.Models.Exceptions;
+using Rocket.Prinefen.API.Models.Identity;
+using Rocket.Prinefen.API.Models.Package;
+using Rocket.Prinefen.Common.Utilities;
+using Rocket.Prinefen.Configuration;
+using Rocket.Prinefen.SDK;
+using SollaNo.Crypto;
+using Xunit;
+
+namespace LannoTia.Tests
+{
+    public class SdkTests
+    {
+        public SdkTests() => TestServer.Start();
+
+        private static Package NewTransaction(params Recipient[] recipients)
+        {
+            var package = new Package { CommunityUniqueID = "c-open", Comments = "test" };
+            package.Recipients.AddRange(recipients);
+            return package;
+        }
+
+        [Fact]
+        public async Task IdentityRefreshesTheTokenAndAnswersWhoisKeysAndVersion()
+        {
+            var client = new IdentityClient();
+            var token = await client.RefreshJwtAsync("alice-refresh");
+            var expiry = CommonMethods.ReadJWT(token.JWT).ValidTo;
+            Assert.InRange(expiry, DateTime.UtcNow.AddMinutes(25), DateTime.UtcNow.AddMinutes(31));
+            Assert.Equal("alice-refresh", token.RefreshToken);
+
+            var user = await client.WhoisAsync(token, token);
+            Assert.Equal("u-alice", user.UserUniqueID);
+
+            var adhoc = await client.GetAdhocServiceKeyPairAsync();
+            var crypto = ELSANIACryptoFactory.CreateELSANIACrypto();
+            var pair = crypto.DecodeRSAPublicKey(adhoc.PublicKey.KeyString);
+            pair.PrivateKey = crypto.DecodeRSAPrivateKey(adhoc.PrivateKey.KeyString, adhoc.PrivateKey.KeyPassphrase).PrivateKey;
+            Assert.True(crypto.ValidateELSANIAKeyPair(pair));
+
+            var version = await client.GetAPIVersionAsync();
+            Assert.Equal(1, version.Major);
+
+            var refused = await Assert.ThrowsAsync<ServiceException>(() => client.RefreshJwtAsync("nobody-refresh"));
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        }
+
+        [Fact]
+        public async Task CallsWithoutALiveTokenAreRefused()
+        {
+            var forged = new IdentityToken { JWT = TestServer.SignIn("alice").JWT + "x" };
+            var error = await Assert.ThrowsAsync<ServiceException>(() => new UserProfileClient().GetMyProfileAsync(forged));
+            Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
+            Assert.Contains("authentication token", error.Message);
+        }
+
+        [Fact]
+        public async Task ATransactionIsCreatedSentDownloadedAndListedByRole()
+        {
+            var alice = TestServer.SignIn("alice");
+            var bob = TestServer.SignIn("bob");
+            var share = new TRUShareClient();
+            var created = await share.CreatePackageAsync(alice, NewTransaction(new Recipient { UserUniqueID = "u-bob" }));
+            Assert.False(string.IsNullOrEmpty(created.PackageID));
+            Assert.Equal(CommunityEncryptionType.NoEncryption, created.CommunityEncryptionType);
+
+            var received = await share.GetPackageAsync(bob, created.PackageID);
+            Assert.Equal("u-alice", received.Sender.UserUniqueID);
+            Assert.Contains((await share.GetPackagesAsync(alice, new PackageFilters(), PackageTypes.SENT)), p => p.PackageID == created.PackageID);
+            Assert.Contains((await share.GetPackagesAsync(bob, new PackageFilters(), PackageTypes.RECEIVED)), p => p.PackageID == created.PackageID);
+            Assert.DoesNotContain((await share.GetPackagesAsync(alice, new PackageFilters(), PackageTypes.RECEIVED)), p => p.PackageID == created.PackageID);
+
+            created.Payloads.Add(new PackagePayload { FileName = "drawing.dwg", FileSize = 12 });
+            await share.UpdatePackagePayloadsAsync(alice, created);
+            Assert.Equal("drawing.dwg", (await share.GetPackageAsync(bob, created.PackageID)).Payloads.Single().FileName);
+
+            await share.ActionPackageAsync(alice, new PackageActionsDetail { PackageID = created.PackageID, Action = ShareActions.Send });
+            Assert.Empty(await share.GetPackageRecipientHistoryAsync(alice, created.PackageID));
+            await share.ActionPackageAsync(bob, new PackageActionsDetail { PackageID = created.PackageID, Action = ShareActions.Download });
+            var history = await share.GetPackageRecipientHistoryAsync(alice, created.PackageID);
+            Assert.Equal(received.Recipients.Single().RecipientID, history.Single().RecipientID);
+        }
+
+        [Fact]
+        public async Task OnlyTheTransactionsPartiesSeeOrActOnIt()
+        {
+            var alice = TestServer.SignIn("alice");
+            var carol = TestServer.SignIn("carol");
+            var share = new TRUShareClient();
+            var created = await share.CreatePackageAsync(alice, NewTransaction(new Recipient { UserUniqueID = "u-bob" }));
+
+            Assert.Equal(HttpStatusCode.NotFound, (await Assert.ThrowsAsync<ServiceException>(() => share.GetPackageAsync(carol, created.PackageID))).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, (await Assert.ThrowsAsync<ServiceException>(() =>
+                share.ActionPackageAsync(carol, new PackageActionsDetail { PackageID = created.PackageID, Action = ShareActions.Download }))).StatusCode);
+            Assert.Equal(HttpStatusCode.NotFound, (await Assert.ThrowsAsync<ServiceException>(() => share.GetPackageAsync(alice, "no-such-package"))).StatusCode);
+        }
+
+        [Fact]
+        public async Task AnUnregisteredRecipientReadsItsTransactionByItsRegistrationRequest()
+        {
+            var share = new TRUShareClient();
+            var created = await share.CreatePackageAsync(TestServer.SignIn("alice"),
+                NewTransaction(new Recipient { Email = "guest@example.test", RegistrationRequestID = 9001, RecipientTypeID = (int)RecipientTypes.UnRegisteredUser }));
+            var package = await share.GetEMGPackageAsycn(created.PackageID, 9001);
+            Assert.Equal(created.TransactionRefNumber, package.TransactionRefNumber);
+            await Assert.ThrowsAsync<ServiceException>(() => share.GetEMGPackageAsycn(created.PackageID, 9002));
+        }
+
+        [Fact]
+        public async Task BidFilesGetGuidsAndOnlyUploadedOnesActivate()
+        {
+            var alice = TestServer.SignIn("alice");
+            var share = new TRUShareClient();
+            var bid = await share.GetBidPackageAsync(alice, 501);
+            Assert.Equal("bid-501", bid.PackageID);
+            bid.Payloads.Add(new PackagePayload { FileName = "quote.pdf", FileSize = 3 });
+            var added = await share.AddFilesToBidAsync(alice, bid);
+            Assert.True(Guid.TryParse(added.Payloads.Single().FileGuid, out _));
+
+            Assert.Equal(HttpStatusCode.BadRequest, (await Assert.ThrowsAsync<ServiceException>(() => share.ActivateUploadedBidFilesAsync(alice, added))).StatusCode);
+            Assert.DoesNotContain(await share.GetBidTransactionFilesAsync(alice, 501, "bid-501", 601, 1), p => p.FileGuid == added.Payloads[0].FileGuid);
+            await Assert.ThrowsAsync<ServiceException>(() => share.DownloadRFQAsync(alice, "bid-501", Guid.NewGuid().ToString()));
+            await Assert.ThrowsAsync<ServiceException>(() => share.GetBidPackageAsync(TestServer.SignIn("carol"), 501));
+        }
+
+        [Fact]
+        public async Task TheWebClientSessionIsReadAndUpdatedAndTheClientVersionAnswered()
+        {
+            TestServer.Start();
+            string web = IdentityConfig.Settings.WebURL;
+            using var http = new HttpClient();
+            var session = JObject.Parse(await http.GetStringAsync(web + "/api/share/GetUpdatedOnWebClientSession?wcSessionid=wcs-1"));
+            Assert.Equal("pkg-1001", (string)session["Transactions"][0]["TransactionId"]);
+
+            session["Transactions"][0]["Status"] = 1;
+            var posted = await http.PostAsync(web + "/api/share/UpdateWebClientSessionProgress", new StringContent(session.ToString(), Encoding.UTF8, "application/json"));
+            posted.EnsureSuccessStatusCode();
+            session = JObject.Parse(await http.GetStringAsync(web + "/api/share/GetUpdatedOnWebClientSession?wcSessionid=wcs-1"));
+            Assert.Equal(1, (int)session["Transactions"][0]["Status"]);
+            Assert.Equal(HttpStatusCode.BadRequest, (await http.GetAsync(web + "/api/share/GetUpdatedOnWebClientSession?wcSessionid=gone")).StatusCode);
+
+            string version = await http.GetStringAsync(web + "/api/identity/GetTRUexchangeClientVersion?is64bitsOs=true");
+            Assert.Equal("1.0.0.0", version.Replace("\"", ""));
+        }
+
+        [Fact]
+        public async Task ProfileAndDirectoryCallsAnswerForTheCaller()
+        {
+            var bob = TestServer.SignIn("bob");
+            var profile = await new UserProfileClient().GetMyProfileAsync(bob);
+            Assert.Equal("Baker Castings", profile.CompanyName);
+
+            var profiles = new UserProfileClient();
+            await profiles.SaveAdditionalEmailsAsync(bob, new List<string> { "bob@home.test" });
+            Assert.Equal(new[] { "bob@home.test" }, (await profiles.GetAdditionalEmailsAsync(bob)).EmailsList);
+            await Assert.ThrowsAsync<ServiceException>(() => profiles.SaveAdditionalEmailsAsync(bob, new List<string> { "not-an-address" }));
+
+            var communities = await new CommunityAdminClient().GetMyTRUexchangeCommunitiesAsync(TestServer.SignIn("carol"));
+            Assert.Equal(new[] { "c-eng" }, communities.Select(c => c.CommunityUniqueID));
+            Assert.Equal("Supplier Portal", (await new CommunityAdminClient().GetCommunityByIDAsync(bob, 12)).Name);
+
+            var companies = new List<Company>();
+            var filter = new Filter<Company> { MaxRecords = 1, SearchFilter = new Company() };
+            for (List<Company> page; (page = await new CompanyAdminClient().GetCompaniesAsync(bob, filter)).Count != 0; filter.StartRecord += 1)
+                companies.AddRange(page);
+            Assert.Equal(2, companies.Count);
+
+            Assert.Equal("TRUexchange", (await new SubscriptionAdminClient().GetMySubscriptionsAsync(bob)).Single().Name);
+            Assert.Equal("bob", (await new UserAdminClient().GetUserAsync(bob, 2)).Username);
+            Assert.Contains(await new UserAdminClient().GetUserRolesAsync(TestServer.SignIn("alice"), "u-alice"), r => r.RoleName == "CompanyAdministrator");
+            Assert.Equal(2, (await new DepartmentAdminClient().GetDepartmentsAsync(bob, new Filter<Department>())).Count);
+            Assert.Equal("lo-stuttgart", (await new LocationAdminClient().GetMyLocationAsync(bob)).LocationUniqueID);
+        }
+    }
+}
