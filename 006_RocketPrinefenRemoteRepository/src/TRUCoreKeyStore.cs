@@ -58,7 +58,7 @@ namespace Rocket.Prinefen.RemoteRepository
                     break;
                 case KeyType.Master:
                     throw new ServiceException(HttpStatusCode.BadRequest, "Not Supported.");
-                case KeyType.Server:
+                case KeyType.System:
                     throw new ServiceException(HttpStatusCode.BadRequest, "Not Supported.");
                 default:
                     throw new ServiceException(HttpStatusCode.BadRequest, "Invalid KeyType");
@@ -114,7 +114,7 @@ namespace Rocket.Prinefen.RemoteRepository
                     break;
                 case KeyType.Master:
                     throw new ServiceException(HttpStatusCode.BadRequest, "Not Supported.");
-                case KeyType.Server:
+                case KeyType.System:
                     throw new ServiceException(HttpStatusCode.BadRequest, "Not Supported.");
                 default:
                     throw new ServiceException(HttpStatusCode.BadRequest, "Invalid KeyType");
@@ -148,8 +148,8 @@ namespace Rocket.Prinefen.RemoteRepository
                     key.KeyPassphrase = keyInfo.Username;
                     break;
                case KeyType.Master:
-                case KeyType.Server:
-                case KeyType.Group:
+                case KeyType.System:
+                case KeyType.Community:
                     key = await base.PostAsJsonAsync<EncryptionKey, KeyData>("GetPrivateKey", uToken, keyInfo);
                     key.KeyString = key.KeyString.Replace("\"", "");
                     break;
