@@ -75,9 +75,9 @@ namespace SollaNo.Client
 			if (serviceUserPublicKey == null)
 			{
 				KeyData publicKeyInfo = new KeyData();
-				publicKeyInfo.KeyType = KeyType.ServiceUserPublic;
+				publicKeyInfo.KeyType = KeyType.System;
 				publicKeyInfo.Username = "ServiceUser";
-				serviceUserPublicKey = await KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.RocketKeyStore, proxySettings).GetPublicKeyAsync(token, publicKeyInfo);
+				serviceUserPublicKey = await KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.TRUCore, proxySettings).GetPublicKeyAsync(token, publicKeyInfo);
 				// Need to keep password for the IMFXCrypto implementation
 				serviceUserPublicKey.KeyPassphrase = "1";
 			}
@@ -90,9 +90,9 @@ namespace SollaNo.Client
 			if (serviceUserPrivateKey == null)
 			{
 				KeyData publicKeyInfo = new KeyData();
-				publicKeyInfo.KeyType = KeyType.ServiceUserPublic;
+				publicKeyInfo.KeyType = KeyType.System;
 				publicKeyInfo.Username = "ServiceUser";
-				serviceUserPrivateKey = await KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.RocketKeyStore, proxySettings).GetPrivateKeyAsync(token, publicKeyInfo);
+				serviceUserPrivateKey = await KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.TRUCore, proxySettings).GetPrivateKeyAsync(token, publicKeyInfo);
 				// Need to keep password for the IMFXCrypto implementation
 				serviceUserPrivateKey.KeyPassphrase = "1";
 			}

@@ -173,7 +173,7 @@ namespace SollaNo.Client
 
 			string  authenticationToken = "Authorization:Bearer " + idToken.JWT;
 
-			if (idToken is Prinefen.API.Models.Identity.RegistrationRequestToken)
+			if (idToken is Rocket.Prinefen.API.Models.Identity.RegistrationRequestToken)
 				authenticationToken = idToken.GetHeaderName() + ":" + idToken.AuthenticationToken;
 
 			if (encryptionRequired == 1)

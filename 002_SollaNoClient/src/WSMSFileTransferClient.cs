@@ -202,7 +202,7 @@ namespace SollaNo.Client
                         BytesExchanged = exchange,
                         FileName = filename,
                         FileSize = total,
-                        Action = FileProgressAction.Exchanging
+                        Action = FileProgressAction.TRANSFER
                     });
                 }
             }
@@ -274,7 +274,7 @@ namespace SollaNo.Client
         {
             int res = 0;
             if( proxySettings == null)
-                res = Ping(address, port, null, null, null, null, ProxyType.No_Proxy);
+                res = Ping(address, port, null, null, null, null, ProxyType.NONE);
             else
                 res = Ping(address, port, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
 
@@ -292,7 +292,7 @@ namespace SollaNo.Client
 
         public Protocols GetProtocol()
         {
-            return Protocols.Ws;
+            return Protocols.TCPMS;
         }
 
         public async Task UploadFileAsync(IIdentityToken authenticationToken, FileInfo file, String fileGuid, String packageID, IProgress<FileTransferProgress> progress, CancellationToken ct = default(CancellationToken))

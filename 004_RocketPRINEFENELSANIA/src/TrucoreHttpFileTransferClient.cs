@@ -118,74 +118,74 @@ namespace Rocket.PRINEFEN.ELSANIA
 
         private void SetHeader(MemoryStream memStream, string boundary, ChunkData chunk)
         {
-            var buffer = Encoding.ASCII.GetBytes(boundary + Environment.NewLine);
+            var buffer = Encoding.ASCII.GetBytes(boundary + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
 
             buffer = Encoding.ASCII.GetBytes(
-                string.Format("Content-Disposition: form-data; name=\"{0}\"{1}{1}", "data", Environment.NewLine));
+                string.Format("Content-Disposition: form-data; name=\"{0}\"{1}{1}", "data", "\r\n"));
             memStream.Write(buffer, 0, buffer.Length);
 
-            buffer = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(chunk) + Environment.NewLine);
+            buffer = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(chunk) + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
 
-            buffer = Encoding.ASCII.GetBytes(boundary + Environment.NewLine);
+            buffer = Encoding.ASCII.GetBytes(boundary + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
 
             buffer = Encoding.UTF8.GetBytes(
                 string.Format("Content-Disposition: form-data; " +
                         "name=\"{0}\"; filename=\"{1}\"{2}",
-                        chunk.FileName, chunk.FileName, Environment.NewLine));
+                        chunk.FileName, chunk.FileName, "\r\n"));
             memStream.Write(buffer, 0, buffer.Length);
 
             buffer = Encoding.ASCII.GetBytes(
                 string.Format("Content-Type: {0}{1}{1}",
-                  "application/octet-stream", Environment.NewLine));
+                  "application/octet-stream", "\r\n"));
             memStream.Write(buffer, 0, buffer.Length);
         }
 
         private void SetOldHeader(MemoryStream memStream, string boundary, ChunkData chunk)
         {
-            var buffer = Encoding.ASCII.GetBytes(boundary + Environment.NewLine);
+            var buffer = Encoding.ASCII.GetBytes(boundary + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
 
             buffer = Encoding.ASCII.GetBytes(
                 string.Format("Content-Disposition: form-data; name=\"{0}\"{1}{1}",
-                  "Command", Environment.NewLine));
+                  "Command", "\r\n"));
             memStream.Write(buffer, 0, buffer.Length);
 
-            buffer = Encoding.UTF8.GetBytes("PutFile" + Environment.NewLine);
+            buffer = Encoding.UTF8.GetBytes("PutFile" + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
 
-            buffer = Encoding.ASCII.GetBytes(boundary + Environment.NewLine);
+            buffer = Encoding.ASCII.GetBytes(boundary + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
             buffer = Encoding.ASCII.GetBytes(
                 string.Format("Content-Disposition: form-data; name=\"{0}\"{1}{1}",
-                  "TransID", Environment.NewLine));
+                  "TransID", "\r\n"));
             memStream.Write(buffer, 0, buffer.Length);
-            buffer = Encoding.UTF8.GetBytes(chunk.PackageID + Environment.NewLine);
+            buffer = Encoding.UTF8.GetBytes(chunk.PackageID + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
 
-            buffer = Encoding.ASCII.GetBytes(boundary + Environment.NewLine);
+            buffer = Encoding.ASCII.GetBytes(boundary + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
             buffer = Encoding.ASCII.GetBytes(
                 string.Format("Content-Disposition: form-data; name=\"{0}\"{1}{1}",
-                  "StartByte", Environment.NewLine));
+                  "StartByte", "\r\n"));
             memStream.Write(buffer, 0, buffer.Length);
-            buffer = Encoding.UTF8.GetBytes(chunk.StartByte.ToString() + Environment.NewLine);
+            buffer = Encoding.UTF8.GetBytes(chunk.StartByte.ToString() + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
 
             // Write the file data to the stream.
-            buffer = Encoding.ASCII.GetBytes(boundary + Environment.NewLine);
+            buffer = Encoding.ASCII.GetBytes(boundary + "\r\n");
             memStream.Write(buffer, 0, buffer.Length);
             buffer = Encoding.UTF8.GetBytes(
                 string.Format("Content-Disposition: form-data; " +
                         "name=\"{0}\"; filename=\"{1}\"{2}",
-                        chunk.FileName, chunk.FileName, Environment.NewLine));
+                        chunk.FileName, chunk.FileName, "\r\n"));
             memStream.Write(buffer, 0, buffer.Length);
 
             buffer = Encoding.ASCII.GetBytes(
                 string.Format("Content-Type: {0}{1}{1}",
-                  "application/octet-stream", Environment.NewLine));
+                  "application/octet-stream", "\r\n"));
             memStream.Write(buffer, 0, buffer.Length);
         }
 
@@ -215,8 +215,8 @@ namespace Rocket.PRINEFEN.ELSANIA
                 headerBytes = memStream.ToArray();
             }
 
-            var newLineBytes = Encoding.ASCII.GetBytes(Environment.NewLine);
-            var boundaryBuffer = Encoding.ASCII.GetBytes(boundary + "--" + Environment.NewLine);
+            var newLineBytes = Encoding.ASCII.GetBytes("\r\n");
+            var boundaryBuffer = Encoding.ASCII.GetBytes(boundary + "--" + "\r\n");
 
             request.ContentLength = fileData.Length + headerBytes.Length + newLineBytes.Length + boundaryBuffer.Length;
 
@@ -514,7 +514,7 @@ namespace Rocket.PRINEFEN.ELSANIA
 
         public Protocols GetProtocol()
         {
-            return Protocols.Http;
+            return Protocols.HTTPS;
         }
 
         public async Task DownloadFileAsync(IIdentityToken authenticationToken, string packageID, string fileName,

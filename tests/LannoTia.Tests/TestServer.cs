@@ -14,7 +14,8 @@ namespace LannoTia.Tests
     {
         private static readonly Lazy<WebApplication> server = new Lazy<WebApplication>(() =>
         {
-            var app = TRUexchangeServer.StubServer.Create(new[] { "--urls", IdentityConfig.Settings.WebURL });
+            // the server also answers on the UDT and TCP protocols' ports, so that their Ping finds it
+            var app = TRUexchangeServer.StubServer.Create(new[] { "--urls", IdentityConfig.Settings.WebURL + ";http://127.0.0.1:57991;http://127.0.0.1:57992" });
             app.StartAsync().GetAwaiter().GetResult();
             return app;
         }, LazyThreadSafetyMode.ExecutionAndPublication);
