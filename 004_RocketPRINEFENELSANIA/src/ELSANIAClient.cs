@@ -38,7 +38,7 @@ namespace Rocket.PRINEFEN.ELSANIA
         {
             this.defaultProtocol = defaultProtocol;
             this.proxySettings = proxySettings ?? new List<ProxySettings>();
-            protocolName = Protocols().Select(p => p.Name).FirstOrDefault();
+            protocolName = IsAuto ? ELSANIAConfig.Settings?.Protocols?.FirstOrDefault()?.Name : defaultProtocol;
         }
 
         private bool IsAuto => string.IsNullOrEmpty(defaultProtocol) || AutoProtocol.Equals(defaultProtocol, StringComparison.OrdinalIgnoreCase);

@@ -22,7 +22,6 @@ using LannoTia.Utils;
 using LannoTia.ViewModels;
 using Rocket.Prinefen.ELSANIA.Types;
 using Rocket.Prinefen.SDK;
-using LannoTia.Properties;
 using System.Deployment.Application;
 using Microsoft.Win32.SafeHandles;
 using Rocket.Prinefen.Configuration;

@@ -1,6 +1,6 @@
 // Stand-in for the TRUexchange web service (identity, profile, directory, share, ELSANIA file storage and the web client
 // session) that LannoTia talks to. Only the endpoints that the program's jobs call, doing their work on ServerState.
-// Run by hand: dotnet run --project stubs/TRUexchangeServer --urls http://127.0.0.1:5799
+// Run by hand: dotnet run --project stubs/TRUexchangeServer --urls "http://127.0.0.1:5799;http://127.0.0.1:5800;http://127.0.0.1:5801"
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rocket.Prinefen.API.Models;

@@ -9,7 +9,7 @@ namespace LannoTia.Data
     {
         private UserSettings()
         {
-            this.TcpProxyType = Rocket.Prinefen.API.Models.Common.ProxyType.Socks5;
+            this.TcpProxyType = Rocket.Prinefen.API.Models.Common.ProxyType.SOCKS5;
             this.NumberOfTransactionDownloadingInParallel = 5;
             this.filePath = Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), @"NGPKeys\" + "webclientsettings.json");
         }

@@ -57,9 +57,9 @@ namespace LannoTia.Forms
 
             ServerPortTB.Text = port != -1 ? port.ToString() : string.Empty;
 
-            ProxyTypeCB.Items.Add(Rocket.Prinefen.API.Models.Common.ProxyType.Socks5);
-            ProxyTypeCB.Items.Add(Rocket.Prinefen.API.Models.Common.ProxyType.ELSANIAHttpProxy);
-            ProxyTypeCB.SelectedItem = !string.IsNullOrEmpty(UserSettings.Default.TcpProxyType.ToString()) ? UserSettings.Default.TcpProxyType : Rocket.Prinefen.API.Models.Common.ProxyType.Socks5;
+            ProxyTypeCB.Items.Add(Rocket.Prinefen.API.Models.Common.ProxyType.SOCKS5);
+            ProxyTypeCB.Items.Add(Rocket.Prinefen.API.Models.Common.ProxyType.HTTP);
+            ProxyTypeCB.SelectedItem = !string.IsNullOrEmpty(UserSettings.Default.TcpProxyType.ToString()) ? UserSettings.Default.TcpProxyType : Rocket.Prinefen.API.Models.Common.ProxyType.SOCKS5;
                 
              tbVersion.Text = Application.Current.Resources["Version"]?.ToString() + " " + this.GetType().Assembly.GetName().Version.ToString() + ", " + (Environment.Is64BitProcess ? Application.Current.Resources["64bit"] : Application.Current.Resources["32bit"])?.ToString();
         }
@@ -86,7 +86,7 @@ namespace LannoTia.Forms
 
                 UserSettings.Default.TcpProxyAddress = TCPAddressTB.Text;
                 UserSettings.Default.TcpProxyPort = TCPPortTB.Text.Equals(string.Empty) ? -1 : Convert.ToInt32(TCPPortTB.Text);
-                UserSettings.Default.TcpProxyType = protocol.Equals(Rocket.Prinefen.API.Models.Common.ProxyType.Socks5.ToString()) ? Rocket.Prinefen.API.Models.Common.ProxyType.Socks5 : (protocol.Equals(Rocket.Prinefen.API.Models.Common.ProxyType.ELSANIAHttpProxy.ToString()) ? Rocket.Prinefen.API.Models.Common.ProxyType.ELSANIAHttpProxy : Rocket.Prinefen.API.Models.Common.ProxyType.DefaultProxy);
+                UserSettings.Default.TcpProxyType = protocol.Equals(Rocket.Prinefen.API.Models.Common.ProxyType.SOCKS5.ToString()) ? Rocket.Prinefen.API.Models.Common.ProxyType.SOCKS5 : (protocol.Equals(Rocket.Prinefen.API.Models.Common.ProxyType.HTTP.ToString()) ? Rocket.Prinefen.API.Models.Common.ProxyType.HTTP : Rocket.Prinefen.API.Models.Common.ProxyType.NONE);
 
                 UserSettings.Default.TcpProxyUserName = TCPUserNameTB.Text;
                 UserSettings.Default.TcpProxyPassword = EncryptionUtils.encrypt(TCPPasswordTB.Password);

@@ -4,12 +4,10 @@ using System;
 using System.Security.AccessControl;
 using System.Windows;
 using System.Windows.Controls;
-using Rocket.PRINEFEN.ELSANIA.Types;
 using LannoTia.Data;
 using LannoTia.PRINEFEN;
 using System.Threading.Tasks;
 using LannoTia.Log;
-using static Rocket.PRINEFEN.ELSANIA.Types.Enums;
 
 namespace LannoTia.Forms
 {

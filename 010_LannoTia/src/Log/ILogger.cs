@@ -1,4 +1,3 @@
-using LannoTia.Utils.Notifier;
 using System;
 
 namespace LannoTia.Log

@@ -13,7 +13,6 @@ using Rocket.Prinefen.API.Models.Package;
 using Rocket.Prinefen.SDK;
 using Rocket.Prinefen.Common.Utilities;
 using RocketExchangeCommon;
-using LannoTia.Forms.ClickOnce;
 using CommunityEncryptionType = Rocket.Prinefen.API.Models.CommunityEncryptionType;
 using KeyType = Rocket.Prinefen.API.Models.KeyType;
 using Application = System.Windows.Application;
@@ -233,7 +232,7 @@ namespace LannoTia.PRINEFEN
                 IdentityClient client = WebRequestUtils.createIdentityClient();
                 KeyData privateKeyInfo = new KeyData()
                 {
-                    KeyType = KeyType.PGP,
+                    KeyType = KeyType.User,
                     Username = _userProfile.Username
                 };
                 return await client.GetPrivateKeyAsync(_token, privateKeyInfo).ConfigureAwait(false);
@@ -252,7 +251,7 @@ namespace LannoTia.PRINEFEN
             IdentityClient client = WebRequestUtils.createIdentityClient();
             KeyData privateKeyInfo = new KeyData()
             {
-                KeyType = KeyType.PGP,
+                KeyType = KeyType.User,
                 UserUniqueID = ((User)recipient).UserUniqueID
             };
             EncryptionKey key = await client.GetPublicKeyAsync(_token, privateKeyInfo).ConfigureAwait(false);
@@ -374,7 +373,7 @@ namespace LannoTia.PRINEFEN
             IdentityClient idClient = WebRequestUtils.createIdentityClient();
             KeyData privateKeyInfo = new KeyData()
             {
-                KeyType = KeyType.PGP,
+                KeyType = KeyType.User,
                 Username = _userProfile.Username
             };
             EncryptionKey key = await idClient.GetPrivateKeyAsync(_token, privateKeyInfo).ConfigureAwait(false);
@@ -452,7 +451,7 @@ namespace LannoTia.PRINEFEN
             IdentityClient idClient = WebRequestUtils.createIdentityClient();
             KeyData privateKeyInfo = new KeyData()
             {
-                KeyType = KeyType.PGP,
+                KeyType = KeyType.User,
                 Username = _userProfile.Username
             };
             EncryptionKey key = await idClient.GetPrivateKeyAsync(_token, privateKeyInfo).ConfigureAwait(false);
@@ -495,7 +494,7 @@ namespace LannoTia.PRINEFEN
             IdentityClient idClient = WebRequestUtils.createIdentityClient();
             KeyData privateKeyInfo = new KeyData()
             {
-                KeyType = KeyType.PGP,
+                KeyType = KeyType.User,
                 Username = _userProfile.Username
             };
             EncryptionKey key = await idClient.GetPrivateKeyAsync(_token, privateKeyInfo).ConfigureAwait(false);
@@ -528,7 +527,7 @@ namespace LannoTia.PRINEFEN
             IIdentityToken token = this._token;
             string backupFilePath = backupLocalFilePath;
 
-            bool isKeyPairValid = await PRINEFENManager.Instance.isKeyPairValid(CommunityEncryptionType.PGP_DECRYPT).ConfigureAwait(false);
+            bool isKeyPairValid = await PRINEFENManager.Instance.isKeyPairValid(CommunityEncryptionType.UserkeystoredontheServer).ConfigureAwait(false);
 
             UserProfile profile = await getUserProfile(!isKeyPairValid).ConfigureAwait(false);
 
@@ -584,7 +583,7 @@ namespace LannoTia.PRINEFEN
         public async Task<bool> isKeyPairValid(CommunityEncryptionType encryptionType)
         {
 
-            if (encryptionType != CommunityEncryptionType.PGP_DECRYPT && encryptionType != CommunityEncryptionType.PGP)
+            if (encryptionType != CommunityEncryptionType.UserkeystoredontheServer && encryptionType != CommunityEncryptionType.UserkeystoredonUserMachine)
             {
                 return true;
             }
@@ -593,7 +592,7 @@ namespace LannoTia.PRINEFEN
 
             KeyData recipientPrivateKeyInfo = new KeyData()
             {
-                KeyType = KeyType.PGP,
+                KeyType = KeyType.User,
                 UserUniqueID = userProfile.UserUniqueID,
                 PrivateKey = await getPrivateKey().ConfigureAwait(false),
                 PublicKey = new EncryptionKey

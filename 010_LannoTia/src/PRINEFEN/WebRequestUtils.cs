@@ -140,7 +140,7 @@ namespace LannoTia.PRINEFEN
         /// <param name="userID">User id</param>
         public static async Task<User> getUserByID(IIdentityToken token, int userID)
         {
-            return await createUserAdminClient().GetUserAsync(token, userID.ToString()).ConfigureAwait(false);
+            return await createUserAdminClient().GetUserAsync(token, userID).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace LannoTia.PRINEFEN
         /// <param name="userName">Username</param>
         public static async Task createUserKeys(IIdentityToken token, string userName)
         {
-            await createIdentityClient().CreateKeyAsync(token, new KeyData { KeyType = KeyType.USER, Username = userName }).ConfigureAwait(false);
+            await createIdentityClient().CreateKeyAsync(token, new KeyData { KeyType = KeyType.User, Username = userName }).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -201,7 +201,7 @@ namespace LannoTia.PRINEFEN
                 EncryptionKey privateKey = await PRINEFENManager.Instance.getPrivateKey().ConfigureAwait(false);
                 KeyData keyData = new KeyData
                 {
-                    KeyType = KeyType.USER,
+                    KeyType = KeyType.User,
                     UserUniqueID = userProfile.UserUniqueID,
                     PrivateKey = privateKey
                 };
@@ -237,7 +237,7 @@ namespace LannoTia.PRINEFEN
         {
             IdentityClient idClient = createIdentityClient();
             KeyData keyData = new KeyData();
-            keyData.KeyType = KeyType.USER;
+            keyData.KeyType = KeyType.User;
             await idClient.RestorePrivateKeyAsync(token, backupLocalFilePath).ConfigureAwait(false);
         }
 
@@ -280,7 +280,7 @@ namespace LannoTia.PRINEFEN
                     Protocol = Protocols.HTTPS,
                 };
             }
-            else if (UserSettings.Default.IsProxyAutomaticScript && AutomaticScriptProxy != null && AutomaticScriptProxy.ProxyType != LannoTia.Utils.AutomaticScriptProxyType.DIRECT)
+            else if (UserSettings.Default.IsProxyAutomaticScript && AutomaticScriptProxy != null && AutomaticScriptProxy.ProxyType != LannoTia.Utils.ProxyType.Direct)
             {
                 return new ProxySettings
                 {
@@ -309,7 +309,7 @@ namespace LannoTia.PRINEFEN
 
                     foreach (var item in proxiesCollection)
                     {
-                        if (item.ProxyType.Equals(AutomaticScriptProxyType.DIRECT))
+                        if (item.ProxyType.Equals(LannoTia.Utils.ProxyType.Direct))
                         {
                             _automaticScriptProxy = item;
                             break;
@@ -579,13 +579,13 @@ namespace LannoTia.PRINEFEN
                 PackageActionsDetail shareRequest = new PackageActionsDetail();
                 shareRequest.ClientApp = IdentityConfig.Settings.ClientApp + " " + ApplicationUtils.getApplicationInfo();
                 shareRequest.PackageID = package.PackageID;
-                shareRequest.Action = ShareActions.SENT;
+                shareRequest.Action = ShareActions.Send;
                 await truShareClient.ActionPackageAsync(token, shareRequest).ConfigureAwait(false);
             }
 
             ProgressManager.Instance.setActionStatus(
                 package.TransactionRefNumber,
-                ProgressActions.PROGRESS_COMPLETED);
+                ProgressActions.Completed);
 
             Directory.Delete(targetPath, true);
 
@@ -921,7 +921,7 @@ namespace LannoTia.PRINEFEN
                         Port = UserSettings.Default.TcpProxyPort,
                         UserName = UserSettings.Default.TcpProxyUserName,
                         Password = EncryptionUtils.decrypt(UserSettings.Default.TcpProxyPassword),
-                        Protocol = Protocols.TCP,
+                        Protocol = Protocols.TCPMS,
                         Type = UserSettings.Default.TcpProxyType
                     });
                 }
@@ -1031,7 +1031,7 @@ namespace LannoTia.PRINEFEN
 
             shareRequest.ClientApp = IdentityConfig.Settings.ClientApp + " " + ApplicationUtils.getApplicationInfo();
             shareRequest.Recipients.Add(recipient);
-            shareRequest.Action = ShareActions.RECEIVED;
+            shareRequest.Action = ShareActions.Download;
             shareRequest.PackageID = package.PackageID;
             shareRequest.Payloads = package.Payloads;
             await createTrushareClient().ActionPackageAsync(token, shareRequest).ConfigureAwait(false);
@@ -1063,7 +1063,7 @@ namespace LannoTia.PRINEFEN
                 Directory.CreateDirectory(tempPath);
             }
 
-            ProgressManager.Instance.setFileStatus(package.TransactionRefNumber, payloads[0].FileName, ProgressActions.FILE_DECRYPT);
+            ProgressManager.Instance.setFileStatus(package.TransactionRefNumber, payloads[0].FileName, ProgressActions.Decrypting);
 
             foreach (PackagePayload payload in payloads)
             {
@@ -1150,7 +1150,7 @@ namespace LannoTia.PRINEFEN
 
                 shareRequest.ClientApp = IdentityConfig.Settings.ClientApp + " " + ApplicationUtils.getApplicationInfo();
                 shareRequest.Recipients.Add(recipient);
-                shareRequest.Action = ShareActions.RECEIVED;
+                shareRequest.Action = ShareActions.Download;
                 shareRequest.PackageID = package.PackageID;
                 shareRequest.Payloads = payloads;
                 await shareClient.ActionPackageAsync(token, shareRequest).ConfigureAwait(false);
@@ -1173,7 +1173,7 @@ namespace LannoTia.PRINEFEN
 
             ProgressManager.Instance.setActionStatus(
                 package.TransactionRefNumber,
-                ProgressActions.PROGRESS_COMPLETED);
+                ProgressActions.Completed);
 
             foreach (WCTran tran in Session.Transactions)
             {
@@ -1231,7 +1231,7 @@ namespace LannoTia.PRINEFEN
             Dictionary<string, string> recipientPassphraseKeys = new Dictionary<string, string>();
             var isEncryptionRequired = false;
 
-            if (package.CommunityEncryptionType == CommunityEncryptionType.SHAREPOINT)
+            if (package.CommunityEncryptionType == CommunityEncryptionType.CommunityKeyEncryption)
             {
                 if ((isEmgUserAvailable) && (isRegisteredExists) && (!package.AdhocTranEncReq))
                 {
@@ -1240,7 +1240,7 @@ namespace LannoTia.PRINEFEN
 
                 if ((!isEmgUserAvailable) || ((isEmgUserAvailable) && (package.AdhocTranEncReq)))
                 {
-                    senderPrivateKeyInfo.KeyType = KeyType.COMMUNITY;
+                    senderPrivateKeyInfo.KeyType = KeyType.Community;
                     senderPrivateKeyInfo.CommunityUniqueID = package.CommunityUniqueID;
                     senderPrivateKeyInfo.PublicKey = new EncryptionKey
                     {
@@ -1257,7 +1257,7 @@ namespace LannoTia.PRINEFEN
                 }
                 
             }
-            else if (package.CommunityEncryptionType == CommunityEncryptionType.SERVER)
+            else if (package.CommunityEncryptionType == CommunityEncryptionType.UserkeystoredonUserMachine)
             {
                 if ((isEmgUserAvailable) && (isRegisteredExists) && (!package.AdhocTranEncReq))
                 {
@@ -1287,12 +1287,12 @@ namespace LannoTia.PRINEFEN
                     isEncryptionRequired = true;
                 }
 
-                senderPrivateKeyInfo.KeyType = KeyType.USER;
+                senderPrivateKeyInfo.KeyType = KeyType.User;
                 senderPrivateKeyInfo.UserUniqueID = sender.UserUniqueID;
                 senderPrivateKeyInfo.PrivateKey = await PRINEFENManager.Instance.getPrivateKey().ConfigureAwait(false);
                 senderPrivateKeyInfo.PublicKey = new EncryptionKey { KeyString = sender.PublicKey, KeyPassphrase = sender.Username };
             }
-            else if (package.CommunityEncryptionType == CommunityEncryptionType.LICENSE)
+            else if (package.CommunityEncryptionType == CommunityEncryptionType.NoEncryption)
             {
                 if ((isEmgUserAvailable) && (isRegisteredExists) && (package.AdhocTranEncReq))
                 {
@@ -1302,7 +1302,7 @@ namespace LannoTia.PRINEFEN
                 {
                     var serviceKeyInfo = await GetAdhocServiceKeysAsync();
                     recipientPassphraseKeys[serviceKeyInfo.PublicKey.KeyPassphrase] = serviceKeyInfo.PublicKey.KeyString;
-                    senderPrivateKeyInfo.KeyType = KeyType.DEVICE;                    
+                    senderPrivateKeyInfo.KeyType = KeyType.AdhocServiceUser;                    
                     senderPrivateKeyInfo.PublicKey = new EncryptionKey { KeyString = serviceKeyInfo.PublicKey.KeyString, KeyPassphrase = serviceKeyInfo.PublicKey.KeyPassphrase };
                     senderPrivateKeyInfo.PrivateKey = new EncryptionKey { KeyString = serviceKeyInfo.PrivateKey.KeyString, KeyPassphrase = serviceKeyInfo.PublicKey.KeyPassphrase };
                     isEncryptionRequired = true;
@@ -1349,7 +1349,7 @@ namespace LannoTia.PRINEFEN
                 }
             }
 
-            if (package.CommunityEncryptionType == CommunityEncryptionType.SERVER)
+            if (package.CommunityEncryptionType == CommunityEncryptionType.UserkeystoredonUserMachine)
             {
                 if (isEmg)
                 {
@@ -1363,7 +1363,7 @@ namespace LannoTia.PRINEFEN
                     EncryptionKey privateKey = await PRINEFENManager.Instance.getPrivateKey().ConfigureAwait(false);
                     keyData = new KeyData()
                     {
-                        KeyType = KeyType.USER,
+                        KeyType = KeyType.User,
                         UserUniqueID = userProfile.UserUniqueID,
                         PrivateKey = privateKey,
                         PublicKey = new EncryptionKey()
@@ -1374,14 +1374,14 @@ namespace LannoTia.PRINEFEN
                     };
                 }
             }
-            else if (package.CommunityEncryptionType == CommunityEncryptionType.SHAREPOINT)
+            else if (package.CommunityEncryptionType == CommunityEncryptionType.CommunityKeyEncryption)
             {
                 if ((!isEmg) ||
                     ((isEmg) && (package.AdhocTranEncReq)))
                 {
                     keyData = new KeyData()
                     {
-                        KeyType = KeyType.COMMUNITY,
+                        KeyType = KeyType.Community,
                         CommunityUniqueID = package.CommunityUniqueID,
                         PublicKey = new EncryptionKey
                         {
@@ -1396,7 +1396,7 @@ namespace LannoTia.PRINEFEN
                     };
                 }                
             }
-            else if (package.CommunityEncryptionType == CommunityEncryptionType.LICENSE)
+            else if (package.CommunityEncryptionType == CommunityEncryptionType.NoEncryption)
             {
                 if (isEmg &&
                     package.AdhocTranEncReq)

@@ -17,8 +17,6 @@ using log4net.Config;
 using LannoTia.Log;
 using LannoTia.Data;
 using Rocket.PRINEFEN.ELSANIA;
-using LannoTia.View;
-using LannoTia.Utils.Ex;
 using LannoTia.Transfer.Manager;
 
 namespace LannoTia.Utils

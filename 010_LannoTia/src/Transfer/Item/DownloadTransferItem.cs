@@ -1,0 +1,149 @@
+using LannoTia.Data;
+using LannoTia.Log;
+using LannoTia.PRINEFEN;
+using LannoTia.Transfer.Data;
+using LannoTia.Transfer.Manager;
+using LannoTia.Utils;
+using Rocket.Prinefen.API.Models.Package;
+using Rocket.Prinefen.ELSANIA.Types.Models;
+using Rocket.PRINEFEN.ELSANIA;
+using RocketExchangeProgressBarControl;
+using RocketExchangeProgressBarControl.ProgressTypes;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace LannoTia.Transfer.Item
+{
+    /// <summary>
+    /// A transaction's download into the chosen folder through a temporary folder, shown as a row of the progress window
+    /// that can pause, resume, retry and cancel it
+    /// </summary>
+    public class DownloadTransferItem : ITransferItem
+    {
+        private static readonly ILogger logger = new Logger(typeof(DownloadTransferItem));
+
+        private readonly Package package;
+        private readonly string localPath;
+        private readonly List<PackagePayload> payloads;
+        private readonly Action finishAction;
+        private readonly string newFileName;
+        private readonly string tempPath;
+        private Progress<ProgressInfo> progress;
+        private CancellationTokenSource tokenSource;
+        private bool active;
+
+        public DownloadTransferItem(Package package, string localPath, List<PackagePayload> payloads, Action finish, string newFileName)
+        {
+            this.package = package;
+            this.localPath = localPath;
+            this.payloads = payloads;
+            this.finishAction = finish;
+            this.newFileName = newFileName;
+            tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "NGPDownloads", package.TransactionRefNumber);
+        }
+
+        public string getTransactionNumber()
+        {
+            return package.TransactionRefNumber;
+        }
+
+        public bool isActive()
+        {
+            return active;
+        }
+
+        public void cancel()
+        {
+            tokenSource?.Cancel();
+        }
+
+        /// <param name="Resume">started again from the progress window: key errors are shown there instead of being handed to TransferManager</param>
+        public async Task start(bool Resume = false)
+        {
+            tokenSource = new CancellationTokenSource();
+            active = true;
+            if (progress == null)
+            {
+                var files = payloads.Select(p => new FileProgressItem { FileName = p.FileName }).ToList();
+                progress = await ProgressManager.Instance.createDownloadProgress(files, package.TransactionRefNumber, onNotify, () => start(true).Wait(), _ => cancel()).ConfigureAwait(false);
+                ProgressManager.Instance.changeProgressTotalSize(payloads.Sum(p => (long)p.FileSize) * 1024, package.TransactionRefNumber);
+                await ProgressManager.Instance.ShowProgressWindow().ConfigureAwait(false);
+            }
+            foreach (var payload in payloads)
+                TransferManager.Instance.addFile(package.TransactionRefNumber + payload.FileName, new FileProgressData());
+            try
+            {
+                await PRINEFENManager.Instance.downloadFiles(localPath, package, payloads, progress, tempPath, tokenSource, newFileName).ConfigureAwait(false);
+                DeleteTemporaryFolder();
+                finishAction?.Invoke();
+            }
+            catch (OperationCanceledException)
+            {
+                await stopped(tempPath, package, finishAction).ConfigureAwait(false);
+            }
+            catch (DataExchangeException e) when (!Resume && (e.ErrorCode == 1012 || e.ErrorCode == 1010))
+            {
+                await ProgressManager.Instance.removeProgress(package.TransactionRefNumber).ConfigureAwait(false);
+                throw;
+            }
+            catch (Exception e)
+            {
+                logger.LogException(e);
+                ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Error);
+                await setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
+            }
+            finally
+            {
+                foreach (var payload in payloads)
+                    TransferManager.Instance.removeFile(package.TransactionRefNumber + payload.FileName);
+                active = false;
+            }
+        }
+
+        private void onNotify(ProgressInfo info)
+        {
+            if (info.Action == Actions.Downloading)
+                TransferManager.Instance.fileBytesRead(package.TransactionRefNumber + info.FileName, info.BytesExchanged);
+            CommonUtils.updateAutoProtocolPort(info);
+        }
+
+        private void DeleteTemporaryFolder()
+        {
+            if (Directory.Exists(tempPath))
+                Directory.Delete(tempPath, true);
+        }
+
+        /// <summary>
+        /// After a transfer stopped by its row: paused (it can go on), or cancelled (its session transaction is marked so)
+        /// </summary>
+        internal static async Task stopped(string workFolder, Package package, Action finishAction)
+        {
+            if (ProgressActions.Pausing.ToString().Equals(ProgressManager.Instance.getActionStatus(package.TransactionRefNumber)))
+            {
+                ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Paused);
+                return;
+            }
+            ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Cancelled);
+            if (Directory.Exists(workFolder))
+                Directory.Delete(workFolder, true);
+            await setSessionStatus(package.PackageID, WCStatus.Cancelled).ConfigureAwait(false);
+            finishAction?.Invoke();
+        }
+
+        /// <summary>
+        /// Records a transaction's outcome in the web client session that started the program
+        /// </summary>
+        internal static async Task setSessionStatus(string packageID, WCStatus status)
+        {
+            if (WebRequestUtils.Session == null)
+                return;
+            foreach (var transaction in WebRequestUtils.Session.Transactions.Where(t => packageID.Equals(t.TransactionId, StringComparison.OrdinalIgnoreCase)))
+                transaction.Status = status;
+            await WebRequestUtils.UpdateWebClientSessionProgressAsync().ConfigureAwait(false);
+        }
+    }
+}

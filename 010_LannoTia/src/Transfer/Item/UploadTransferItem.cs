@@ -1,0 +1,133 @@
+using LannoTia.Data;
+using LannoTia.Log;
+using LannoTia.PRINEFEN;
+using LannoTia.Transfer.Data;
+using LannoTia.Transfer.Manager;
+using LannoTia.Utils;
+using Rocket.Prinefen.API.Models.Package;
+using Rocket.Prinefen.ELSANIA.Types.Models;
+using Rocket.PRINEFEN.ELSANIA;
+using RocketExchangeProgressBarControl;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace LannoTia.Transfer.Item
+{
+    /// <summary>
+    /// Sends files to a transaction or a bid (compressed or encrypted, uploaded, the transaction marked sent or the bid
+    /// files activated), shown as a row of the progress window that can pause, resume, retry and cancel it
+    /// </summary>
+    public class UploadTransferItem : ITransferItem
+    {
+        private static readonly ILogger logger = new Logger(typeof(UploadTransferItem));
+
+        private readonly List<string> files;
+        private readonly Package package;
+        private readonly Action notifySending;
+        private readonly List<string> encryptedFiles = new List<string>();
+        private Progress<ProgressInfo> progress;
+        private CancellationTokenSource tokenSource;
+        private bool active;
+
+        /// <param name="files">paths of the files and folders to send</param>
+        /// <param name="notifySending">called once the files are sent</param>
+        public UploadTransferItem(List<string> files, Package package, Action notifySending)
+        {
+            this.files = files;
+            this.package = package;
+            this.notifySending = notifySending;
+        }
+
+        public string getTransactionNumber()
+        {
+            return package.TransactionRefNumber;
+        }
+
+        public bool isActive()
+        {
+            return active;
+        }
+
+        public void cancel()
+        {
+            tokenSource?.Cancel();
+        }
+
+        public async Task start(bool Resume = false)
+        {
+            tokenSource = new CancellationTokenSource();
+            active = true;
+            if (progress == null)
+            {
+                progress = await ProgressManager.Instance.createUploadProgress(files.Select(Path.GetFileName).ToList(), package.TransactionRefNumber,
+                    onNotify, () => start(true).Wait(), cancel).ConfigureAwait(false);
+                ProgressManager.Instance.changeProgressTotalSize(files.Sum(f => Directory.Exists(f) ? WebRequestUtils.getDirectorySize(new DirectoryInfo(f)) : new FileInfo(f).Length),
+                    package.TransactionRefNumber);
+                await ProgressManager.Instance.ShowProgressWindow().ConfigureAwait(false);
+            }
+            foreach (var file in files)
+                TransferManager.Instance.addFile(package.TransactionRefNumber + Path.GetFileName(file), new FileProgressData());
+            DataExchangeException keyError = null;
+            try
+            {
+                await PRINEFENManager.Instance.sendPackage(files.Select(f => new FileInfo(f)).ToList(), package, encryptedFiles, progress, tokenSource).ConfigureAwait(false);
+                await DownloadTransferItem.setSessionStatus(package.PackageID, WCStatus.Completed).ConfigureAwait(false);
+                notifySending?.Invoke();
+            }
+            catch (OperationCanceledException)
+            {
+                // the compressed or encrypted copies that WebRequestUtils.sendPackage made
+                string workFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "NGPTransactions", package.PackageID);
+                await DownloadTransferItem.stopped(workFolder, package, null).ConfigureAwait(false);
+            }
+            catch (DataExchangeException e) when (e.ErrorCode == 1012 || e.ErrorCode == 1010)
+            {
+                logger.LogException(e);
+                ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Error);
+                keyError = e;
+            }
+            catch (Exception e)
+            {
+                logger.LogException(e);
+                ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Error);
+                await DownloadTransferItem.setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
+            }
+            finally
+            {
+                foreach (var file in files)
+                    TransferManager.Instance.removeFile(package.TransactionRefNumber + Path.GetFileName(file));
+                active = false;
+            }
+
+            // a missing or broken key pair: restore or create it, then send again, as TransferManager.startDownloadTransfer does
+            if (keyError != null)
+            {
+                if (await PRINEFENManager.Instance.resolveKeys(false, keyError.ErrorCode == 1010).ConfigureAwait(false))
+                {
+                    ProgressManager.Instance.resetActionStatus(package.TransactionRefNumber);
+                    await start(true).ConfigureAwait(false);
+                }
+                else
+                {
+                    await DownloadTransferItem.setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
+                }
+            }
+        }
+
+        private void onNotify(ProgressInfo info)
+        {
+            if (info.Action == Actions.Uploading)
+            {
+                // its compressed or encrypted copy is complete: a resumed upload sends it as it is
+                if (!encryptedFiles.Contains(info.FileName))
+                    encryptedFiles.Add(info.FileName);
+                TransferManager.Instance.fileBytesRead(package.TransactionRefNumber + info.FileName, info.BytesExchanged);
+            }
+            CommonUtils.updateAutoProtocolPort(info);
+        }
+    }
+}
