@@ -22,23 +22,19 @@ namespace LannoTia.Transfer.Item
     /// A transaction's download into the chosen folder through a temporary folder, shown as a row of the progress window
     /// that can pause, resume, retry and cancel it
     /// </summary>
-    public class DownloadTransferItem : ITransferItem
+    public class DownloadTransferItem : TransferItem
     {
         private static readonly ILogger logger = new Logger(typeof(DownloadTransferItem));
 
-        private readonly Package package;
         private readonly string localPath;
         private readonly List<PackagePayload> payloads;
         private readonly Action finishAction;
         private readonly string newFileName;
         private readonly string tempPath;
         private Progress<ProgressInfo> progress;
-        private CancellationTokenSource tokenSource;
-        private bool active;
 
-        public DownloadTransferItem(Package package, string localPath, List<PackagePayload> payloads, Action finish, string newFileName)
+        public DownloadTransferItem(Package package, string localPath, List<PackagePayload> payloads, Action finish, string newFileName) : base(package)
         {
-            this.package = package;
             this.localPath = localPath;
             this.payloads = payloads;
             this.finishAction = finish;
@@ -46,23 +42,8 @@ namespace LannoTia.Transfer.Item
             tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "NGPDownloads", package.TransactionRefNumber);
         }
 
-        public string getTransactionNumber()
-        {
-            return package.TransactionRefNumber;
-        }
-
-        public bool isActive()
-        {
-            return active;
-        }
-
-        public void cancel()
-        {
-            tokenSource?.Cancel();
-        }
-
         /// <param name="Resume">started again from the progress window: key errors are shown there instead of being handed to TransferManager</param>
-        public async Task start(bool Resume = false)
+        public override async Task start(bool Resume = false)
         {
             tokenSource = new CancellationTokenSource();
             active = true;
@@ -83,7 +64,7 @@ namespace LannoTia.Transfer.Item
             }
             catch (OperationCanceledException)
             {
-                await stopped(tempPath, package, finishAction).ConfigureAwait(false);
+                await stopped(tempPath, finishAction).ConfigureAwait(false);
             }
             catch (DataExchangeException e) when (!Resume && (e.ErrorCode == 1012 || e.ErrorCode == 1010))
             {
@@ -115,35 +96,6 @@ namespace LannoTia.Transfer.Item
         {
             if (Directory.Exists(tempPath))
                 Directory.Delete(tempPath, true);
-        }
-
-        /// <summary>
-        /// After a transfer stopped by its row: paused (it can go on), or cancelled (its session transaction is marked so)
-        /// </summary>
-        internal static async Task stopped(string workFolder, Package package, Action finishAction)
-        {
-            if (ProgressActions.Pausing.ToString().Equals(ProgressManager.Instance.getActionStatus(package.TransactionRefNumber)))
-            {
-                ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Paused);
-                return;
-            }
-            ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Cancelled);
-            if (Directory.Exists(workFolder))
-                Directory.Delete(workFolder, true);
-            await setSessionStatus(package.PackageID, WCStatus.Cancelled).ConfigureAwait(false);
-            finishAction?.Invoke();
-        }
-
-        /// <summary>
-        /// Records a transaction's outcome in the web client session that started the program
-        /// </summary>
-        internal static async Task setSessionStatus(string packageID, WCStatus status)
-        {
-            if (WebRequestUtils.Session == null)
-                return;
-            foreach (var transaction in WebRequestUtils.Session.Transactions.Where(t => packageID.Equals(t.TransactionId, StringComparison.OrdinalIgnoreCase)))
-                transaction.Status = status;
-            await WebRequestUtils.UpdateWebClientSessionProgressAsync().ConfigureAwait(false);
         }
     }
 }

@@ -21,43 +21,24 @@ namespace LannoTia.Transfer.Item
     /// Sends files to a transaction or a bid (compressed or encrypted, uploaded, the transaction marked sent or the bid
     /// files activated), shown as a row of the progress window that can pause, resume, retry and cancel it
     /// </summary>
-    public class UploadTransferItem : ITransferItem
+    public class UploadTransferItem : TransferItem
     {
         private static readonly ILogger logger = new Logger(typeof(UploadTransferItem));
 
         private readonly List<string> files;
-        private readonly Package package;
         private readonly Action notifySending;
         private readonly List<string> encryptedFiles = new List<string>();
         private Progress<ProgressInfo> progress;
-        private CancellationTokenSource tokenSource;
-        private bool active;
 
         /// <param name="files">paths of the files and folders to send</param>
         /// <param name="notifySending">called once the files are sent</param>
-        public UploadTransferItem(List<string> files, Package package, Action notifySending)
+        public UploadTransferItem(List<string> files, Package package, Action notifySending) : base(package)
         {
             this.files = files;
-            this.package = package;
             this.notifySending = notifySending;
         }
 
-        public string getTransactionNumber()
-        {
-            return package.TransactionRefNumber;
-        }
-
-        public bool isActive()
-        {
-            return active;
-        }
-
-        public void cancel()
-        {
-            tokenSource?.Cancel();
-        }
-
-        public async Task start(bool Resume = false)
+        public override async Task start(bool Resume = false)
         {
             tokenSource = new CancellationTokenSource();
             active = true;
@@ -75,14 +56,14 @@ namespace LannoTia.Transfer.Item
             try
             {
                 await PRINEFENManager.Instance.sendPackage(files.Select(f => new FileInfo(f)).ToList(), package, encryptedFiles, progress, tokenSource).ConfigureAwait(false);
-                await DownloadTransferItem.setSessionStatus(package.PackageID, WCStatus.Completed).ConfigureAwait(false);
+                await setSessionStatus(package.PackageID, WCStatus.Completed).ConfigureAwait(false);
                 notifySending?.Invoke();
             }
             catch (OperationCanceledException)
             {
                 // the compressed or encrypted copies that WebRequestUtils.sendPackage made
                 string workFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "NGPTransactions", package.PackageID);
-                await DownloadTransferItem.stopped(workFolder, package, null).ConfigureAwait(false);
+                await stopped(workFolder, null).ConfigureAwait(false);
             }
             catch (DataExchangeException e) when (e.ErrorCode == 1012 || e.ErrorCode == 1010)
             {
@@ -94,7 +75,7 @@ namespace LannoTia.Transfer.Item
             {
                 logger.LogException(e);
                 ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Error);
-                await DownloadTransferItem.setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
+                await setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
             }
             finally
             {
@@ -113,7 +94,7 @@ namespace LannoTia.Transfer.Item
                 }
                 else
                 {
-                    await DownloadTransferItem.setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
+                    await setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
                 }
             }
         }
