@@ -35,9 +35,6 @@ namespace LannoTia.Tests
         public void KeysRoundTripThroughTheirEncodingsAndBackup()
         {
             var (pair, privateKey, publicKey) = NewPair("alice");
-            var original = crypto.CreateRSAKeys();
-            original.Passphrase = "alice";
-            original.KeyOptions = pair.KeyOptions;
 
             var publicPart = crypto.DecodeRSAPublicKey(publicKey);
             Assert.Equal("alice", publicPart.Passphrase);

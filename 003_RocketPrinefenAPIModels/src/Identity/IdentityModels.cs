@@ -2,8 +2,6 @@ namespace Rocket.Prinefen.API.Models.Identity
 {
     public class Name
     {
-        public Name() { }
-
         public Name(string userUniqueID)
         {
             UserUniqueID = userUniqueID;

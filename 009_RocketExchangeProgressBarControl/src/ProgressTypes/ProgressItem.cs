@@ -235,11 +235,15 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             setTotalSize();
         }
 
+        private long TotalSize()
+        {
+            lock (dataLock)
+                return Math.Max(totalSize, fileSizes.Values.Sum());
+        }
+
         protected void setTotalSize()
         {
-            long size;
-            lock (dataLock)
-                size = Math.Max(totalSize, fileSizes.Values.Sum());
+            long size = TotalSize();
             TotalProgress = size > 0 ? Math.Min(100, 100.0 * TotalExchanged / size) : 0;
             SizeLabel = CommonUtils.bytesToString(TotalExchanged) + " / " + CommonUtils.bytesToString(size);
         }
@@ -282,13 +286,10 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
                     await Task.Delay(1000).ConfigureAwait(false);
                     double seconds = (DateTime.Now - lastTime).TotalSeconds;
                     double rate = seconds > 0 ? (TotalExchanged - lastExchanged) / seconds : 0;
-                    long size;
-                    lock (dataLock)
-                        size = Math.Max(totalSize, fileSizes.Values.Sum());
                     if (rate > 0)
                     {
                         TransferRate = CommonUtils.bitrateToString(rate * 8) + "/s";
-                        TimeLeft = CommonUtils.secondsToString(Math.Max(0, size - TotalExchanged) / rate);
+                        TimeLeft = CommonUtils.secondsToString(Math.Max(0, TotalSize() - TotalExchanged) / rate);
                     }
                     resetTransferRate(false);
                 }
