@@ -12,7 +12,6 @@ namespace SollaNo.Crypto
         ELSANIAKeyPair DecodeRSAPublicKey(string publicKey);
         ELSANIAKeyPair DecodeRSAPrivateKey(string privateKey, string passphrase);
         ELSANIAKeyPair DecryptAndDecodeRSAPrivateKeyFromBytes(byte[] privateKey, string passphrase);
-        ELSANIAKeyPair DecryptAndDecodeRSAPrivateKeyFromString(string privateKey, string passphrase);
         byte[] ConvertKeyForBackup(ELSANIAKeyPair privateKey);
         ELSANIAKeyPair GetPrivateKeyFromBackup(string passphrase, byte[] backupKey);
         bool ValidateELSANIAKeyPair(ELSANIAKeyPair keyPair);

@@ -60,14 +60,12 @@ namespace TRUexchangeServer
 
     public class ServerState
     {
-        public const string ServiceUsername = "ServiceUser";
         public readonly object Lock = new object();
         public Seed Seed;
         public readonly Dictionary<string, Package> Packages = new Dictionary<string, Package>(StringComparer.OrdinalIgnoreCase);
         public readonly Dictionary<string, List<PackageRecipientHistory>> History = new Dictionary<string, List<PackageRecipientHistory>>();
         public readonly Dictionary<string, JObject> Sessions = new Dictionary<string, JObject>();
         public readonly Dictionary<string, HeldKey> CommunityKeys = new Dictionary<string, HeldKey>();
-        public readonly HashSet<string> DownloadedBidFiles = new HashSet<string>();
         public readonly HeldKey ServiceUserKey = HeldKey.Create("1");
         public readonly HeldKey AdhocServiceKey = HeldKey.Create("ADHOCSERVICE");
         public readonly string Storage;

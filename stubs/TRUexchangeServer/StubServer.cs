@@ -1,5 +1,5 @@
-// Stand-in for the TRUexchange web service (identity, profile, directory, share, ELSANIA file storage and the web client
-// session) that LannoTia talks to. Only the endpoints that the program's jobs call, doing their work on ServerState.
+// Stand-in for the TRUexchange web service, with only the endpoints that the program and the SDK's calls use: identity,
+// profile, directory, share, ELSANIA file storage and the web client session, doing their work on ServerState.
 // Run by hand: dotnet run --project stubs/TRUexchangeServer --urls "http://127.0.0.1:5799;http://127.0.0.1:5800;http://127.0.0.1:5801"
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -328,8 +328,6 @@ namespace TRUexchangeServer
                 {
                     if (guids.Length == 0 || guids.Any(g => !bid.Payloads.Any(p => p.FileGuid == g)))
                         return Results.BadRequest("Unknown bid file.");
-                    foreach (var guid in guids)
-                        state.DownloadedBidFiles.Add(Caller(ctx).Profile.Username + ":" + guid);
                 }
                 return Results.Ok();
             });

@@ -134,8 +134,6 @@ static const char *base_name(const char *path)
 
 EXPORT int InitNetLibrary(void) { return E_OK; }
 
-EXPORT int Finalize(void) { return E_OK; }
-
 EXPORT void SetLog(log_t log) { logger = log; }
 
 EXPORT int CreateClient(void)

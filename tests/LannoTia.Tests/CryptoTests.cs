@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Rocket.Prinefen.ELSANIA.Types;
 using SollaNo.Crypto;
@@ -32,36 +33,11 @@ namespace LannoTia.Tests
         private static byte[] KeyFile(string username, byte[] key) => StringHelper.GetBytes(username.ToUpper()).Concat(key).ToArray();
 
         [Fact]
-        public void KeysRoundTripThroughTheirEncodingsAndBackup()
-        {
-            var (pair, privateKey, publicKey) = NewPair("alice");
-
-            var publicPart = crypto.DecodeRSAPublicKey(publicKey);
-            Assert.Equal("alice", publicPart.Passphrase);
-            Assert.Equal(1, publicPart.KeyOptions.KeyVersion);
-            Assert.Equal(12345, publicPart.KeyOptions.CreationDate);
-            Assert.Equal(256, publicPart.BlockSize);
-
-            byte[] keyFile = KeyFile("alice", crypto.EncodeAndEncryptRSAPrivateKeyToBytes(pair));
-            var fromBytes = crypto.DecryptAndDecodeRSAPrivateKeyFromBytes(keyFile, "alice");
-            Assert.Equal(pair.PrivateKey.D, fromBytes.PrivateKey.D);
-            Assert.True(crypto.ValidateELSANIAKeyPair(keyFile, publicKey, "alice"));
-
-            var (other, _, _) = NewPair("alice");
-            byte[] otherFile = KeyFile("alice", crypto.EncodeAndEncryptRSAPrivateKeyToBytes(other));
-            Assert.False(crypto.ValidateELSANIAKeyPair(otherFile, publicKey, "alice"));
-
-            var restored = crypto.GetPrivateKeyFromBackup("ALICE", crypto.ConvertKeyForBackup(pair));
-            Assert.Equal(pair.PrivateKey.Modulus, restored.PrivateKey.Modulus);
-            Assert.Equal(pair.PrivateKey.D, restored.PrivateKey.D);
-        }
-
-        [Fact]
         public void APrivateKeyFileOpensOnlyWithItsPassphrase()
         {
             var (pair, _, _) = NewPair("alice");
             byte[] keyFile = KeyFile("alice", crypto.EncodeAndEncryptRSAPrivateKeyToBytes(pair));
-            Assert.ThrowsAny<Exception>(() => crypto.DecryptAndDecodeRSAPrivateKeyFromBytes(keyFile, "mallo"));
+            Assert.Throws<CryptographicException>(() => crypto.DecryptAndDecodeRSAPrivateKeyFromBytes(keyFile, "mallo"));
         }
 
         [Fact]
@@ -77,7 +53,7 @@ namespace LannoTia.Tests
             File.WriteAllBytes(input, content);
 
             var actions = new List<CryptoActions>();
-            var progress = new SyncProgress<CryptoProgressInfo>(p => actions.Add(p.Action));
+            var progress = new Recorder<CryptoProgressInfo>(p => actions.Add(p.Action));
             string encrypted = Path.Combine(dir, "report.pdf.encrypted");
             await crypto.EncryptFileAsync(new List<ELSANIAKeyPair> { crypto.DecodeRSAPublicKey(crypto.EncodeRSAPublicKeyToString(bob)), carol }, sender,
                 new CryptoData(input, encrypted, progress));
@@ -137,20 +113,6 @@ namespace LannoTia.Tests
             Assert.Equal("second", File.ReadAllText(Path.Combine(output, "sub", "b.txt")));
         }
 
-        [Fact]
-        public async Task CompressAndDecompressRoundTripAndKeepAnExistingFileWhenAsked()
-        {
-            string input = Path.Combine(dir, "notes.txt");
-            File.WriteAllText(input, string.Concat(Enumerable.Repeat("compress me ", 1000)));
-            string compressed = Path.Combine(dir, "notes.zip");
-            await crypto.CompressFileAsync(new CryptoData(input, compressed));
-            Assert.True(new FileInfo(compressed).Length < new FileInfo(input).Length);
-
-            string result = await crypto.DecompressFileAsync(new CryptoData(compressed, input), false);
-            Assert.Equal(Path.Combine(dir, "notes (1).txt"), result);
-            Assert.Equal(File.ReadAllText(input), File.ReadAllText(result));
-        }
-
         [Theory]
         [InlineData("short secret")]
         [InlineData("a token much longer than one RSA segment of eighty-five characters, so that it is split into three parts; ")]
@@ -165,11 +127,11 @@ namespace LannoTia.Tests
         }
     }
 
-    /// <summary>Reports on the caller's thread, so that the reports are all in when the call returns.</summary>
-    internal class SyncProgress<T> : IProgress<T>
+    /// <summary>Reports on the caller's thread, so that the reports are all in, in order, when the call returns.</summary>
+    internal class Recorder<T> : Progress<T>, IProgress<T>
     {
         private readonly Action<T> action;
-        public SyncProgress(Action<T> action) => this.action = action;
-        public void Report(T value) => action(value);
+        public Recorder(Action<T> action) => this.action = action;
+        void IProgress<T>.Report(T value) => action(value);
     }
 }

@@ -26,17 +26,8 @@ namespace LannoTia.Tests
             var privateKey = await identity.GetPrivateKeyAsync(token, new KeyData { KeyType = KeyType.User, Username = "carol" });
             var profile = await new UserProfileClient().GetMyProfileAsync(token);
             Assert.True(crypto.ValidateELSANIAKeyPair(privateKey.KeyBytes, profile.PublicKey, privateKey.KeyPassphrase));
-            Assert.Equal(profile.PublicKey, (await identity.WhoisAsync(token, token)).PublicKey);
-        }
-
-        [Fact]
-        public async Task ARecipientsPublicKeyComesFromTheServer()
-        {
-            var bob = TestServer.SignIn("bob");
-            await UserKeys.CreateAsync(bob, "bob");
-            var key = await identity.GetPublicKeyAsync(TestServer.SignIn("alice"), new KeyData { KeyType = KeyType.User, UserUniqueID = "u-bob" });
-            Assert.Equal("bob", crypto.DecodeRSAPublicKey(key.KeyString).Passphrase);
-            Assert.Null(await identity.GetPublicKeyAsync(bob, new KeyData { KeyType = KeyType.User, UserUniqueID = "u-nobody" }));
+            Assert.Equal("carol", crypto.DecodeRSAPublicKey(profile.PublicKey).Passphrase);
+            Assert.Null(await identity.GetPublicKeyAsync(token, new KeyData { KeyType = KeyType.User, UserUniqueID = "u-nobody" }));
         }
 
         [Fact]

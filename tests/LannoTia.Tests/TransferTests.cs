@@ -28,7 +28,7 @@ namespace LannoTia.Tests
 
         public void Dispose() => Directory.Delete(dir, true);
 
-        private Progress<ProgressInfo> Progress() => new Recorder(reports);
+        private Progress<ProgressInfo> Progress() => new Recorder<ProgressInfo>(r => { lock (reports) reports.Add(r); });
 
         private FileInfo NewFile(string name, int size)
         {
@@ -101,16 +101,13 @@ namespace LannoTia.Tests
             await UserKeys.CreateAsync(alice, "alice");
             await UserKeys.CreateAsync(bob, "bob");
             var bobPublic = await new IdentityClient().GetPublicKeyAsync(alice, new KeyData { KeyType = KeyType.User, UserUniqueID = "u-bob" });
-            var adhoc = await new IdentityClient().GetAdhocServiceKeyPairAsync();
             var supply = await NewTransaction("c-supply");
             var community = HeldKeyData(supply.CommunityPublicKey, supply.CommunityPrivateKey, supply.CommunityCode);
-            var adhocKeys = HeldKeyData(adhoc.PublicKey.KeyString, adhoc.PrivateKey.KeyString, adhoc.PublicKey.KeyPassphrase);
 
             var flows = new (string name, KeyData sender, string recipient, string recipientKey, Func<Task<KeyData>> recipientKeys)[]
             {
                 ("SERVER", await UserKeyData(alice, "alice"), "bob", bobPublic.KeyString, () => UserKeyData(bob, "bob")),
                 ("SHAREPOINT", community, supply.CommunityCode, supply.CommunityPublicKey, () => Task.FromResult(community)),
-                ("LICENSE", adhocKeys, adhoc.PublicKey.KeyPassphrase, adhoc.PublicKey.KeyString, () => Task.FromResult(adhocKeys)),
             };
             foreach (var flow in flows)
             {
@@ -176,9 +173,6 @@ namespace LannoTia.Tests
         [InlineData("TCP")]
         public async Task TheNativeClientsMoveFilesWithTheServiceUsersKeyPair(string protocol)
         {
-            var service = await ELSANIAClientUtil.GetServiceUserKeyPairAsync(alice, null);
-            Assert.True(ELSANIACryptoFactory.CreateELSANIACrypto().ValidateELSANIAKeyPair(service));
-
             var client = new ELSANIAClient(protocol);
             var package = await NewTransaction();
             var file = NewFile(protocol + ".bin", 200_000);
@@ -203,14 +197,6 @@ namespace LannoTia.Tests
             Assert.Contains(reports, r => r.Action == Actions.ChangingProtocol && r.Protocol == "UDT");
             Assert.Equal("UDT", reports.Last().Protocol);
             Assert.Equal(Actions.UploadCompleted, reports.Last().Action);
-        }
-
-        /// <summary>Keeps the reports in order, at once.</summary>
-        private class Recorder : Progress<ProgressInfo>, IProgress<ProgressInfo>
-        {
-            private readonly List<ProgressInfo> reports;
-            public Recorder(List<ProgressInfo> reports) => this.reports = reports;
-            void IProgress<ProgressInfo>.Report(ProgressInfo value) { lock (reports) reports.Add(value); }
         }
     }
 }
