@@ -219,13 +219,20 @@ namespace Rocket.PRINEFEN.ELSANIA
                 var protocol = protocols[i];
                 if (i > 0)
                     Report(progress, Actions.ChangingProtocol, fileName, 0, 0, protocol.Name);
-                var client = FileTransferClientFactory.CreateFTC(protocol.Assembly, protocol.ClassName);
-                var proxy = proxySettings.FirstOrDefault(p => p.Protocol == client.GetProtocol());
-                var serviceKey = withServiceKey ? await ELSANIAClientUtil.GetServiceUserKeyPairAsync(token, proxy).ConfigureAwait(false) : null;
-                client.Initialize(protocol.Address, protocol.Port, serviceKey, proxy);
-                if (IsAuto && !client.Ping())
+                IFileTransferClient client;
+                try
                 {
-                    lastError = new DataExchangeException("The " + protocol.Name + " file transfer server does not answer.", (int)TransferResult.E_MS_PING);
+                    client = FileTransferClientFactory.CreateFTC(protocol.Assembly, protocol.ClassName);
+                    var proxy = proxySettings.FirstOrDefault(p => p.Protocol == client.GetProtocol());
+                    var serviceKey = withServiceKey ? await ELSANIAClientUtil.GetServiceUserKeyPairAsync(token, proxy).ConfigureAwait(false) : null;
+                    client.Initialize(protocol.Address, protocol.Port, serviceKey, proxy);
+                    if (IsAuto && !client.Ping())
+                        throw new DataExchangeException("The " + protocol.Name + " file transfer server does not answer.", (int)TransferResult.E_MS_PING);
+                }
+                catch (Exception e) when (IsAuto && !ct.IsCancellationRequested)
+                {
+                    // a client that cannot be made here (no vendor library) is passed over like a server that does not answer
+                    lastError = e;
                     continue;
                 }
 

@@ -48,7 +48,7 @@ namespace Rocket.PRINEFEN.ELSANIA
         {
 
             var uploadedBytes = await GetAsync<long>(
-                string.Format(@"api/elsania/GetFileSizeInStorage?packageID={0}&fileName={1}", packageID, file.Name), authenticationToken).ConfigureAwait(false);
+                string.Format(@"api/elsania/GetFileSizeInStorage?packageID={0}&fileName={1}", packageID, WebUtility.UrlEncode(file.Name)), authenticationToken).ConfigureAwait(false);
 
             await UploadFileAsync(authenticationToken, address + "/upload.aspx", file, file.Length, packageID, progress, ct, uploadedBytes, fileGuid);
 

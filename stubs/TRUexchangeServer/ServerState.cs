@@ -69,6 +69,7 @@ namespace TRUexchangeServer
         public readonly HeldKey ServiceUserKey = HeldKey.Create("1");
         public readonly HeldKey AdhocServiceKey = HeldKey.Create("ADHOCSERVICE");
         public readonly string Storage;
+        public int NextFileId = 1;
         private readonly SymmetricSecurityKey signingKey = new SymmetricSecurityKey(Guid.NewGuid().ToByteArray().Concat(Guid.NewGuid().ToByteArray()).ToArray());
         private int nextTransaction = 2001;
         private int nextRecipient = 100;

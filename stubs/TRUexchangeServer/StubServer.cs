@@ -259,7 +259,11 @@ namespace TRUexchangeServer
                 if (!state.Packages.TryGetValue(update.PackageID ?? "", out var package) || !state.IsSender(package, Caller(ctx)))
                     return Results.NotFound("Transaction not found.");
                 lock (state.Lock)
+                {
+                    foreach (var payload in update.Payloads.Where(p => p.FileId == 0))
+                        payload.FileId = state.NextFileId++;
                     package.Payloads = update.Payloads;
+                }
                 return Results.Ok();
             });
 

@@ -188,12 +188,31 @@ namespace LannoTia.Tests
         }
 
         [Fact]
-        public async Task AutoMovesOnToTheNextProtocolThatAnswers()
+        public async Task AnInterruptedUploadOfANameThatNeedsEncodingResumesWhereItStopped()
+        {
+            var client = new ELSANIAClient("HTTPS");
+            var package = await NewTransaction();
+            var files = new List<FileInfo> { NewFile("R&D Messplan.bin", 7_000_000) };
+            const long chunk = 3 * 1024 * 1024;
+            using var interrupt = new CancellationTokenSource();
+            var interrupting = new Recorder<ProgressInfo>(r => { if (r.BytesExchanged >= chunk) interrupt.Cancel(); });
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => client.UploadAsync(alice, files, package.PackageID, interrupting, interrupt.Token));
+
+            await client.UploadAsync(alice, files, package.PackageID, Progress(), CancellationToken.None);
+            Assert.True(reports.First(r => r.Action == Actions.Uploading).BytesExchanged > chunk);
+            string inbox = Folder("inbox");
+            await client.DownloadFilesAsync(bob, package.PackageID, new List<string> { files[0].Name }, 0, inbox, null, true, CancellationToken.None, true);
+            Assert.Equal(File.ReadAllBytes(files[0].FullName), File.ReadAllBytes(Path.Combine(inbox, files[0].Name)));
+        }
+
+        [Fact]
+        public async Task AutoPassesOverProtocolsThatCannotBeMadeOrDoNotAnswer()
         {
             var client = new ELSANIAClient("Auto");
             var package = await NewTransaction();
             var file = NewFile("auto.bin", 1000);
             await client.UploadAsync(alice, new List<FileInfo> { file }, package.PackageID, Progress(), CancellationToken.None);
+            Assert.Contains(reports, r => r.Action == Actions.ChangingProtocol && r.Protocol == "TCP-Offline");
             Assert.Contains(reports, r => r.Action == Actions.ChangingProtocol && r.Protocol == "UDT");
             Assert.Equal("UDT", reports.Last().Protocol);
             Assert.Equal(Actions.UploadCompleted, reports.Last().Action);

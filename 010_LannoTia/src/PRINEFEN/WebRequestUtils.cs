@@ -140,7 +140,7 @@ namespace LannoTia.PRINEFEN
         /// <param name="userID">User id</param>
         public static async Task<User> getUserByID(IIdentityToken token, int userID)
         {
-            return await createUserAdminClient().GetUserAsync(token, userID).ConfigureAwait(false);
+            return await createUserAdminClient().GetUserAsync(token, userID.ToString()).ConfigureAwait(false);
         }
 
         /// <summary>
