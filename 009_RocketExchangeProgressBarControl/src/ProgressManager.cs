@@ -458,6 +458,7 @@ namespace RocketExchangeProgressBarControl
                 {
                     progressWindow.Dispatcher.InvokeAsync(() =>
                     {
+                        progressWindow.AllowClose = true;
                         progressWindow.Close();
                     });
                 }

@@ -261,7 +261,7 @@ namespace TRUexchangeServer
                 lock (state.Lock)
                 {
                     foreach (var payload in update.Payloads.Where(p => p.FileId == 0))
-                        payload.FileId = state.NextFileId++;
+                        payload.FileId = package.Payloads.FirstOrDefault(p => p.FileName == payload.FileName)?.FileId ?? state.NextFileId++;
                     package.Payloads = update.Payloads;
                 }
                 return Results.Ok();

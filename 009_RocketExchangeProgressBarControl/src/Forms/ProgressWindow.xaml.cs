@@ -1,4 +1,5 @@
 using RocketExchangeProgressBarControl.ViewModel;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -25,6 +26,11 @@ namespace RocketExchangeProgressBarControl.Forms
             }
         }
 
+        /// <summary>
+        /// Set by ProgressManager.CloseProgressWindow; otherwise the window is only hidden
+        /// </summary>
+        internal bool AllowClose { get; set; }
+
         public Dispatcher getDispatcher()
         {
             return Dispatcher;
@@ -33,6 +39,18 @@ namespace RocketExchangeProgressBarControl.Forms
         private void HideButton_Click(object sender, RoutedEventArgs e)
         {
             ProgressManager.Instance.HideProgressWindow();
+        }
+
+        /// <summary>
+        /// The × hides the window, as the Hide button does: its transfers can still be paused, resumed and cancelled
+        /// </summary>
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            if (!AllowClose)
+            {
+                e.Cancel = true;
+                ProgressManager.Instance.HideProgressWindow();
+            }
         }
 
         private async void ClearButton_Click(object sender, RoutedEventArgs e)

@@ -54,7 +54,7 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             IsUpload = isUpload;
             PauseCommand = new ItemCommand(pause);
             ResumeCommand = new ItemCommand(resume);
-            CancelCommand = new ItemCommand(cancel);
+            CancelCommand = new ItemCommand(cancelUnlessFinished);
             setActionStatus(ProgressActions.Processing);
         }
 
@@ -70,45 +70,48 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
 
         public ICommand CancelCommand { get; }
 
-        public string Status { get { return status; } set { Set(ref status, value); } }
+        public string Status { get { return status; } set { setField(ref status, value); } }
 
-        public string StatusLabel { get { return statusLabel; } set { Set(ref statusLabel, value); } }
+        public string StatusLabel { get { return statusLabel; } set { setField(ref statusLabel, value); } }
 
-        public string Protocol { get { return protocol; } set { Set(ref protocol, value); } }
+        public string Protocol { get { return protocol; } set { setField(ref protocol, value); } }
 
         /// <summary>
         /// The file being worked on
         /// </summary>
-        public string FileName { get { return fileName; } set { Set(ref fileName, value); } }
+        public string FileName { get { return fileName; } set { setField(ref fileName, value); } }
 
-        public List<FileProgressItem> Files { get { return files; } set { Set(ref files, value); } }
+        public List<FileProgressItem> Files { get { return files; } set { setField(ref files, value); } }
 
-        public bool IsPauseAvailable { get { return isPauseAvailable; } set { Set(ref isPauseAvailable, value); } }
+        public bool IsPauseAvailable { get { return isPauseAvailable; } set { setField(ref isPauseAvailable, value); } }
 
-        public bool IsRetryAvailable { get { return isRetryAvailable; } set { Set(ref isRetryAvailable, value); } }
+        public bool IsRetryAvailable { get { return isRetryAvailable; } set { setField(ref isRetryAvailable, value); } }
 
-        public bool IsProgress { get { return isProgress; } set { Set(ref isProgress, value); } }
+        public bool IsProgress { get { return isProgress; } set { setField(ref isProgress, value); } }
 
-        public bool IsErrorMode { get { return isErrorMode; } set { Set(ref isErrorMode, value); } }
+        public bool IsErrorMode { get { return isErrorMode; } set { setField(ref isErrorMode, value); } }
 
         public bool CanPause => IsPauseAvailable && IsProgress;
 
-        public bool IsPaused => ProgressActions.Paused.ToString().Equals(Status) || ProgressActions.Pausing.ToString().Equals(Status);
+        /// <summary>
+        /// Resume is offered once the transfer has stopped, not while it is still pausing
+        /// </summary>
+        public bool IsPaused => ProgressActions.Paused.ToString().Equals(Status);
 
         public bool CanRetry => IsRetryAvailable && IsErrorMode;
 
-        public long TotalExchanged { get { return totalExchanged; } set { Set(ref totalExchanged, value); } }
+        public long TotalExchanged { get { return totalExchanged; } set { setField(ref totalExchanged, value); } }
 
         /// <summary>
         /// Percent of the transaction's bytes transferred
         /// </summary>
-        public double TotalProgress { get { return totalProgress; } set { Set(ref totalProgress, value); } }
+        public double TotalProgress { get { return totalProgress; } set { setField(ref totalProgress, value); } }
 
-        public string SizeLabel { get { return sizeLabel; } set { Set(ref sizeLabel, value); } }
+        public string SizeLabel { get { return sizeLabel; } set { setField(ref sizeLabel, value); } }
 
-        public string TransferRate { get { return transferRate; } set { Set(ref transferRate, value); } }
+        public string TransferRate { get { return transferRate; } set { setField(ref transferRate, value); } }
 
-        public string TimeLeft { get { return timeLeft; } set { Set(ref timeLeft, value); } }
+        public string TimeLeft { get { return timeLeft; } set { setField(ref timeLeft, value); } }
 
         public virtual void start()
         {
@@ -121,14 +124,26 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
 
         public abstract Task cancel();
 
-        private static string Text(string key)
+        /// <summary>
+        /// The Cancel button: a completed or cancelled row ignores it
+        /// </summary>
+        private Task cancelUnlessFinished()
+        {
+            if (ProgressActions.Completed.ToString().Equals(Status) || ProgressActions.Cancelled.ToString().Equals(Status))
+            {
+                return Task.CompletedTask;
+            }
+            return cancel();
+        }
+
+        private static string text(string key)
         {
             return ProgressManager.Instance.ProgressWindow.Resources[key]?.ToString() ?? key;
         }
 
         public void updateStatusLabel(string status)
         {
-            StatusLabel = Text(status);
+            StatusLabel = text(status);
         }
 
         /// <summary>
@@ -149,7 +164,9 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
                     IsProgress = false;
                     IsErrorMode = false;
                     foreach (var file in Files.Where(f => !ProgressActions.Cancelled.ToString().Equals(f.Action)))
+                    {
                         setFileAction(file.FileName, ProgressActions.Completed.ToString(), false);
+                    }
                     TotalProgress = 100;
                     resetTransferRate(true);
                     break;
@@ -172,10 +189,12 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             foreach (var file in Files.Where(f => f.FileName.Equals(fileName)))
             {
                 file.Action = action;
-                file.ActionLabel = Text(action);
+                file.ActionLabel = text(action);
             }
             if (isCurrent)
+            {
                 FileName = fileName;
+            }
         }
 
         /// <summary>
@@ -184,7 +203,9 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
         public void OnReport(object? sender, ProgressInfo info)
         {
             if (!string.IsNullOrEmpty(info.Protocol))
-                Protocol = Text(info.Protocol);
+            {
+                Protocol = text(info.Protocol);
+            }
             string name = info.FileName ?? string.Empty;
             lock (dataLock)
             {
@@ -206,11 +227,13 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             }
             setTotalSize();
             if (!isCancelled)
-                setFileAction(name, FileAction(info.Action).ToString(), true);
+            {
+                setFileAction(name, fileAction(info.Action).ToString(), true);
+            }
             NotifyAction?.Invoke(info);
         }
 
-        private static ProgressActions FileAction(Actions action)
+        private static ProgressActions fileAction(Actions action)
         {
             switch (action)
             {
@@ -235,15 +258,17 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             setTotalSize();
         }
 
-        private long TotalSize()
+        private long getTotalSize()
         {
             lock (dataLock)
+            {
                 return Math.Max(totalSize, fileSizes.Values.Sum());
+            }
         }
 
         protected void setTotalSize()
         {
-            long size = TotalSize();
+            long size = getTotalSize();
             TotalProgress = size > 0 ? Math.Min(100, 100.0 * TotalExchanged / size) : 0;
             SizeLabel = CommonUtils.bytesToString(TotalExchanged) + " / " + CommonUtils.bytesToString(size);
         }
@@ -276,7 +301,9 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
         protected void startUpdateTask()
         {
             if (isUpdating)
+            {
                 return;
+            }
             isUpdating = true;
             resetTransferRate(false);
             Task.Run(async () =>
@@ -289,7 +316,7 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
                     if (rate > 0)
                     {
                         TransferRate = CommonUtils.bitrateToString(rate * 8) + "/s";
-                        TimeLeft = CommonUtils.secondsToString(Math.Max(0, TotalSize() - TotalExchanged) / rate);
+                        TimeLeft = CommonUtils.secondsToString(Math.Max(0, getTotalSize() - TotalExchanged) / rate);
                     }
                     resetTransferRate(false);
                 }
@@ -297,16 +324,20 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             });
         }
 
-        private void Set<T>(ref T field, T value, [CallerMemberName] string property = "")
+        private void setField<T>(ref T field, T value, [CallerMemberName] string property = "")
         {
             field = value;
             if (dispatcher != null && !dispatcher.CheckAccess())
-                dispatcher.InvokeAsync(() => RaiseChanged(property));
+            {
+                dispatcher.InvokeAsync(() => raiseChanged(property));
+            }
             else
-                RaiseChanged(property);
+            {
+                raiseChanged(property);
+            }
         }
 
-        private void RaiseChanged(string property)
+        private void raiseChanged(string property)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CanPause)));

@@ -26,14 +26,18 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             CancelAction = cancelAction;
             Files = files.Select(f => new FileProgressItem { FileName = f }).ToList();
             foreach (var file in Files)
+            {
                 setFileAction(file.FileName, ProgressActions.Queued.ToString(), false);
+            }
             start();
         }
 
-        private void SetOpenFiles(ProgressActions action)
+        private void setOpenFiles(ProgressActions action)
         {
             foreach (var file in Files.Where(f => !ProgressActions.Completed.ToString().Equals(f.Action)))
+            {
                 setFileAction(file.FileName, action.ToString(), false);
+            }
         }
 
         protected override async Task pause()
@@ -42,19 +46,21 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             isCancelled = true;
             _pausedFileName = FileName;
             IsProgress = false;
-            SetOpenFiles(ProgressActions.Pausing);
+            setOpenFiles(ProgressActions.Pausing);
             await Task.Run(CancelAction);
         }
 
         protected override async Task resume()
         {
             if (IsErrorMode)
+            {
                 retryCount++;
+            }
             _completedExchange = 0;
             reinitTotalProgress();
             isCancelled = false;
             _pausedFileName = null;
-            SetOpenFiles(ProgressActions.Queued);
+            setOpenFiles(ProgressActions.Queued);
             setActionStatus(ProgressActions.Processing);
             await Task.Run(ResumeAction).ConfigureAwait(false);
         }
@@ -65,8 +71,10 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             var answer = MessageBox.Show(string.Format(resources["CancelUploadConfirm"].ToString()!, TransactionLabel), resources["Prompt"] as string,
                 MessageBoxButton.YesNo, MessageBoxImage.Question);
             if (answer != MessageBoxResult.Yes)
+            {
                 return;
-            SetOpenFiles(ProgressActions.Cancelled);
+            }
+            setOpenFiles(ProgressActions.Cancelled);
             bool wasRunning = !isCancelled;
             isCancelled = true;
             setActionStatus(wasRunning && !IsErrorMode ? ProgressActions.Cancelling : ProgressActions.Cancelled);

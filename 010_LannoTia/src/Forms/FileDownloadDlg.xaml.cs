@@ -68,7 +68,9 @@ namespace LannoTia.Forms
                 else
                 {
                     if (WebRequestUtils.Session == null)
+                    {
                         throw new InvalidOperationException((string)Application.Current.Resources["NoDownloadSession"]);
+                    }
                     foreach (var transaction in WebRequestUtils.Session.Transactions)
                     {
                         var package = await PRINEFENManager.Instance.getPackage(transaction.TransactionId);
@@ -89,7 +91,9 @@ namespace LannoTia.Forms
         {
             downloads.Add(new KeyValuePair<Package, List<PackagePayload>>(package, payloads));
             foreach (var payload in payloads)
+            {
                 filesListBox.Items.Add(package.TransactionRefNumber + ": " + payload.FileName);
+            }
         }
 
         private void browseButton_Click(object sender, RoutedEventArgs e)
@@ -97,7 +101,9 @@ namespace LannoTia.Forms
             using (var dialog = new System.Windows.Forms.FolderBrowserDialog { SelectedPath = folderTextBox.Text })
             {
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
                     folderTextBox.Text = dialog.SelectedPath;
+                }
             }
         }
 
@@ -122,7 +128,8 @@ namespace LannoTia.Forms
             started = true;
             running = transfers.Count;
             Hide();
-            await Task.WhenAll(transfers.Select(d => downloadAsync(d.Key, d.Value, folder)));
+            // off the window's thread: none of them may wait on it while another holds the progress window
+            await Task.WhenAll(transfers.Select(d => Task.Run(() => downloadAsync(d.Key, d.Value, folder))));
         }
 
         private async Task downloadAsync(Package package, List<PackagePayload> payloads, string folder)
@@ -132,7 +139,9 @@ namespace LannoTia.Forms
                 await TransferManager.Instance.startDownloadTransfer(package, payloads, folder, finish);
                 // a key problem the user did not resolve took the transfer's row away: it is over too
                 if (string.IsNullOrEmpty(ProgressManager.Instance.getActionStatus(package.TransactionRefNumber)))
+                {
                     finish();
+                }
             }
             catch (Exception ex)
             {
@@ -147,7 +156,9 @@ namespace LannoTia.Forms
         private void finish()
         {
             if (Interlocked.Decrement(ref running) == 0)
+            {
                 Environment.Exit(0);
+            }
         }
 
         private void cancelButton_Click(object sender, RoutedEventArgs e)

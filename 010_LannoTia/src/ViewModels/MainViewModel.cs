@@ -1,7 +1,10 @@
 using LannoTia.Data;
+using LannoTia.Forms;
 using LannoTia.Log;
 using LannoTia.PRINEFEN;
 using LannoTia.Transfer.Manager;
+using LannoTia.Utils;
+using Newtonsoft.Json;
 using Rocket.Prinefen.API.Models.Package;
 using RocketExchangeCommon;
 using System;
@@ -37,7 +40,7 @@ namespace LannoTia.ViewModels
         {
             Files = new ObservableCollection<FileItem>();
             TransferManager.UpdateUIProgressAction = info => Status = info;
-            loading = LoadAsync(packageID, bidID, bidTransID, bidTransType);
+            loading = loadAsync(packageID, bidID, bidTransID, bidTransType);
         }
 
         public ObservableCollection<FileItem> Files { get; }
@@ -73,7 +76,9 @@ namespace LannoTia.ViewModels
 
             var dictionaries = Application.Current.Resources.MergedDictionaries;
             if (localizedMessages != null)
+            {
                 dictionaries.Remove(localizedMessages);
+            }
             localizedMessages = null;
             foreach (string name in new[] { lang, lang.Split('-')[0] }.Distinct())
             {
@@ -90,7 +95,7 @@ namespace LannoTia.ViewModels
             }
         }
 
-        private async Task<Package> LoadAsync(string packageID, int bidID, int bidTransID, int bidTransType)
+        private async Task<Package> loadAsync(string packageID, int bidID, int bidTransID, int bidTransType)
         {
             try
             {
@@ -111,7 +116,9 @@ namespace LannoTia.ViewModels
                     Title = string.Format((string)Application.Current.Resources["UploadTitle"], package.TransactionRefNumber);
                     Status = (string)Application.Current.Resources["DropFilesHere"];
                     foreach (var payload in package.Payloads)
+                    {
                         Files.Add(new FileItem(payload.FileName, package.PackageID, payload.FileGuid, payload.CreatedByCompanyName));
+                    }
                 });
                 return package;
             }
@@ -131,6 +138,16 @@ namespace LannoTia.ViewModels
             try
             {
                 var package = await loading;
+                // a file still in transfer is refused before the transaction's payloads change, as the download dialog does
+                string busyFile = CommonUtils.isAnyFileInProcess(new Dictionary<string, List<PackagePayload>>
+                {
+                    [package.TransactionRefNumber] = files.Select(f => new PackagePayload { FileName = Path.GetFileName(f) }).ToList()
+                });
+                if (busyFile != null)
+                {
+                    CustomMessageBox.Show(string.Format((string)Application.Current.Resources["FileInTransfer"], busyFile), false);
+                    return;
+                }
                 var fileInfos = files.Where(File.Exists).Select(f => new FileInfo(f)).ToList();
                 var folders = files.Where(Directory.Exists).Select(f => new DirectoryInfo(f)).ToList();
                 if (package is BidPackage bid)
@@ -143,7 +160,9 @@ namespace LannoTia.ViewModels
                         PackageID = bid.PackageID
                     }, fileInfos, folders);
                     var added = await PRINEFENManager.Instance.AddFilesToBidAsync(request).ConfigureAwait(true);
-                    bid.Payloads = added.Payloads;
+                    // the drop's own copy of the bid: an upload still running keeps the payloads it sends and activates
+                    package = JsonConvert.DeserializeObject<BidPackage>(JsonConvert.SerializeObject(bid));
+                    package.Payloads = added.Payloads;
                 }
                 else
                 {
@@ -151,8 +170,11 @@ namespace LannoTia.ViewModels
                     await PRINEFENManager.Instance.UpdatePackagePayloads(package).ConfigureAwait(true);
                 }
                 foreach (var file in files)
+                {
                     Files.Add(new FileItem(Path.GetFileName(file), package.PackageID));
-                await TransferManager.Instance.startUploadTransfer(files.ToList(), package, notifySending).ConfigureAwait(false);
+                }
+                // compressing, encrypting and sending run off the window's thread
+                await Task.Run(() => TransferManager.Instance.startUploadTransfer(files.ToList(), package, notifySending)).ConfigureAwait(false);
             }
             catch (Exception ex)
             {

@@ -28,9 +28,7 @@ namespace LannoTia.Transfer.Item
 
         private readonly string localPath;
         private readonly List<PackagePayload> payloads;
-        private readonly Action finishAction;
         private readonly string newFileName;
-        private readonly string tempPath;
         private Progress<ProgressInfo> progress;
 
         public DownloadTransferItem(Package package, string localPath, List<PackagePayload> payloads, Action finish, string newFileName) : base(package)
@@ -39,7 +37,7 @@ namespace LannoTia.Transfer.Item
             this.payloads = payloads;
             this.finishAction = finish;
             this.newFileName = newFileName;
-            tempPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "NGPDownloads", package.TransactionRefNumber);
+            workFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "NGPDownloads", package.TransactionRefNumber);
         }
 
         /// <param name="Resume">started again from the progress window: key errors are shown there instead of being handed to TransferManager</param>
@@ -54,17 +52,21 @@ namespace LannoTia.Transfer.Item
                 ProgressManager.Instance.changeProgressTotalSize(payloads.Sum(p => (long)p.FileSize) * 1024, package.TransactionRefNumber);
                 await ProgressManager.Instance.ShowProgressWindow().ConfigureAwait(false);
             }
-            foreach (var payload in payloads)
-                TransferManager.Instance.addFile(package.TransactionRefNumber + payload.FileName, new FileProgressData());
+            // two files of one name (a bid's, from different companies) are one name in transfer
+            var fileNames = payloads.Select(p => p.FileName).Distinct().ToList();
+            foreach (var fileName in fileNames)
+            {
+                TransferManager.Instance.addFile(package.TransactionRefNumber + fileName, new FileProgressData());
+            }
             try
             {
-                await PRINEFENManager.Instance.downloadFiles(localPath, package, payloads, progress, tempPath, tokenSource, newFileName).ConfigureAwait(false);
-                DeleteTemporaryFolder();
+                await PRINEFENManager.Instance.downloadFiles(localPath, package, payloads, progress, workFolder, tokenSource, newFileName).ConfigureAwait(false);
+                deleteTemporaryFolder();
                 finishAction?.Invoke();
             }
             catch (OperationCanceledException)
             {
-                await stopped(tempPath, finishAction).ConfigureAwait(false);
+                await stopped().ConfigureAwait(false);
             }
             catch (DataExchangeException e) when (!Resume && (e.ErrorCode == 1012 || e.ErrorCode == 1010))
             {
@@ -79,8 +81,10 @@ namespace LannoTia.Transfer.Item
             }
             finally
             {
-                foreach (var payload in payloads)
-                    TransferManager.Instance.removeFile(package.TransactionRefNumber + payload.FileName);
+                foreach (var fileName in fileNames)
+                {
+                    TransferManager.Instance.removeFile(package.TransactionRefNumber + fileName);
+                }
                 active = false;
             }
         }
@@ -88,14 +92,18 @@ namespace LannoTia.Transfer.Item
         private void onNotify(ProgressInfo info)
         {
             if (info.Action == Actions.Downloading)
+            {
                 TransferManager.Instance.fileBytesRead(package.TransactionRefNumber + info.FileName, info.BytesExchanged);
+            }
             CommonUtils.updateAutoProtocolPort(info);
         }
 
-        private void DeleteTemporaryFolder()
+        private void deleteTemporaryFolder()
         {
-            if (Directory.Exists(tempPath))
-                Directory.Delete(tempPath, true);
+            if (Directory.Exists(workFolder))
+            {
+                Directory.Delete(workFolder, true);
+            }
         }
     }
 }

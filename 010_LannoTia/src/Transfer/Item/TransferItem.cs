@@ -18,6 +18,12 @@ namespace LannoTia.Transfer.Item
         protected readonly Package package;
         protected CancellationTokenSource tokenSource;
         protected bool active;
+        /// <summary>
+        /// Where the transfer keeps its files on the way, and what runs once it is over (completed or cancelled)
+        /// </summary>
+        protected string workFolder;
+        protected Action finishAction;
+        private bool ended;
 
         protected TransferItem(Package package)
         {
@@ -36,7 +42,15 @@ namespace LannoTia.Transfer.Item
 
         public void cancel()
         {
-            tokenSource?.Cancel();
+            if (active)
+            {
+                tokenSource?.Cancel();
+            }
+            else if (ProgressActions.Cancelled.ToString().Equals(ProgressManager.Instance.getActionStatus(package.TransactionRefNumber)))
+            {
+                // nothing runs (a paused or failed transfer): its row's cancel ends it here
+                _ = stopped();
+            }
         }
 
         public abstract Task start(bool Resume = false);
@@ -44,16 +58,23 @@ namespace LannoTia.Transfer.Item
         /// <summary>
         /// After a transfer stopped by its row: paused (it can go on), or cancelled (its session transaction is marked so)
         /// </summary>
-        protected async Task stopped(string workFolder, Action finishAction)
+        protected async Task stopped()
         {
             if (ProgressActions.Pausing.ToString().Equals(ProgressManager.Instance.getActionStatus(package.TransactionRefNumber)))
             {
                 ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Paused);
                 return;
             }
+            if (ended)
+            {
+                return;
+            }
+            ended = true;
             ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Cancelled);
             if (Directory.Exists(workFolder))
+            {
                 Directory.Delete(workFolder, true);
+            }
             await setSessionStatus(package.PackageID, WCStatus.Cancelled).ConfigureAwait(false);
             finishAction?.Invoke();
         }
@@ -64,9 +85,13 @@ namespace LannoTia.Transfer.Item
         protected static async Task setSessionStatus(string packageID, WCStatus status)
         {
             if (WebRequestUtils.Session == null)
+            {
                 return;
+            }
             foreach (var transaction in WebRequestUtils.Session.Transactions.Where(t => packageID.Equals(t.TransactionId, StringComparison.OrdinalIgnoreCase)))
+            {
                 transaction.Status = status;
+            }
             await WebRequestUtils.UpdateWebClientSessionProgressAsync().ConfigureAwait(false);
         }
     }

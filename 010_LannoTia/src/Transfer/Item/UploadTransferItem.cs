@@ -25,10 +25,17 @@ namespace LannoTia.Transfer.Item
     {
         private static readonly ILogger logger = new Logger(typeof(UploadTransferItem));
 
+        /// <summary>
+        /// The drops' uploads share the transaction's work folder and row: each holds this from its start until it
+        /// completes, fails or is cancelled (a paused one keeps it), so they run one after another
+        /// </summary>
+        private static readonly SemaphoreSlim sending = new SemaphoreSlim(1);
+
         private readonly List<string> files;
         private readonly Action notifySending;
         private readonly List<string> encryptedFiles = new List<string>();
         private Progress<ProgressInfo> progress;
+        private bool holding;
 
         /// <param name="files">paths of the files and folders to send</param>
         /// <param name="notifySending">called once the files are sent</param>
@@ -36,34 +43,42 @@ namespace LannoTia.Transfer.Item
         {
             this.files = files;
             this.notifySending = notifySending;
+            // the compressed or encrypted copies that WebRequestUtils.sendPackage makes
+            workFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "NGPTransactions", package.PackageID);
+            finishAction = release;
         }
 
         public override async Task start(bool Resume = false)
         {
             tokenSource = new CancellationTokenSource();
             active = true;
+            if (!holding)
+            {
+                await sending.WaitAsync().ConfigureAwait(false);
+                holding = true;
+            }
             if (progress == null)
             {
+                // the row's total is what is sent: the sizes of the copies as they are uploaded
                 progress = await ProgressManager.Instance.createUploadProgress(files.Select(Path.GetFileName).ToList(), package.TransactionRefNumber,
                     onNotify, () => start(true).Wait(), cancel).ConfigureAwait(false);
-                ProgressManager.Instance.changeProgressTotalSize(files.Sum(f => Directory.Exists(f) ? WebRequestUtils.getDirectorySize(new DirectoryInfo(f)) : new FileInfo(f).Length),
-                    package.TransactionRefNumber);
                 await ProgressManager.Instance.ShowProgressWindow().ConfigureAwait(false);
             }
             foreach (var file in files)
+            {
                 TransferManager.Instance.addFile(package.TransactionRefNumber + Path.GetFileName(file), new FileProgressData());
+            }
             DataExchangeException keyError = null;
             try
             {
                 await PRINEFENManager.Instance.sendPackage(files.Select(f => new FileInfo(f)).ToList(), package, encryptedFiles, progress, tokenSource).ConfigureAwait(false);
                 await setSessionStatus(package.PackageID, WCStatus.Completed).ConfigureAwait(false);
                 notifySending?.Invoke();
+                release();
             }
             catch (OperationCanceledException)
             {
-                // the compressed or encrypted copies that WebRequestUtils.sendPackage made
-                string workFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Temp", "NGPTransactions", package.PackageID);
-                await stopped(workFolder, null).ConfigureAwait(false);
+                await stopped().ConfigureAwait(false);
             }
             catch (DataExchangeException e) when (e.ErrorCode == 1012 || e.ErrorCode == 1010)
             {
@@ -75,12 +90,15 @@ namespace LannoTia.Transfer.Item
             {
                 logger.LogException(e);
                 ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Error);
+                release();
                 await setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
             }
             finally
             {
                 foreach (var file in files)
+                {
                     TransferManager.Instance.removeFile(package.TransactionRefNumber + Path.GetFileName(file));
+                }
                 active = false;
             }
 
@@ -94,8 +112,21 @@ namespace LannoTia.Transfer.Item
                 }
                 else
                 {
+                    release();
                     await setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The next drop's upload may start
+        /// </summary>
+        private void release()
+        {
+            if (holding)
+            {
+                holding = false;
+                sending.Release();
             }
         }
 
@@ -105,7 +136,9 @@ namespace LannoTia.Transfer.Item
             {
                 // its compressed or encrypted copy is complete: a resumed upload sends it as it is
                 if (!encryptedFiles.Contains(info.FileName))
+                {
                     encryptedFiles.Add(info.FileName);
+                }
                 TransferManager.Instance.fileBytesRead(package.TransactionRefNumber + info.FileName, info.BytesExchanged);
             }
             CommonUtils.updateAutoProtocolPort(info);
