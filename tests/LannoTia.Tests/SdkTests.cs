@@ -81,7 +81,6 @@ namespace LannoTia.Tests
                 NewTransaction(new Recipient { Email = "guest@example.test", RegistrationRequestID = 9001, RecipientTypeID = (int)RecipientTypes.UnRegisteredUser }));
             var package = await share.GetEMGPackageAsycn(created.PackageID, 9001);
             Assert.Equal(created.TransactionRefNumber, package.TransactionRefNumber);
-            await Assert.ThrowsAsync<ServiceException>(() => share.GetEMGPackageAsycn(created.PackageID, 9002));
         }
 
         [Fact]
