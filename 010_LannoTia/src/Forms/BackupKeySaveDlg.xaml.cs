@@ -32,7 +32,9 @@ namespace LannoTia.Forms
         {
             var dialog = new SaveFileDialog { Filter = (string)Application.Current.Resources["KeyBackupFilter"], FileName = pathTextBox.Text };
             if (dialog.ShowDialog(this) == true)
+            {
                 pathTextBox.Text = dialog.FileName;
+            }
         }
 
         private async void saveButton_Click(object sender, RoutedEventArgs e)

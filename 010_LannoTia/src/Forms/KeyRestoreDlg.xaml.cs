@@ -24,7 +24,9 @@ namespace LannoTia.Forms
         {
             var dialog = new OpenFileDialog { Filter = (string)Application.Current.Resources["KeyBackupFilter"], FileName = pathTextBox.Text };
             if (dialog.ShowDialog(this) == true)
+            {
                 pathTextBox.Text = dialog.FileName;
+            }
         }
 
         private async void restoreButton_Click(object sender, RoutedEventArgs e)

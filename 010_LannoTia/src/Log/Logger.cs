@@ -20,7 +20,9 @@ namespace LannoTia.Log
         public void LogException(Exception exception, bool doSkipVersionInfo = false)
         {
             if (!doSkipVersionInfo)
+            {
                 log.Error(ApplicationUtils.getApplicationInfo());
+            }
             log.Error(exception.Message, exception);
         }
 

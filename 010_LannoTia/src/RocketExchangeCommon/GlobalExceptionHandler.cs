@@ -15,7 +15,9 @@ namespace RocketExchangeCommon
         public static void HandleException(Exception exception)
         {
             while ((exception is AggregateException || exception is System.Reflection.TargetInvocationException) && exception.InnerException != null)
+            {
                 exception = exception.InnerException;
+            }
             logger.LogException(exception);
 
             string message = exception is ServiceException service && string.IsNullOrEmpty(service.Message)
