@@ -354,7 +354,7 @@ namespace RocketExchangeProgressBarControl
             try
             {
                 createWindow(showInCenter);
-                Progress<ProgressInfo> progress = new Progress<ProgressInfo>();
+                Progress<ProgressInfo> progress = createProgress();
 
                 ProgressItem progressItem = new DownloadProgressItem(transactionNumber, fileItems, progress, resumeAction, cancelAction, _dispatcher);
                 progressItem.NotifyAction += notifyAction;
@@ -380,7 +380,7 @@ namespace RocketExchangeProgressBarControl
             try
             {
                 createWindow(showInCenter);
-                Progress<ProgressInfo> progress = new Progress<ProgressInfo>();
+                Progress<ProgressInfo> progress = createProgress();
                 UploadProgressItem progressItem = new UploadProgressItem(transactionNumber, files, progress, resumeAction, cancelAction, _dispatcher);
 
                 progressItem.NotifyAction += notifyAction;
@@ -395,6 +395,15 @@ namespace RocketExchangeProgressBarControl
                 progressLock.Release();
             }
         }
+        /// <summary>
+        /// Made on the progress window's thread, whatever thread calls: the row's reports are handled there, one at a time and in order
+        /// (posted at Normal priority, as from a window's own handler)
+        /// </summary>
+        private Progress<ProgressInfo> createProgress()
+        {
+            return _dispatcher!.Invoke(() => new Progress<ProgressInfo>(), DispatcherPriority.Normal);
+        }
+
         public void changeProgressTotalSize(long totalSize, string transactionNumber)
         {
             lock (progressListLock)

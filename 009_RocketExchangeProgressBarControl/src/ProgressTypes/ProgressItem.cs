@@ -98,7 +98,10 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
         /// </summary>
         public bool IsPaused => ProgressActions.Paused.ToString().Equals(Status);
 
-        public bool CanRetry => IsRetryAvailable && IsErrorMode;
+        /// <summary>
+        /// Retry is offered for a failed row, not once it is cancelled
+        /// </summary>
+        public bool CanRetry => IsRetryAvailable && IsErrorMode && !ProgressActions.Cancelled.ToString().Equals(Status);
 
         public long TotalExchanged { get { return totalExchanged; } set { setField(ref totalExchanged, value); } }
 

@@ -70,7 +70,8 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             var resources = ProgressManager.Instance.ProgressWindow.Resources;
             var answer = MessageBox.Show(string.Format(resources["CancelUploadConfirm"].ToString()!, TransactionLabel), resources["Prompt"] as string,
                 MessageBoxButton.YesNo, MessageBoxImage.Question);
-            if (answer != MessageBoxResult.Yes)
+            // a row that completed while the box was open stays Completed
+            if (answer != MessageBoxResult.Yes || ProgressActions.Completed.ToString().Equals(Status))
             {
                 return;
             }

@@ -622,11 +622,12 @@ namespace LannoTia.PRINEFEN
         /// <param name="localPath">local Path</param>
         /// <param name="package">package object</param>
         /// <param name="payloads">payload object</param>
+        /// <param name="completedFiles">files already decompressed or decrypted</param>
         /// <param name="progress">progress bar</param>
-        public async Task downloadFiles(string localPath, Package package, List<PackagePayload> payloads, Progress<Rocket.PRINEFEN.ELSANIA.ProgressInfo> progress, string tempPath,
+        public async Task downloadFiles(string localPath, Package package, List<PackagePayload> payloads, List<string> completedFiles, Progress<Rocket.PRINEFEN.ELSANIA.ProgressInfo> progress, string tempPath,
             System.Threading.CancellationTokenSource cancellationTokenSource, string newFileName = null)
         {
-            await WebRequestUtils.downloadFiles(_token, localPath, package, payloads, progress, tempPath, cancellationTokenSource, newFileName).ConfigureAwait(false);
+            await WebRequestUtils.downloadFiles(_token, localPath, package, payloads, completedFiles, progress, tempPath, cancellationTokenSource, newFileName).ConfigureAwait(false);
         }
 
         /// <summary>

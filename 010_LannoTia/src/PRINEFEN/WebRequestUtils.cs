@@ -1045,11 +1045,13 @@ namespace LannoTia.PRINEFEN
         /// <param name="token">Authentication token</param>
         /// <param name="payloads">Payloads to download</param>
         /// <param name="package">Package to download</param>
+        /// <param name="completedFiles">Files already decompressed or decrypted, which are not downloaded again</param>
         public static async Task downloadFiles(
                 IIdentityToken token,
                 string localPath,
                 Package package,
                 List<PackagePayload> payloads,
+                List<string> completedFiles,
                 Progress<ProgressInfo> progress,
                 string tempPath,                
                 CancellationTokenSource tokenSource,
@@ -1067,6 +1069,11 @@ namespace LannoTia.PRINEFEN
 
             foreach (PackagePayload payload in payloads)
             {
+                // decompressed or decrypted before the download was paused or failed
+                if (completedFiles.Contains(payload.FileName))
+                {
+                    continue;
+                }
                 var updatedTempPath = tempPath;
                 var updatedLocalPath = localPath;
 

@@ -29,6 +29,7 @@ namespace LannoTia.Transfer.Item
         private readonly string localPath;
         private readonly List<PackagePayload> payloads;
         private readonly string newFileName;
+        private readonly List<string> completedFiles = new List<string>();
         private Progress<ProgressInfo> progress;
 
         public DownloadTransferItem(Package package, string localPath, List<PackagePayload> payloads, Action finish, string newFileName) : base(package)
@@ -60,7 +61,7 @@ namespace LannoTia.Transfer.Item
             }
             try
             {
-                await PRINEFENManager.Instance.downloadFiles(localPath, package, payloads, progress, workFolder, tokenSource, newFileName).ConfigureAwait(false);
+                await PRINEFENManager.Instance.downloadFiles(localPath, package, payloads, completedFiles, progress, workFolder, tokenSource, newFileName).ConfigureAwait(false);
                 deleteTemporaryFolder();
                 finishAction?.Invoke();
             }
@@ -94,6 +95,16 @@ namespace LannoTia.Transfer.Item
             if (info.Action == Actions.Downloading)
             {
                 TransferManager.Instance.fileBytesRead(package.TransactionRefNumber + info.FileName, info.BytesExchanged);
+            }
+            // the file is in the chosen folder once its decryption or decompression completed (an extraction that
+            // follows decryption has not): a resumed or retried download goes on with the others
+            if (info.Action == Actions.UnCompressing)
+            {
+                completedFiles.Remove(info.FileName);
+            }
+            else if ((info.Action == Actions.UnCompressionCompleted || info.Action == Actions.DecryptionCompleted) && !completedFiles.Contains(info.FileName))
+            {
+                completedFiles.Add(info.FileName);
             }
             CommonUtils.updateAutoProtocolPort(info);
         }

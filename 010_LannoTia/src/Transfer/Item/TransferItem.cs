@@ -46,10 +46,14 @@ namespace LannoTia.Transfer.Item
             {
                 tokenSource?.Cancel();
             }
-            else if (ProgressActions.Cancelled.ToString().Equals(ProgressManager.Instance.getActionStatus(package.TransactionRefNumber)))
+            else
             {
-                // nothing runs (a paused or failed transfer): its row's cancel ends it here
-                _ = stopped();
+                // nothing runs (a paused or failed transfer): its row's cancel, or the Clear of a failed row, ends it here
+                string status = ProgressManager.Instance.getActionStatus(package.TransactionRefNumber);
+                if (ProgressActions.Cancelled.ToString().Equals(status) || ProgressActions.Error.ToString().Equals(status))
+                {
+                    _ = stopped();
+                }
             }
         }
 
@@ -82,7 +86,7 @@ namespace LannoTia.Transfer.Item
         /// <summary>
         /// Records a transaction's outcome in the web client session that started the program
         /// </summary>
-        protected static async Task setSessionStatus(string packageID, WCStatus status)
+        internal static async Task setSessionStatus(string packageID, WCStatus status)
         {
             if (WebRequestUtils.Session == null)
             {

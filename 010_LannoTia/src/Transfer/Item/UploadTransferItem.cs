@@ -54,6 +54,12 @@ namespace LannoTia.Transfer.Item
             active = true;
             if (!holding)
             {
+                // its files are in transfer from the drop until its upload ends, and the window shows while it waits its turn
+                foreach (var file in files)
+                {
+                    TransferManager.Instance.addFile(package.TransactionRefNumber + Path.GetFileName(file), new FileProgressData());
+                }
+                await ProgressManager.Instance.ShowProgressWindow().ConfigureAwait(false);
                 await sending.WaitAsync().ConfigureAwait(false);
                 holding = true;
             }
@@ -64,9 +70,10 @@ namespace LannoTia.Transfer.Item
                     onNotify, () => start(true).Wait(), cancel).ConfigureAwait(false);
                 await ProgressManager.Instance.ShowProgressWindow().ConfigureAwait(false);
             }
-            foreach (var file in files)
+            // a later drop's upload deleted the work folder: the copies are made again
+            if (!Directory.Exists(workFolder))
             {
-                TransferManager.Instance.addFile(package.TransactionRefNumber + Path.GetFileName(file), new FileProgressData());
+                encryptedFiles.Clear();
             }
             DataExchangeException keyError = null;
             try
@@ -95,10 +102,6 @@ namespace LannoTia.Transfer.Item
             }
             finally
             {
-                foreach (var file in files)
-                {
-                    TransferManager.Instance.removeFile(package.TransactionRefNumber + Path.GetFileName(file));
-                }
                 active = false;
             }
 
@@ -119,12 +122,16 @@ namespace LannoTia.Transfer.Item
         }
 
         /// <summary>
-        /// The next drop's upload may start
+        /// The upload ended: its files are no longer in transfer, and the next drop's upload may start
         /// </summary>
         private void release()
         {
             if (holding)
             {
+                foreach (var file in files)
+                {
+                    TransferManager.Instance.removeFile(package.TransactionRefNumber + Path.GetFileName(file));
+                }
                 holding = false;
                 sending.Release();
             }

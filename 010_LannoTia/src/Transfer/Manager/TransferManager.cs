@@ -8,6 +8,7 @@ using Rocket.Prinefen.Common.Utilities;
 using Rocket.Prinefen.API.Models.Package;
 using Rocket.PRINEFEN.ELSANIA;
 using System.Windows;
+using LannoTia.Data;
 using LannoTia.Log;
 using LannoTia.Utils;
 using LannoTia.Transfer.Data;
@@ -187,11 +188,18 @@ namespace LannoTia.Transfer.Manager
                 {
                     isPrivateKeyError = true;
                     isKeyPairInvalid = dataExchangeEx.ErrorCode == 1010;
+                    // its row is gone: a Clear of the transaction's next row must not end it again
+                    removeTransferItem(downloadItem);
                 }                
             }
             if (isPrivateKeyError)
             {
                 isPrivateKeyError = await PRINEFEN.PRINEFENManager.Instance.resolveKeys(false, isKeyPairInvalid).ConfigureAwait(false);                
+                // given up: the transaction failed, as an upload whose key problem is not resolved
+                if (!isPrivateKeyError)
+                {
+                    await TransferItem.setSessionStatus(package.PackageID, WCStatus.Error).ConfigureAwait(false);
+                }
             }
 
             if (isPrivateKeyError)
