@@ -1065,7 +1065,10 @@ namespace LannoTia.PRINEFEN
                 Directory.CreateDirectory(tempPath);
             }
 
-            ProgressManager.Instance.setFileStatus(package.TransactionRefNumber, payloads[0].FileName, ProgressActions.Decrypting);
+            if (!completedFiles.Contains(payloads[0].FileName))
+            {
+                ProgressManager.Instance.setFileStatus(package.TransactionRefNumber, payloads[0].FileName, ProgressActions.Decrypting);
+            }
 
             foreach (PackagePayload payload in payloads)
             {
