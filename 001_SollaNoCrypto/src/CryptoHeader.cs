@@ -47,6 +47,10 @@ namespace SollaNo.Crypto
                 byte[] encryptedKeyData = null;
                 offsetFromStartOfFile = offsetFromStartOfFile + 52;  // offset to first "section" header from start of message
                 byte[] destHeader;
+                // the key id as Build writes it: cut at 16 bytes
+                byte[] ownKeyIdBytes = new byte[16];
+                EncryptionUtil.put_key_id(keyPair.Passphrase, ownKeyIdBytes, 0);
+                string ownKeyId = EncryptionUtil.get_key_id(ownKeyIdBytes, 0);
                 for(int i = 0; ; i++)
                 {
                     destHeader = ReadDestHeaderForDecryption();
@@ -63,7 +67,7 @@ namespace SollaNo.Crypto
                     byte[] encDataTemp = new byte[donator_key_blocksize];
                     ReadByte(encDataTemp, 0, donator_key_blocksize);
 
-                    if (keyId1.Equals (keyPair.Passphrase, StringComparison.OrdinalIgnoreCase) &&
+                    if (keyId1.Equals (ownKeyId, StringComparison.OrdinalIgnoreCase) &&
                         keyVersion1 == keyPair.KeyOptions.KeyVersion)
                     {
                         encryptedKeyData = encDataTemp;
@@ -83,6 +87,7 @@ namespace SollaNo.Crypto
                 {
                     extraData = new byte[extraDataLength];
                     ReadByte(extraData, 0, extraDataLength);
+                    offsetFromStartOfFile += extraDataLength;
                 }
 
                 _sigLen = _signatureLength;
@@ -214,7 +219,7 @@ namespace SollaNo.Crypto
 
                     using (AesCryptoServiceProvider cryptoService = new AesCryptoServiceProvider())
                     {
-                        RandomNumberGenerator rng = RandomNumberGenerator.Create();
+                        using RandomNumberGenerator rng = RandomNumberGenerator.Create();
 
                         aesKeyLength = 32;
 

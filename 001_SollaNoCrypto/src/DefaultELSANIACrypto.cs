@@ -90,7 +90,8 @@ namespace SollaNo.Crypto
             var encodedKeyWithMetaData = AddMetaDataToKey(privateKey.KeyOptions, encodedKey);
             var encryptedPrivate = EncryptPrivateKeyL1(encodedKeyWithMetaData, privateKey.Passphrase);
 
-            var pass = Encoding.UTF8.GetBytes(privateKey.Passphrase.ToUpper());
+            // the passphrase's place is kept, as GetPrivateKeyFromBackup skips it, but the passphrase is not written
+            var pass = new byte[Encoding.UTF8.GetBytes(privateKey.Passphrase).Length];
             var encryptedKeyWithPass = new byte[encryptedPrivate.Length + pass.Length];
             Array.Copy(pass, 0, encryptedKeyWithPass, 0, pass.Length);
             Array.Copy(encryptedPrivate, 0, encryptedKeyWithPass, pass.Length, encryptedPrivate.Length);
@@ -315,6 +316,7 @@ namespace SollaNo.Crypto
                     // By writing to the cryptostream, it gets encrypted
                     // Performs the write
                     csEncrypt.Write(ms, 0, ms.Length);
+                    csEncrypt.FlushFinalBlock();
 
                     return memoryStreamData.ToArray();
                 }
@@ -580,12 +582,6 @@ namespace SollaNo.Crypto
 
                 var extractProgressEventHandler = CreateExtractProgressEventHandler(cryptoData, progress);
                 
-                try {
-                    if (File.Exists(cryptoData.inputPath)) File.Delete(cryptoData.inputPath);
-                } catch {
-                    // do nothing
-                }
-                
                 if (EncryptionUtil.IsZipFile(tempFile.FullName))
                 {
                     EncryptionUtil.UnzipFile(tempFile.FullName, ref outFilePath, extractProgressEventHandler,
@@ -599,6 +595,13 @@ namespace SollaNo.Crypto
                         });
                 }
                 else File.Move(tempFile.FullName, outFilePath);
+
+                // the input goes only once its content is out
+                try {
+                    if (File.Exists(cryptoData.inputPath)) File.Delete(cryptoData.inputPath);
+                } catch {
+                    // do nothing
+                }
             }
             catch (Exception e)
             {
@@ -756,6 +759,7 @@ namespace SollaNo.Crypto
                     // rename it with .zip so that we can be sure what kind of file this is
                     File.Move(cryptoData.inputPath, tempFile);
                     EncryptionUtil.UnzipFile(tempFile, ref outFilePath, extractProgressEventHandler, isOverwrite);
+                    File.Delete(tempFile);
                     cryptoData.Token.ThrowIfCancellationRequested();
                     if (progress != null)
                         progress.Report(new CryptoProgressInfo

@@ -126,6 +126,8 @@ namespace SollaNo.Crypto
                     string name = entry.FileName.Replace('\\', '/').TrimEnd('/');
                     int slash = name.IndexOf('/');
                     string target = slash < 0 ? outPath : Path.Combine(outPath, name.Substring(slash + 1));
+                    if (slash >= 0 && !Path.GetFullPath(target).StartsWith(Path.GetFullPath(outPath) + Path.DirectorySeparatorChar))
+                        throw new IOException("The archive's entry " + entry.FileName + " lies outside the output folder");
                     if (entry.IsDirectory)
                     {
                         Directory.CreateDirectory(target);

@@ -45,7 +45,8 @@ namespace LannoTia.Tests
         {
             var sender = NewPair("sender").pair;
             var bob = NewPair("bob").pair;
-            var carol = NewPair("carol").pair;
+            var carol = NewPair("carol.wright@example.com").pair;
+            carol.Passphrase = "carol.wright@example.com"; // as the key file opened with the whole username gives it
             var stranger = NewPair("stranger").pair;
             string input = Path.Combine(dir, "report.pdf");
             byte[] content = new byte[100_000];
@@ -87,6 +88,9 @@ namespace LannoTia.Tests
             File.WriteAllText(input, "some text");
             string encrypted = Path.Combine(dir, "a.encrypted");
             await crypto.EncryptFileAsync(new List<ELSANIAKeyPair> { pair }, pair, new CryptoData(input, encrypted) { UseZip = false });
+            File.WriteAllText(Path.Combine(dir, "taken.txt"), "in the way");
+            await Assert.ThrowsAnyAsync<Exception>(() => crypto.DecryptFileAsync(pair, new CryptoData(encrypted, Path.Combine(dir, "taken.txt"))));
+            Assert.True(File.Exists(encrypted));
             byte[] bytes = File.ReadAllBytes(encrypted);
             bytes[bytes.Length - pair.BlockSize - 8] ^= 0xff;
             File.WriteAllBytes(encrypted, bytes);
@@ -111,6 +115,13 @@ namespace LannoTia.Tests
             Assert.Equal(output, result);
             Assert.Equal("first", File.ReadAllText(Path.Combine(output, "a.txt")));
             Assert.Equal("second", File.ReadAllText(Path.Combine(output, "sub", "b.txt")));
+
+            string received = Path.Combine(dir, "received.zip");
+            using (var zip = System.IO.Compression.ZipFile.Open(received, System.IO.Compression.ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(zip.CreateEntry("drawings/../../evil.txt").Open()))
+                    writer.Write("evil");
+            await Assert.ThrowsAnyAsync<Exception>(() => crypto.DecompressFileAsync(new CryptoData(received, Path.Combine(dir, "out", "received"))));
+            Assert.False(File.Exists(Path.Combine(dir, "evil.txt")));
         }
 
         [Theory]

@@ -37,6 +37,7 @@ namespace LannoTia.Tests
             await UserKeys.CreateAsync(token, "carol");
             string backup = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".bak");
             await identity.CreatePrivateKeyBackupAsync(token, backup);
+            Assert.DoesNotContain("CAROL", System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(backup)));
             string keyFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "NGPKeys", "NgpPrivatecarol.key");
             File.Delete(keyFile);
             Assert.Null(await identity.GetPrivateKeyAsync(token, new KeyData { KeyType = KeyType.User, Username = "carol" }));
