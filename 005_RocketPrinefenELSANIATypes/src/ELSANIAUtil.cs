@@ -26,20 +26,22 @@ namespace Rocket.Prinefen.ELSANIA.Types
             {
                 cipher.ImportParameters(publicKey.PublicKey);
 
-                if (data.Length > SegmentLength)
+                // segments of UTF-8 bytes: the receiver joins the decrypted bytes before it reads them as text
+                byte[] bytesData = System.Text.Encoding.UTF8.GetBytes(data);
+                if (bytesData.Length > SegmentLength)
                 {
-                    int iterations = data.Length / SegmentLength + 1;
+                    int iterations = bytesData.Length / SegmentLength + 1;
                     using (MemoryStream ms = new MemoryStream())
                     {
                         for (int i = 0; i < iterations; i++)
                         {
                             int len;
-                            if (i == iterations - 1 || data.Length < SegmentLength)
-                                len = data.Length - (i * SegmentLength);
+                            if (i == iterations - 1 || bytesData.Length < SegmentLength)
+                                len = bytesData.Length - (i * SegmentLength);
                             else
                                 len = SegmentLength;
-                            string seg = data.Substring(i * SegmentLength, len);
-                            byte[] bytesPlainTextData = System.Text.Encoding.UTF8.GetBytes(seg);
+                            byte[] bytesPlainTextData = new byte[len];
+                            Array.Copy(bytesData, i * SegmentLength, bytesPlainTextData, 0, len);
                             byte[] bytesCipherText = cipher.Encrypt(bytesPlainTextData, false);
                             ms.Write(bytesCipherText, 0, bytesCipherText.Length);
                         }
