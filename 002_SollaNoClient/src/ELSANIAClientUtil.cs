@@ -47,11 +47,11 @@ namespace SollaNo.Client
 			}
 			else
 			{
-				long count = fileSize / chunkSize;
+				long count = (fileSize + chunkSize - 1) / chunkSize;
 				while (count > maxCount)
 				{
 					chunkSize += 1024;// increase 1024byte, A little performance is fine
-					count = fileSize / chunkSize;
+					count = (fileSize + chunkSize - 1) / chunkSize;
 				}
 				return chunkSize;
 			}
@@ -65,8 +65,10 @@ namespace SollaNo.Client
 				EncryptionKey pKey = await GetServiceUserPrivateKeyAsync(uToken, proxySettings);
 				pKey.KeyPassphrase = "1";
 				IMFXCrypto crypto = ELSANIACryptoFactory.CreateELSANIACrypto();
-				serviceUserKeyPair = crypto.DecodeRSAPublicKey(publicKey.KeyString);
-				serviceUserKeyPair.PrivateKey = crypto.DecodeRSAPrivateKey(pKey.KeyString, pKey.KeyPassphrase).PrivateKey;
+				// published only once it holds its private key
+				ELSANIAKeyPair pair = crypto.DecodeRSAPublicKey(publicKey.KeyString);
+				pair.PrivateKey = crypto.DecodeRSAPrivateKey(pKey.KeyString, pKey.KeyPassphrase).PrivateKey;
+				serviceUserKeyPair = pair;
 			}
 		}
 

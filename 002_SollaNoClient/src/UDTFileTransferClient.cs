@@ -35,6 +35,7 @@ namespace SollaNo.Client
 		Callback transferNotificationDelegate;
 		NotifyException notifyExceptionDelegate;
 		private bool isCanceled;
+		private DataExchangeException notifiedException;
 		private int clientID;
 		[DllImport("UDTClient.dll", CallingConvention = CallingConvention.StdCall)]
 		private static extern int InitNetLibrary();
@@ -96,6 +97,7 @@ namespace SollaNo.Client
 			FileInfo file, string fileGuid,string packageID, IProgress<FileTransferProgress> progress, CancellationToken ct = default(CancellationToken))
 		{
 			isCanceled = false;
+			notifiedException = null;
 			currentProgress = progress;
 			int encryptionRequired = 1;
 
@@ -124,14 +126,20 @@ namespace SollaNo.Client
 				this.transferNotificationDelegate, this.notifyExceptionDelegate, 
 				encryptDelegate, decryptDelegate);
 
-			await Task.Run(() =>
+			try
 			{
-				int ret = DoTransfer(clientID);
-				if (ret != 0 && ret != 2)
-					throw new DataExchangeException("Error occurred in transferring the file.", ret);
-			});
-
-			DeleteClient(clientID);
+				using (ct.Register(Cancel))
+					await Task.Run(() =>
+					{
+						int ret = DoTransfer(clientID);
+						if (ret != 0 && ret != 2)
+							throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
+					});
+			}
+			finally
+			{
+				DeleteClient(clientID);
+			}
 		}
 
 		private void TransferNotification(long total, long exchange, string packageID, 
@@ -160,6 +168,7 @@ namespace SollaNo.Client
 			CancellationToken ct = default(CancellationToken))
 		{
 			isCanceled = false;
+			notifiedException = null;
 			currentProgress = progress;
 			int encryptionRequired = 1;
 
@@ -191,14 +200,20 @@ namespace SollaNo.Client
 				this.transferNotificationDelegate, this.notifyExceptionDelegate,
 				encryptDelegate, decryptDelegate);
 
-			await Task.Run(() =>
+			try
 			{
-				int ret = DoTransfer(clientID);
-				if (ret != 0 && ret != 2)
-					throw new DataExchangeException("Error occurred in transferring the file.", ret);
-			});
-
-			DeleteClient(clientID);
+				using (ct.Register(Cancel))
+					await Task.Run(() =>
+					{
+						int ret = DoTransfer(clientID);
+						if (ret != 0 && ret != 2)
+							throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
+					});
+			}
+			finally
+			{
+				DeleteClient(clientID);
+			}
 		}
 
 		public void Initialize(string address, int port, ELSANIAKeyPair serviceUserKeyPair,
@@ -212,7 +227,8 @@ namespace SollaNo.Client
 
 		private void NotifyExceptionCB(int code, string what, string packageID, string filename)
 		{
-			throw new DataExchangeException(what, code);
+			// thrown by the transfer once the native call has returned: an exception must not cross the native frames
+			notifiedException = new DataExchangeException(what, code);
 		}
 
 		public bool Ping()

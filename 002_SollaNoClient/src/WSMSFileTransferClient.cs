@@ -118,6 +118,7 @@ namespace SollaNo.Client
         private NotifyException notifyExceptionDelegate;
 
         private Boolean isCanceled;
+        private DataExchangeException notifiedException;
 
         public WSMSFileTransferClient()
         {
@@ -150,6 +151,7 @@ namespace SollaNo.Client
         public async Task InternalUploadFileAsync(IIdentityToken idToken, FileInfo file, String fileGuid, String packageID, IProgress<FileTransferProgress> progress, CancellationToken ct = default(CancellationToken))
         {
             isCanceled = false;
+            notifiedException = null;
 
             currentProgress = progress;
 
@@ -176,19 +178,25 @@ namespace SollaNo.Client
             clientID = CreateClient();
 
             SetUploadInfo(clientID, address, port, authenticationToken, packageID, file.FullName, encryptionRequired, transferNotificationDelegate, notifyExceptionDelegate, encryptDelegate, decryptDelegate);
-            await Task.Run(() =>
-            { 
-                if (proxySettings != null)
-                {
-                    SetProxy(clientID, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
-                }
+            try
+            {
+                using (ct.Register(Cancel))
+                    await Task.Run(() =>
+                    { 
+                        if (proxySettings != null)
+                        {
+                            SetProxy(clientID, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
+                        }
 
-                Int32 ret = DoTransfer(clientID);
-                if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
-                    throw new DataExchangeException("Error occurred in transferring the file.", (int)ret);
-            });
-            
-            DeleteClient(clientID);
+                        Int32 ret = DoTransfer(clientID);
+                        if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
+                            throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", (int)ret);
+                    });
+            }
+            finally
+            {
+                DeleteClient(clientID);
+            }
         }
 
         private void TransferNotification(Int64 total, Int64 exchange, [MarshalAs(UnmanagedType.LPTStr)] string packageID, [MarshalAs(UnmanagedType.LPTStr)] string filename)
@@ -215,6 +223,8 @@ namespace SollaNo.Client
 
         public async Task InternalDownloadFileAsync(IIdentityToken idToken, String packageID, String fileName, String fileGuid, String targetDir, IProgress<FileTransferProgress> progress, CancellationToken ct = default(CancellationToken))
         {
+            isCanceled = false;
+            notifiedException = null;
             currentProgress = progress;
 
             Int32 encryptionRequired = 1;
@@ -242,19 +252,25 @@ namespace SollaNo.Client
             clientID = CreateClient();
 
             SetDownloadInfo(clientID, address, port, authenticationToken, packageID, System.IO.Path.GetFileName(fileName), encryptionRequired, targetDir, transferNotificationDelegate, notifyExceptionDelegate, encryptDelegate, decryptDelegate);
-            await Task.Run(() =>
+            try
             {
-                if (proxySettings != null)
-                {
-                    SetProxy(clientID, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
-                }
+                using (ct.Register(Cancel))
+                    await Task.Run(() =>
+                    {
+                        if (proxySettings != null)
+                        {
+                            SetProxy(clientID, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
+                        }
 
-                Int32 ret = DoTransfer(clientID);
-                if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
-                    throw new DataExchangeException("Error occurred in transferring the file.", (int)ret);
-            });
-
-            DeleteClient(clientID);
+                        Int32 ret = DoTransfer(clientID);
+                        if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
+                            throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", (int)ret);
+                    });
+            }
+            finally
+            {
+                DeleteClient(clientID);
+            }
         }
 
         public void Initialize(String address, Int32 port, ELSANIAKeyPair serviceUserKeyPair, ProxySettings proxySettings)
@@ -267,7 +283,8 @@ namespace SollaNo.Client
 
         private void NotifyExceptionCB(int code, [MarshalAs(UnmanagedType.LPTStr)]string what, [MarshalAs(UnmanagedType.LPTStr)] string packageID, [MarshalAs(UnmanagedType.LPTStr)] string filename)
         {
-            throw new DataExchangeException(what, code);
+            // thrown by the transfer once the native call has returned: an exception must not cross the native frames
+            notifiedException = new DataExchangeException(what, code);
         }
 
         public Boolean Ping()

@@ -3,7 +3,7 @@
  * -DMSTCP): only the exports that SollaNo.Client imports. A transfer copies the file to or from the stand-in
  * TRUexchange server's storage folder for its package ($TRUEXCHANGE_STORAGE, else $TMPDIR/TRUexchangeServer, else
  * /tmp/TRUexchangeServer), recovering an encrypted package id through the client's decrypt callback and reporting
- * progress through its callback; Ping says whether server:port accepts a TCP connection. Strings cross as UTF-16.
+ * progress through its callback and an error through its notify callback; Ping says whether server:port accepts a TCP connection. Strings cross as UTF-16.
  */
 #include <errno.h>
 #include <fcntl.h>
@@ -36,6 +36,7 @@ struct client {
     char *server, *package, *file, *target;
     int port;
     callback_t callback;
+    notify_t notify;
     crypt_t decrypt;
 };
 
@@ -167,7 +168,7 @@ EXPORT int DeleteClient(int id)
 }
 
 static int set_info(int id, int upload, const char16_t *server, int port, const char16_t *packageID, const char16_t *file,
-                    int encrypted, const char16_t *targetDir, callback_t callback, crypt_t decrypt)
+                    int encrypted, const char16_t *targetDir, callback_t callback, notify_t notify, crypt_t decrypt)
 {
     struct client *c = get(id);
     if (!c)
@@ -180,6 +181,7 @@ static int set_info(int id, int upload, const char16_t *server, int port, const 
     c->target = to_utf8(targetDir);
     c->encrypted = encrypted;
     c->callback = callback;
+    c->notify = notify;
     c->decrypt = decrypt;
     return E_OK;
 }
@@ -187,13 +189,13 @@ static int set_info(int id, int upload, const char16_t *server, int port, const 
 EXPORT int SetUploadInfo(int id, const char16_t *server, int port, const char16_t *token, const char16_t *packageID, const char16_t *file,
                          int encryptFileName, callback_t callback, notify_t notify, crypt_t encrypt, crypt_t decrypt)
 {
-    return set_info(id, 1, server, port, packageID, file, encryptFileName, NULL, callback, decrypt);
+    return set_info(id, 1, server, port, packageID, file, encryptFileName, NULL, callback, notify, decrypt);
 }
 
 EXPORT int SetDownloadInfo(int id, const char16_t *server, int port, const char16_t *token, const char16_t *packageID, const char16_t *file,
                            int encryptFileName, const char16_t *targetDir, callback_t callback, notify_t notify, crypt_t encrypt, crypt_t decrypt)
 {
-    return set_info(id, 0, server, port, packageID, file, encryptFileName, targetDir, callback, decrypt);
+    return set_info(id, 0, server, port, packageID, file, encryptFileName, targetDir, callback, notify, decrypt);
 }
 
 EXPORT int CancelTransfer(int id)
@@ -284,6 +286,14 @@ EXPORT int DoTransfer(int id)
             snprintf(local, sizeof local, "%s/%s", c->target, name);
             result = copy(c, stored, local, package, name);
         }
+    }
+    if (result != E_OK && result != E_CANCEL && c->notify) {
+        char16_t *what = to_utf16(result == E_FILE_NOT_EXIST ? "file not found" : "transfer failed"), *package16 = to_utf16(package),
+                 *name16 = to_utf16(name);
+        c->notify(result, what, package16, name16);
+        free(what);
+        free(package16);
+        free(name16);
     }
     free(package);
     return result;

@@ -188,6 +188,14 @@ namespace LannoTia.Tests
         }
 
         [Fact]
+        public void ALargeFileIsCutIntoAtMostTenThousandChunks()
+        {
+            long size = 10_000L * 5 * 1024 * 1024 + 1;
+            long chunk = ELSANIAClientUtil.GetChunkSizeForTransfer(size);
+            Assert.InRange((size + chunk - 1) / chunk, 1, 10_000);
+        }
+
+        [Fact]
         public async Task AnInterruptedUploadOfANameThatNeedsEncodingResumesWhereItStopped()
         {
             var client = new ELSANIAClient("HTTPS");
