@@ -151,7 +151,7 @@ namespace Rocket.Prinefen.RemoteRepository
                 case KeyType.System:
                 case KeyType.Community:
                     key = await base.PostAsJsonAsync<EncryptionKey, KeyData>("GetPrivateKey", uToken, keyInfo);
-                    key.KeyString = key.KeyString.Replace("\"", "");
+                    key.KeyString = key.KeyString?.Replace("\"", "");
                     break;
                 default:
                     throw new ServiceException(HttpStatusCode.BadRequest, "Invalid KeyType");
