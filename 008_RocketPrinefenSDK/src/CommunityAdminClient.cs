@@ -219,7 +219,7 @@ namespace Rocket.Prinefen.SDK
     {
       using (var client = GetHttpClient(token))
       {
-        var response = client.GetAsync("GetCommunityPublicKey?communityUniqueID=" + communityUniqueID).Result;
+        var response = await client.GetAsync("GetCommunityPublicKey?communityUniqueID=" + communityUniqueID).ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
         return await response.Content.ReadAsAsync<string>();
       }
@@ -253,7 +253,7 @@ namespace Rocket.Prinefen.SDK
       using (var client = base.GetHttpClient(token))
       {
         // HTTP GET
-        var response = await client.GetAsync("api/community/GetMetaDataFields?communityRequestUniqueId=" + CommunityMembershipRequestUniqueID);
+        var response = await client.GetAsync("GetMetaDataFields?communityRequestUniqueId=" + CommunityMembershipRequestUniqueID);
         response.EnsureSuccessStatusCode();
         return await response.Content.ReadAsAsync<List<MetaDataField>>().ConfigureAwait(false);
       }
@@ -264,7 +264,7 @@ namespace Rocket.Prinefen.SDK
       using (var client = GetHttpClient(token))
       {
         // HTTP GET
-        var response = await client.GetAsync("api/community/GetCommunityRequestUser?communityRequestUniqueId=" + CommunityMembershipRequestUniqueID).ConfigureAwait(false);
+        var response = await client.GetAsync("GetCommunityRequestUser?communityRequestUniqueId=" + CommunityMembershipRequestUniqueID).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         // convert dehydrated DataContract into User model object 
         var ret = await response.Content.ReadAsAsync<User>().ConfigureAwait(false);

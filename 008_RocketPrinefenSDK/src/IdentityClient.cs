@@ -109,7 +109,7 @@ namespace Rocket.Prinefen.SDK
                     keyOptions.Cookie = Int32.Parse("deadbabe", System.Globalization.NumberStyles.AllowHexSpecifier);
                     keyOptions.SoftwareVersion = 1;
                     keyOptions.KeyVersion = 1;
-                    keyOptions.CreationDate = Environment.TickCount / 1000;
+                    keyOptions.CreationDate = (int)DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
                     var keyPair = crypto.CreateRSAKeys();
                     keyPair.Passphrase = username;
@@ -239,7 +239,7 @@ namespace Rocket.Prinefen.SDK
 
         public async Task<MFAChallenge> TriggerNewMFAChallengeAsync(string username, string serial)
         {
-            var mfaChallenge = await PostAsJsonAsync<MFAChallenge, object>("TriggerNewMFAChallenge?username=" + username + "&serial=" + serial, null, null);
+            var mfaChallenge = await PostAsJsonAsync<MFAChallenge, object>("TriggerNewMFAChallenge?username=" + Uri.EscapeDataString(username) + "&serial=" + Uri.EscapeDataString(serial), null, null);
             return mfaChallenge;
         }
 

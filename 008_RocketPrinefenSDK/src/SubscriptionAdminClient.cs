@@ -53,7 +53,7 @@ namespace Rocket.Prinefen.SDK
         {
             using (HttpClient client = base.GetHttpClient(token))
             {
-                HttpResponseMessage response = await client.GetAsync("GetSubscriptionForFeature?featureName=" + featureName).ConfigureAwait(false);
+                HttpResponseMessage response = await client.GetAsync("GetSubscriptionForFeature?featureName=" + Uri.EscapeDataString(featureName)).ConfigureAwait(false);
 
                 response.CustomEnsureSuccessStatusCode();
 
@@ -71,7 +71,7 @@ namespace Rocket.Prinefen.SDK
 
                 response.EnsureSuccessStatusCode();
 
-                return response.Content.ReadAsAsync<List<Subscription>>().Result;
+                return await response.Content.ReadAsAsync<List<Subscription>>().ConfigureAwait(false);
             }
         }
 
