@@ -56,12 +56,12 @@ namespace Rocket.Prinefen.API.Models
             return time;
         }
 
-        public int hashCode()
+        public override int GetHashCode()
         {
             return name.GetHashCode();
         }
 
-        public bool Equals(object o)
+        public override bool Equals(object o)
         {
             if (o is ServiceInfos)
             {
@@ -70,7 +70,7 @@ namespace Rocket.Prinefen.API.Models
             return false;
         }
 
-        public String ToString()
+        public override String ToString()
         {
             return name + "[" + status + "]: up since " + new DateTime(upsince) + ", current=" + new DateTime(serviceTime) + " (off by " + new TimeSpan(GetOffBy()) + ")";
         }

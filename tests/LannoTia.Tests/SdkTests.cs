@@ -50,6 +50,13 @@ namespace LannoTia.Tests
         }
 
         [Fact]
+        public void ServicesOfOneNameAreOneAndOneEnrolledTokenEnablesMFA()
+        {
+            Assert.Single(new HashSet<ServiceInfos> { new ServiceInfos("identity", 0, 1), new ServiceInfos("identity", 5, 1) });
+            Assert.True(new User { EnrolledMFATokens = { new UserMFAToken() } }.IsMFAEnabled());
+        }
+
+        [Fact]
         public async Task ATransactionIsCreatedSentDownloadedAndListedByRole()
         {
             var alice = TestServer.SignIn("alice");

@@ -253,7 +253,7 @@ namespace Rocket.Prinefen.API.Models.Identity
 
         public bool IsMFAEnabled()
         {
-            return EnrolledMFATokens.Count >= 2;
+            return EnrolledMFATokens.Count >= 1;
         }
 
         public string JWT { get; set; }

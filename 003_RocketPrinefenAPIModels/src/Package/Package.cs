@@ -78,10 +78,13 @@ namespace Rocket.Prinefen.API.Models.Package
         {
             get
             {
+                // a size that was not set is summed anew, so that payloads added later count
                 if (totalFileSize == 0)
                 {
+                    long sum = 0;
                     foreach (PackagePayload file in Payloads)
-                        totalFileSize += (long)(file.FileSize) * 1024;
+                        sum += (long)(file.FileSize) * 1024;
+                    return sum;
                 }
                 return totalFileSize;
             }
