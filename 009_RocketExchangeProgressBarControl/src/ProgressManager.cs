@@ -23,6 +23,7 @@ namespace RocketExchangeProgressBarControl
         private readonly SemaphoreSlim progressLock = new SemaphoreSlim(1);
 
         private Dispatcher? _dispatcher = null;
+        private readonly Object windowLock = new object();
 
         private ProgressViewModel? _viewModel = null;
 
@@ -256,30 +257,39 @@ namespace RocketExchangeProgressBarControl
         {
             CultureInfo parentCulture = Thread.CurrentThread.CurrentCulture;
             CultureInfo parentUICulture = Thread.CurrentThread.CurrentUICulture;
-            if (progressWindow == null)
+            Exception? windowError = null;
+            lock (windowLock)
             {
-                Thread thread = new Thread(() =>
+                if (progressWindow == null)
                 {
-                    try
+                    Thread thread = new Thread(() =>
                     {
-                        Thread.CurrentThread.CurrentCulture = parentCulture;
-                        Thread.CurrentThread.CurrentUICulture = parentUICulture;
-                        progressWindow = new ProgressWindow(this.ViewModel, showInCenter);
-                        _dispatcher = progressWindow.getDispatcher();
-                        setCulture(Thread.CurrentThread.CurrentCulture.Name);
-                        Dispatcher.Run();   // blocking call
-                    }
-                    catch (Exception ex)
-                    {
-                        MessageBox.Show(ex.Message);
-                    }
-                });
-                thread.SetApartmentState(ApartmentState.STA);
-                thread.Start();
+                        try
+                        {
+                            Thread.CurrentThread.CurrentCulture = parentCulture;
+                            Thread.CurrentThread.CurrentUICulture = parentUICulture;
+                            progressWindow = new ProgressWindow(this.ViewModel, showInCenter);
+                            _dispatcher = progressWindow.getDispatcher();
+                            setCulture(Thread.CurrentThread.CurrentCulture.Name);
+                            Dispatcher.Run();   // blocking call
+                        }
+                        catch (Exception ex)
+                        {
+                            windowError = ex;
+                            MessageBox.Show(ex.Message);
+                        }
+                    });
+                    thread.SetApartmentState(ApartmentState.STA);
+                    thread.Start();
 
-                while (progressWindow == null || _dispatcher == null)
-                {
-                    Thread.Sleep(100);
+                    while ((progressWindow == null || _dispatcher == null) && windowError == null)
+                    {
+                        Thread.Sleep(100);
+                    }
+                    if (windowError != null)
+                    {
+                        throw windowError;
+                    }
                 }
             }
         }
@@ -313,10 +323,13 @@ namespace RocketExchangeProgressBarControl
 
         public bool isProgressShown()
         {
+            ProgressWindow? window;
             lock (progressListLock)
             {
-                return (progressWindow != null && progressWindow.Visibility == Visibility.Visible);
+                window = progressWindow;
             }
+            // read on the window's own thread, outside the lock that its thread takes too
+            return (window != null && window.Dispatcher.Invoke(() => window.Visibility == Visibility.Visible));
         }
 
         public void cancelAllProgress()
@@ -366,7 +379,7 @@ namespace RocketExchangeProgressBarControl
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }
             finally
             {
@@ -465,10 +478,15 @@ namespace RocketExchangeProgressBarControl
             {
                 if (progressWindow != null)
                 {
-                    progressWindow.Dispatcher.InvokeAsync(() =>
+                    // a later progress or ShowProgressWindow makes a new window on a new thread
+                    ProgressWindow window = progressWindow;
+                    progressWindow = null;
+                    _dispatcher = null;
+                    window.Dispatcher.InvokeAsync(() =>
                     {
-                        progressWindow.AllowClose = true;
-                        progressWindow.Close();
+                        window.AllowClose = true;
+                        window.Close();
+                        window.Dispatcher.InvokeShutdown();
                     });
                 }
             }

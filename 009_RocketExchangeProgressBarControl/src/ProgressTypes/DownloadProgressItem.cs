@@ -157,7 +157,6 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
                 }
                 TotalExchanged = 0;
                 _pausedFileName = null;
-                isCancelled = false;
             }
             else
             {
@@ -166,6 +165,7 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
                     setFileAction(file.FileName, ProgressActions.Queued.ToString(), false);
                 }
             }
+            isCancelled = false;
 
             if (ResumeAction != null)
             {
