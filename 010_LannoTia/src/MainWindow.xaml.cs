@@ -224,7 +224,7 @@ namespace LannoTia
                     Environment.Exit(0);
                 }
             }
-            catch (ServiceException serex)
+            catch (ServiceException serex) when (serex.StatusCode == HttpStatusCode.BadRequest)
             {
                 logger.Error(serex);
 
@@ -313,7 +313,7 @@ namespace LannoTia
                     logger.LogInfoMessage("version at server " + newVersion);
                     logger.LogInfoMessage("Current Version " + currentVersion);
 
-                    if (!string.IsNullOrEmpty(currentVersion) && !newVersion.Equals(currentVersion))
+                    if (!string.IsNullOrEmpty(newVersion) && !newVersion.Equals(currentVersion))
                     {
                         var downloadURL = IdentityConfig.Settings.WebURL;
 
@@ -327,6 +327,7 @@ namespace LannoTia
                         }
 
                         HttpResponseMessage response = httpclient.GetAsync(downloadURL).Result;
+                        response.EnsureSuccessStatusCode();
 
                         string filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "CalriVan.Application");
 
@@ -487,14 +488,16 @@ namespace LannoTia
                 var appPath = module.FileName;
                 var appName = Path.GetFileName(appPath);
 
-                var elsaniaKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(@"SOFTWARE\Classes", true).CreateSubKey("sollano");
+                using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+                using var classesKey = baseKey.OpenSubKey(@"SOFTWARE\Classes", true);
+                using var elsaniaKey = classesKey.CreateSubKey("sollano");
 
                 result = SetRegValue(elsaniaKey, "", @"URL:SollaNo Protocol");
                 elsaniaKey.SetValue("URL Protocol", "");
-                var iconKey = elsaniaKey.CreateSubKey("DefaultIcon");
+                using var iconKey = elsaniaKey.CreateSubKey("DefaultIcon");
                 result = SetRegValue(iconKey, "", appName + ",1");
 
-                var commandKey = elsaniaKey.CreateSubKey("shell").CreateSubKey("open").CreateSubKey("command");
+                using var commandKey = elsaniaKey.CreateSubKey(@"shell\open\command");
                 result = SetRegValue(commandKey, "", "\"" + appPath + "\" \"%1\"");
 
             }
@@ -563,7 +566,7 @@ namespace LannoTia
 
             if (!string.IsNullOrEmpty(token) && !string.IsNullOrEmpty(packageID) && !string.IsNullOrEmpty(action))
             {
-                if (action.Equals("addtobid") || action.Equals("upload"))
+                if (action.Equals("addtobid", StringComparison.OrdinalIgnoreCase) || action.Equals("upload", StringComparison.OrdinalIgnoreCase))
                 {
                     logger.Debug("Cancelling transaction:" + packageID);
                     await WebRequestUtils.UpdateAllTransactionSessionStatus(WCStatus.Cancelled);

@@ -100,6 +100,8 @@ namespace LannoTia.Forms
             catch (Exception ex)
             {
                 logger.LogException(ex);
+                // the settings changed before the invalid port go back to the saved ones
+                UserSettings.Default.Load();
                 CustomMessageBox.Show((string)Application.Current.Resources["InvalidPortWarning"], false);
             }
         }

@@ -163,17 +163,28 @@ namespace LannoTia.PRINEFEN
             logger.Debug("Token expiring after minutes: " + expiringAt.TotalMinutes.ToString());
 
             IIdentityToken refreshedToken = null; ;
-            if (expiringAt.TotalMinutes < 2)
+            try
             {
-                logger.Debug("Calling refresh token expiringAt.TotalMinutes < 2");
-                refreshedToken = await idClient.RefreshJwtAsync(_token.RefreshToken);
+                if (expiringAt.TotalMinutes < 2)
+                {
+                    logger.Debug("Calling refresh token expiringAt.TotalMinutes < 2");
+                    refreshedToken = await idClient.RefreshJwtAsync(_token.RefreshToken);
+                }
+                else
+                {
+                    TimeSpan wait = TimeSpan.FromMinutes(expiringAt.TotalMinutes - 2); //2 min before expiring
+                    await Task.Delay(wait);
+                    logger.Debug("Calling refresh token after wait of " + wait.TotalMinutes.ToString());
+                    refreshedToken = await idClient.RefreshJwtAsync(_token.RefreshToken);
+                }
             }
-            else
+            catch (Exception ex)
             {
-                TimeSpan wait = TimeSpan.FromMinutes(expiringAt.TotalMinutes - 2); //2 min before expiring
-                await Task.Delay(wait);
-                logger.Debug("Calling refresh token after wait of " + wait.TotalMinutes.ToString());
-                refreshedToken = await idClient.RefreshJwtAsync(_token.RefreshToken);
+                // one failed call (no network after sleep, say) does not end the refreshing: it is tried again a minute later
+                logger.Error("Refreshing the token failed", ex);
+                await Task.Delay(TimeSpan.FromMinutes(1));
+                refreshTokenTask = StartRefreshTokenTaskAsync();
+                return;
             }
 
             if (refreshedToken != null)
@@ -427,9 +438,9 @@ namespace LannoTia.PRINEFEN
         /// </summary>
         public async Task<bool> createUserKeysSilently()
         {
-            await WebRequestUtils.createUserKeys(_token, _userProfile.Username).ConfigureAwait(false);
+            await WebRequestUtils.createUserKeys(_token, (await getUserProfile().ConfigureAwait(false)).Username).ConfigureAwait(false);
 
-            return false;
+            return true;
         }
 
         /// <summary>

@@ -927,7 +927,7 @@ namespace LannoTia.PRINEFEN
                 }
             }
 
-            if (UserSettings.Default.IsProxy)
+            if (UserSettings.Default.IsProxy || UserSettings.Default.IsProxyAutomaticScript)
             {
                 elsaniaClient = new ELSANIAClient(defaultProtocol, proxySettings);
             }
@@ -996,7 +996,7 @@ namespace LannoTia.PRINEFEN
             {
                 string updatedFileName = payload.FileName;
                 var filePath = combineInsideFolder(tempPath, updatedFileName);
-                await elsaniaClient.DownloadFilesAsync(token, package.PackageID, new List<string> { filePath }, package.TotalSizeInBytes, tempPath, null, true, tokenSource.Token, true).ConfigureAwait(false);
+                await elsaniaClient.DownloadFilesAsync(token, package.PackageID, new List<string> { updatedFileName }, package.TotalSizeInBytes, tempPath, null, true, tokenSource.Token, true).ConfigureAwait(false);
                 var directory = Path.GetDirectoryName(localPath);
                 if (!System.IO.Directory.Exists(directory))
                 {
@@ -1017,8 +1017,9 @@ namespace LannoTia.PRINEFEN
                     null,
                     tokenSource.Token, false).ConfigureAwait(false);
                 }
-                System.IO.Directory.Delete(tempPath);
             }
+            // the next payload downloads into the same temporary folder: it goes once all are out
+            System.IO.Directory.Delete(tempPath, true);
             PackageActionsDetail shareRequest = new PackageActionsDetail();
             Recipient recipient = null;
             foreach (Recipient recip in package.Recipients)

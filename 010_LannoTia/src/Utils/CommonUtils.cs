@@ -115,7 +115,7 @@ namespace LannoTia.Utils
             double ret = bytes / 1024;
             double ret2 = ret / 1024;
             double ret3 = ret2 / 1024;
-            if (ret3 > 1)
+            if (ret3 >= 1)
             {
 
                 return string.Format("{0:0.00} GB", ret3);

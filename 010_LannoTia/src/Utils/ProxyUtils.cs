@@ -120,6 +120,11 @@ namespace LannoTia.Utils
                 }
 
                 var indexOfColon = proxyStr.IndexOf(':');
+                if (indexOfColon < 0)
+                {
+                    // an empty entry, or one without a port: not a proxy that can be used
+                    continue;
+                }
                 var url = proxyStr.Substring(0, indexOfColon);
                 var port = Convert.ToInt32(proxyStr.Substring(indexOfColon + 1));
                 

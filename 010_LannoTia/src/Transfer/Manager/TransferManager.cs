@@ -30,6 +30,7 @@ namespace LannoTia.Transfer.Manager
         private List<ITransferItem> autoTransferItems = new List<ITransferItem>(); //auto download transfer
 
         private static Dictionary<string, FileProgressData> _filesProgressDict;
+        private static Dictionary<string, FileProgressData> _autoFilesProgressDict;
         private static object filesProgressLock;
 
         private static object updateProgressLock;
@@ -79,11 +80,11 @@ namespace LannoTia.Transfer.Manager
             {
                 lock (filesProgressLock)
                 {
-                    if (null == _filesProgressDict)
+                    if (null == _autoFilesProgressDict)
                     {
-                        _filesProgressDict = new Dictionary<string, FileProgressData>();
+                        _autoFilesProgressDict = new Dictionary<string, FileProgressData>();
                     }
-                    return _filesProgressDict;
+                    return _autoFilesProgressDict;
                 }
             }
         }
