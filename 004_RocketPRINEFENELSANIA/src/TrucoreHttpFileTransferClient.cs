@@ -49,6 +49,9 @@ namespace Rocket.PRINEFEN.ELSANIA
 
             var uploadedBytes = await GetAsync<long>(
                 string.Format(@"api/elsania/GetFileSizeInStorage?packageID={0}&fileName={1}", packageID, WebUtility.UrlEncode(file.Name)), authenticationToken).ConfigureAwait(false);
+            // more stored than the file holds: another file of this name was stored, so it is sent again from the start
+            if (uploadedBytes > file.Length)
+                uploadedBytes = 0;
 
             await UploadFileAsync(authenticationToken, address + "/upload.aspx", file, file.Length, packageID, progress, ct, uploadedBytes, fileGuid);
 
@@ -314,6 +317,8 @@ namespace Rocket.PRINEFEN.ELSANIA
                 if (!(e is SocketException || e is WebException || (e.InnerException != null && e.InnerException is SocketException)) || attempt > 3)
                     throw;
 
+                // the failed response's connection goes back before the retry
+                (e as WebException)?.Response?.Dispose();
                 attempt++;
                 await Task.Delay(TimeSpan.FromSeconds(1));
                 return await UploadFileDataAsync(uToken, url, chunk, fileData, bytesAlreadyUploaded, progress, ct, attempt);
@@ -485,6 +490,7 @@ namespace Rocket.PRINEFEN.ELSANIA
                 }
                 if (!(e is SocketException || e is WebException || (e.InnerException != null && (e.InnerException is SocketException || e.InnerException is WebException))) || attempt > 3)
                     throw;
+                (e as WebException)?.Response?.Dispose();
 
                 if (e is SocketException || e is WebException || (e.InnerException != null && (e.InnerException is SocketException || e.InnerException is WebException)))
                     disconnected = true;
