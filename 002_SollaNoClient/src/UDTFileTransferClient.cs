@@ -128,13 +128,12 @@ namespace SollaNo.Client
 
 			try
 			{
-				using (ct.Register(Cancel))
-					await Task.Run(() =>
-					{
-						int ret = DoTransfer(clientID);
-						if (ret != 0 && ret != 2)
-							throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
-					});
+				await Task.Run(() =>
+				{
+					int ret = DoTransfer(clientID);
+					if (ret != 0 && ret != 2)
+						throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
+				});
 			}
 			finally
 			{
@@ -202,13 +201,12 @@ namespace SollaNo.Client
 
 			try
 			{
-				using (ct.Register(Cancel))
-					await Task.Run(() =>
-					{
-						int ret = DoTransfer(clientID);
-						if (ret != 0 && ret != 2)
-							throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
-					});
+				await Task.Run(() =>
+				{
+					int ret = DoTransfer(clientID);
+					if (ret != 0 && ret != 2)
+						throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
+				});
 			}
 			finally
 			{

@@ -180,18 +180,17 @@ namespace SollaNo.Client
             SetUploadInfo(clientID, address, port, authenticationToken, packageID, file.FullName, encryptionRequired, transferNotificationDelegate, notifyExceptionDelegate, encryptDelegate, decryptDelegate);
             try
             {
-                using (ct.Register(Cancel))
-                    await Task.Run(() =>
-                    { 
-                        if (proxySettings != null)
-                        {
-                            SetProxy(clientID, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
-                        }
+                await Task.Run(() =>
+                { 
+                    if (proxySettings != null)
+                    {
+                        SetProxy(clientID, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
+                    }
 
-                        Int32 ret = DoTransfer(clientID);
-                        if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
-                            throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", (int)ret);
-                    });
+                    Int32 ret = DoTransfer(clientID);
+                    if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
+                        throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", (int)ret);
+                });
             }
             finally
             {
@@ -254,18 +253,17 @@ namespace SollaNo.Client
             SetDownloadInfo(clientID, address, port, authenticationToken, packageID, System.IO.Path.GetFileName(fileName), encryptionRequired, targetDir, transferNotificationDelegate, notifyExceptionDelegate, encryptDelegate, decryptDelegate);
             try
             {
-                using (ct.Register(Cancel))
-                    await Task.Run(() =>
+                await Task.Run(() =>
+                {
+                    if (proxySettings != null)
                     {
-                        if (proxySettings != null)
-                        {
-                            SetProxy(clientID, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
-                        }
+                        SetProxy(clientID, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
+                    }
 
-                        Int32 ret = DoTransfer(clientID);
-                        if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
-                            throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", (int)ret);
-                    });
+                    Int32 ret = DoTransfer(clientID);
+                    if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
+                        throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", (int)ret);
+                });
             }
             finally
             {
