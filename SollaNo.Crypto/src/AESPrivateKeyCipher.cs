@@ -96,20 +96,20 @@ namespace SollaNo.Crypto
 
         private byte[] GetEncryptionKey()
         {
-            string sencorpuser = "";
+            string pairedPassphrase = "";
             for (int i = 0; i < passphrase.Length; i++)
             {
                 if (i < passphrase.Length - 1)
                 {
-                    sencorpuser = sencorpuser + passphrase[i].ToString() + passphrase[i + 1].ToString();
+                    pairedPassphrase = pairedPassphrase + passphrase[i].ToString() + passphrase[i + 1].ToString();
                 }
                 else
                 {
-                    sencorpuser = sencorpuser + passphrase[i].ToString() + passphrase[0].ToString();
+                    pairedPassphrase = pairedPassphrase + passphrase[i].ToString() + passphrase[0].ToString();
                 }
             }
             UTF8Encoding encoding = new UTF8Encoding(true);
-            return encoding.GetBytes(sencorpuser);
+            return encoding.GetBytes(pairedPassphrase);
         }
 
         private byte[] CreateAESKey(byte[] keyBytes, int offset, int length)

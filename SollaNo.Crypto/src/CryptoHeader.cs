@@ -36,16 +36,16 @@ namespace SollaNo.Crypto
             {
                 byte[] mainHeader = ReadHeaderForDecryption();
 
-                int extraDataType = (int)EncryptionUtil.big_endian_to_int(mainHeader, 20);
-                int extraDataLength = (int)EncryptionUtil.big_endian_to_int(mainHeader, 24);
-                _signatureLength = (int)EncryptionUtil.big_endian_to_int(mainHeader, 28);
+                int extraDataType = EncryptionUtil.big_endian_to_int(mainHeader, 20);
+                int extraDataLength = EncryptionUtil.big_endian_to_int(mainHeader, 24);
+                _signatureLength = EncryptionUtil.big_endian_to_int(mainHeader, 28);
                 if ((_signatureLength + 8) >= cachedSigArray.Length)
                     throw new ArgumentException("Encrypted file signature is too large");
                 short keyVersion = EncryptionUtil.big_endian_to_short(mainHeader, 32);
                 string keyId = EncryptionUtil.get_key_id(mainHeader, 36);
 
                 byte[] encryptedKeyData = null;
-                offsetFromStartOfFile = offsetFromStartOfFile + 52;  // offset to first "section" header from start of message
+                offsetFromStartOfFile = offsetFromStartOfFile + Constants.FIRSTSECTIONHEADERSIZE;  // offset to first "section" header from start of message
                 byte[] destHeader;
                 // the key id as Build writes it: cut at 16 bytes
                 byte[] ownKeyIdBytes = new byte[16];
@@ -54,27 +54,27 @@ namespace SollaNo.Crypto
                 for(int i = 0; ; i++)
                 {
                     destHeader = ReadDestHeaderForDecryption();
-                    if (destHeader.Length < 24)
+                    if (destHeader.Length < Constants.PUBLICHEADERSIZE)
                     {
                         // no more destinations - destHeader holds the first section header
-                        offsetFromStartOfFile += 4;
+                        offsetFromStartOfFile += Constants.LASTHEADERSECTIONSIZE;
                         break;
                     }
-                    string keyId1 = EncryptionUtil.get_key_id(destHeader, 8);
-                    short keyVersion1 = EncryptionUtil.big_endian_to_short(destHeader, 2);
-                    int donator_key_blocksize = (int)(destHeader[4] << 24) | (int)(destHeader[5] << 16) | (int)(destHeader[6] << 8) | (int)(destHeader[7]);
+                    string destKeyId = EncryptionUtil.get_key_id(destHeader, 8);
+                    short destKeyVersion = EncryptionUtil.big_endian_to_short(destHeader, 2);
+                    int destKeyBlockSize = (destHeader[4] << 24) | (destHeader[5] << 16) | (destHeader[6] << 8) | destHeader[7];
 
-                    byte[] encDataTemp = new byte[donator_key_blocksize];
-                    ReadByte(encDataTemp, 0, donator_key_blocksize);
+                    byte[] encDataTemp = new byte[destKeyBlockSize];
+                    ReadByte(encDataTemp, 0, destKeyBlockSize);
 
-                    if (keyId1.Equals (ownKeyId, StringComparison.OrdinalIgnoreCase) &&
-                        keyVersion1 == keyPair.KeyOptions.KeyVersion)
+                    if (destKeyId.Equals (ownKeyId, StringComparison.OrdinalIgnoreCase) &&
+                        destKeyVersion == keyPair.KeyOptions.KeyVersion)
                     {
                         encryptedKeyData = encDataTemp;
                         // do not break here could check to see if we have any more keys in the message
                     }
 
-                    offsetFromStartOfFile = offsetFromStartOfFile + destHeader.Length + donator_key_blocksize;
+                    offsetFromStartOfFile = offsetFromStartOfFile + destHeader.Length + destKeyBlockSize;
                 }
 
                 if (encryptedKeyData == null)
@@ -128,7 +128,7 @@ namespace SollaNo.Crypto
 
         byte[] ReadHeaderForDecryption()
         {
-            byte[] mainHeader = new byte[52];
+            byte[] mainHeader = new byte[Constants.FIRSTSECTIONHEADERSIZE];
 
             ReadByte(mainHeader, 0, mainHeader.Length);
 
@@ -141,13 +141,13 @@ namespace SollaNo.Crypto
             int encryptionType = EncryptionUtil.big_endian_to_int(mainHeader, 12);
             if (encryptionType != 3)
                 throw new System.IO.IOException("Encrypted file has incorrect encryption type");
-            int extraDataType = (int)EncryptionUtil.big_endian_to_int(mainHeader, 20);
+            int extraDataType = EncryptionUtil.big_endian_to_int(mainHeader, 20);
             if (extraDataType != 0 && extraDataType != 2)
                 throw new System.IO.IOException("Encrypted file has unknown type of extra data");
-            int extraDataLength = (int)EncryptionUtil.big_endian_to_int(mainHeader, 24);
+            int extraDataLength = EncryptionUtil.big_endian_to_int(mainHeader, 24);
             if (extraDataLength < 0 || (extraDataType == 0 && extraDataLength != 0))
                 throw new System.IO.IOException("Encrypted file has invalid extra field length");
-            int signatureLength = (int)EncryptionUtil.big_endian_to_int(mainHeader, 28);
+            int signatureLength = EncryptionUtil.big_endian_to_int(mainHeader, 28);
             if (signatureLength <= 0)
                 throw new System.IO.IOException("Encrypted file has invalid signature length");
             return mainHeader;
@@ -155,21 +155,21 @@ namespace SollaNo.Crypto
 
         byte[] ReadDestHeaderForDecryption()
         {
-            byte[] destHeader = new byte[24];
-            ReadByte(destHeader, 0, 4);
-            int mpart = EncryptionUtil.big_endian_to_short(destHeader, 0);
-            if (mpart == 3338) // "first section", our AES key
+            byte[] destHeader = new byte[Constants.PUBLICHEADERSIZE];
+            ReadByte(destHeader, 0, Constants.LASTHEADERSECTIONSIZE);
+            int sectionType = EncryptionUtil.big_endian_to_short(destHeader, 0);
+            if (sectionType == 3338) // "first section", our AES key
             {
-                int aesKeyLength1 = (int)EncryptionUtil.big_endian_to_short(destHeader, 2);
-                if (aesKeyLength1 <= 0 || aesKeyLength1 > 32)
+                int aesKeyLength = EncryptionUtil.big_endian_to_short(destHeader, 2);
+                if (aesKeyLength <= 0 || aesKeyLength > 32)
                     throw new ArgumentException("Encrypted file has invalid symmetric key size");
                 return new byte[] { destHeader[0], destHeader[1], destHeader[2], destHeader[3] };
             }
-            else if (mpart == 2665)
+            else if (sectionType == 2665)
             {
                 ReadByte(destHeader, 4, 20);
-                int donator_key_blocksize1 = EncryptionUtil.big_endian_to_int(destHeader, 4);
-                if (donator_key_blocksize1 < 0)
+                int destKeyBlockSize = EncryptionUtil.big_endian_to_int(destHeader, 4);
+                if (destKeyBlockSize < 0)
                     throw new ArgumentException("Encrypted file has invalid dest key length");
                 return destHeader;
             }
@@ -187,7 +187,7 @@ namespace SollaNo.Crypto
             using (MemoryStream encryptedHeaderStream = new MemoryStream())
             {
                 // main header
-                mainHeader = new byte[52];
+                mainHeader = new byte[Constants.FIRSTSECTIONHEADERSIZE];
                 _sigLen = keyPair.BlockSize;
                 try
                 {
@@ -215,12 +215,10 @@ namespace SollaNo.Crypto
 
                     encryptedHeaderStream.Write(mainHeader, 0, mainHeader.Length);
 
-                    int keyBlockOfs = 52;
+                    int keyBlockOfs = Constants.FIRSTSECTIONHEADERSIZE;
 
-                    using (AesCryptoServiceProvider cryptoService = new AesCryptoServiceProvider())
+                    using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
                     {
-                        using RandomNumberGenerator rng = RandomNumberGenerator.Create();
-
                         aesKeyLength = 32;
 
                         aesKeyBytes = new byte[aesKeyLength];
@@ -244,34 +242,33 @@ namespace SollaNo.Crypto
                         {
                             cryptoService.ImportParameters(publicKeys[i].PublicKey);
                             byte[] encryptedAESKey = cryptoService.Encrypt(encryptionKey, false);
-                            int keyBlockEncrSizeTmp = encryptedAESKey.Length;
 
                             // next section header i.e. RSA encrypted key block from donator
                             EncryptionUtil.short_to_big_endian(2665, mainHeader, 0);
                             EncryptionUtil.short_to_big_endian(publicKeys[i].KeyOptions.KeyVersion, mainHeader, 2);
-                            EncryptionUtil.int_to_big_endian(keyBlockEncrSizeTmp, mainHeader, 4);
+                            EncryptionUtil.int_to_big_endian(encryptedAESKey.Length, mainHeader, 4);
                             string keyId = publicKeys[i].Passphrase;
                             if (keyId.Length > 16)
                                 keyId = keyId.Substring(0, 16);
                             EncryptionUtil.put_key_id(keyId, mainHeader, 8);
-                            encryptedHeaderStream.Write(mainHeader, 0, 24);
+                            encryptedHeaderStream.Write(mainHeader, 0, Constants.PUBLICHEADERSIZE);
                             encryptedHeaderStream.Write(encryptedAESKey, 0, encryptedAESKey.Length);
 
-                            keyBlockOfs = keyBlockOfs + 24 + keyBlockEncrSizeTmp;
+                            keyBlockOfs = keyBlockOfs + Constants.PUBLICHEADERSIZE + encryptedAESKey.Length;
                         }
                     }
 
                     // last section header i.e. signing data
-                    byte[] lastSectionHdr = new byte[4];
+                    byte[] lastSectionHdr = new byte[Constants.LASTHEADERSECTIONSIZE];
                     EncryptionUtil.short_to_big_endian(3338, lastSectionHdr, 0);
                     EncryptionUtil.short_to_big_endian(aesKeyLength, lastSectionHdr, 2);
 
                     EncryptionUtil.short_to_big_endian(3338, mainHeader, 0);
                     EncryptionUtil.short_to_big_endian(aesKeyLength, mainHeader, 2);
 
-                    encryptedHeaderStream.Write(lastSectionHdr, 0, 4);
+                    encryptedHeaderStream.Write(lastSectionHdr, 0, lastSectionHdr.Length);
 
-                    keyBlockOfs = keyBlockOfs + 4;
+                    keyBlockOfs = keyBlockOfs + Constants.LASTHEADERSECTIONSIZE;
                     
                     // Cache the AES key
                     aesKey = EncryptionUtil.create_aes_key(aesKeyBytes, 0, aesKeyLength);

@@ -26,7 +26,7 @@ namespace SollaNo.Crypto
         public ELSANIAKeyPair CreateRSAKeys(int? keySize = null)
         {
             var generatedPair = new ELSANIAKeyPair();
-            if (!keySize.HasValue) keySize = 2048;
+            if (!keySize.HasValue) keySize = Constants.RSA_KEY_SIZE;
 
             using (var rsaProvider = new RSACryptoServiceProvider(keySize.Value))
             {
@@ -58,26 +58,26 @@ namespace SollaNo.Crypto
 
         private byte[] EncryptPrivateKeyL1(byte[] privateKey, string passphrase)
         {
-            var aesChiper = new AESPrivateKeyCipher(passphrase.ToUpper(), false);
-            return aesChiper.Encrypt(privateKey);
+            var aesCipher = new AESPrivateKeyCipher(passphrase.ToUpper(), false);
+            return aesCipher.Encrypt(privateKey);
         }
 
         private byte[] EncryptPrivateKeyL2(byte[] privateKey, string passphrase)
         {
-            var aesChiper = new AESPrivateKeyCipher(passphrase);
-            return aesChiper.Encrypt(privateKey);
+            var aesCipher = new AESPrivateKeyCipher(passphrase);
+            return aesCipher.Encrypt(privateKey);
         }
 
         private byte[] DecryptPrivateKeyL1(byte[] privateKey, string passphrase)
         {
-            var aesChiper = new AESPrivateKeyCipher(passphrase.ToUpper(), false);
-            return aesChiper.Decrypt(privateKey);
+            var aesCipher = new AESPrivateKeyCipher(passphrase.ToUpper(), false);
+            return aesCipher.Decrypt(privateKey);
         }
 
         private byte[] DecryptPrivateKeyL2(byte[] privateKey, string passphrase)
         {
-            var aesChiper = new AESPrivateKeyCipher(passphrase);
-            return aesChiper.Decrypt(privateKey);
+            var aesCipher = new AESPrivateKeyCipher(passphrase);
+            return aesCipher.Decrypt(privateKey);
         }
 
         #endregion
@@ -306,8 +306,8 @@ namespace SollaNo.Crypto
             FileStream streamOutput)
         {
             // Prepare a memory stream to hold data from current file
-            var ms = new byte[readBytes];
-            Array.Copy(buffer, 0, ms, 0, readBytes);
+            var block = new byte[readBytes];
+            Array.Copy(buffer, 0, block, 0, readBytes);
             using(var memoryStreamData=new MemoryStream())
             {
                 using (var csEncrypt =
@@ -315,7 +315,7 @@ namespace SollaNo.Crypto
                 {
                     // By writing to the cryptostream, it gets encrypted
                     // Performs the write
-                    csEncrypt.Write(ms, 0, ms.Length);
+                    csEncrypt.Write(block, 0, block.Length);
                     csEncrypt.FlushFinalBlock();
 
                     return memoryStreamData.ToArray();
@@ -335,12 +335,8 @@ namespace SollaNo.Crypto
             try
             {
                 var truHeader = new CryptoHeader(null);
-                int _sigLen = 0;
                 var headerBytes = truHeader.Build(senderKeyPair, publicKeys);
-                var _aesKey = truHeader.aesKey;
-                var _iv = truHeader.iv;
-                _sigLen = truHeader._sigLen;
-                var buffer = new byte[4096];
+                var buffer = new byte[Constants.SYMMETRIC_ENCRYPTED_BUFFER_SIZE];
                 var n = 0;
                 using (var streamOutput = new FileStream(cryptoData.outputPath, FileMode.Create,
                     FileAccess.ReadWrite, FileShare.Read))
@@ -368,13 +364,12 @@ namespace SollaNo.Crypto
                     if (!cryptoData.Token.IsCancellationRequested)
                     {
                         long totalFileBytesEncrypted = 0;
-                        var startTime = DateTime.Now;
                         using (FileStream ZippedStream = new FileStream(tempFile.FullName, FileMode.Open))
                         {
                             using (var aes = new AesCryptoServiceProvider())
                             {
-                                aes.Key = _aesKey;
-                                aes.IV = _iv;
+                                aes.Key = truHeader.aesKey;
+                                aes.IV = truHeader.iv;
                                 aes.Mode = CipherMode.CBC;
                                 aes.Padding = PaddingMode.PKCS7;
 
@@ -388,7 +383,7 @@ namespace SollaNo.Crypto
                                         Array.Copy(buffer, 0, readyToBeEncrypted, 0, n);
                                         csEncrypt.Write(readyToBeEncrypted, 0, readyToBeEncrypted.Length);
                                         TotalEncryptedBytes += n;
-                                        buffer = new byte[4096];
+                                        buffer = new byte[Constants.SYMMETRIC_ENCRYPTED_BUFFER_SIZE];
                                         totalFileBytesEncrypted += n;
                                         if (progress != null)
                                             progress.Report(new CryptoProgressInfo
@@ -401,14 +396,13 @@ namespace SollaNo.Crypto
                                         cryptoData.Token.ThrowIfCancellationRequested();
                                     }
                                     csEncrypt.FlushFinalBlock();
-                                    AddFooterAndSignature(streamOutput, TotalEncryptedBytes, _sigLen);
+                                    AddFooterAndSignature(streamOutput, TotalEncryptedBytes, truHeader._sigLen);
                                     ZippedStream.Flush();
                                     ZippedStream.Close();
                                 }
                             }
                         }
 
-                        var endTime = DateTime.Now;
                         if (progress != null)
                             progress.Report(new CryptoProgressInfo
                             {
@@ -459,7 +453,7 @@ namespace SollaNo.Crypto
             var signature = new byte[signatureLength];
             // Add footer
             var footerCookie = new byte[8];
-            EncryptionUtil.int_to_big_endian(-559038737, footerCookie, 0);
+            EncryptionUtil.int_to_big_endian(CryptoHeader.COOKIE, footerCookie, 0);
             EncryptionUtil.int_to_big_endian(totalEncryptedBytes, footerCookie, 4);
             streamOutPut.Write(footerCookie, 0, footerCookie.Length);
             // The signature is empty since we dont have any purpose for it, but is included
@@ -482,9 +476,9 @@ namespace SollaNo.Crypto
             byte[] footerSectionBytes;
             try
             {
-                var buffer = new byte[4096];
+                var buffer = new byte[Constants.SYMMETRIC_ENCRYPTED_BUFFER_SIZE];
                 var n = 0;
-                var _sigLen = 0;
+                var signatureLength = 0;
                 var progress = cryptoData.Progress;
                 using (var input = new FileStream(cryptoData.inputPath, FileMode.Open))
                 {
@@ -495,16 +489,14 @@ namespace SollaNo.Crypto
                     // we decrypt and extract the header information
                     truHeader.DecryptHeaderProcess(receiverKeyPair);
                     // now we attain the header data
-                    var _aesKey = truHeader.aesKey;
-                    var _iv = truHeader.iv;
                     headerLength = truHeader.totalHeaderSize;
-                    _sigLen = truHeader._sigLen;
+                    signatureLength = truHeader._sigLen;
 
                     // we can proceed with the decryption now
                     using (var aes = new AesCryptoServiceProvider())
                     {
-                        aes.Key = _aesKey;
-                        aes.IV = _iv;
+                        aes.Key = truHeader.aesKey;
+                        aes.IV = truHeader.iv;
                         aes.Mode = CipherMode.CBC;
                         aes.Padding = PaddingMode.PKCS7;
 
@@ -513,7 +505,7 @@ namespace SollaNo.Crypto
                             var outputZipped = new FileStream(tempFile.FullName, FileMode.OpenOrCreate,
                                 FileAccess.ReadWrite))
                         {
-                            footerSectionBytes = new byte[_sigLen + 8];
+                            footerSectionBytes = new byte[signatureLength + 8];
                             long totalReadBytes = 0;
                             var dataLength = input.Length - headerLength - footerSectionBytes.Length;
                             long footerIndex = 0;
@@ -570,7 +562,7 @@ namespace SollaNo.Crypto
                             input.Flush();
                         }
                     }
-                    VerifyFooterAndSignature(footerSectionBytes, _sigLen);
+                    VerifyFooterAndSignature(footerSectionBytes, signatureLength);
                     if (progress != null)
                         progress.Report(new CryptoProgressInfo
                         {
@@ -640,18 +632,18 @@ namespace SollaNo.Crypto
         ///     Verify the footer of the file and the signature
         /// </summary>
         /// <param name="footerSectionBytes">Bytes containing the footer and the signature</param>
-        /// <param name="_sigLen">Signature Length</param>
-        private void VerifyFooterAndSignature(byte[] footerSectionBytes, int _sigLen)
+        /// <param name="signatureLength">Signature Length</param>
+        private void VerifyFooterAndSignature(byte[] footerSectionBytes, int signatureLength)
         {
             // 1. Read the footer marker and make sure it equals what is expected
             var footerCookie = EncryptionUtil.big_endian_to_int(footerSectionBytes, 0);
 
-            if (!(footerCookie == -559038737)) // -559038737 = 0xdeadbeef
+            if (!(footerCookie == CryptoHeader.COOKIE))
                 throw new IOException("Encrypted file has invalid footer cookie");
 
             // 2. Now read the RSA signature
-            var signature = new byte[_sigLen];
-            Array.Copy(footerSectionBytes, 8, signature, 0, _sigLen);
+            var signature = new byte[signatureLength];
+            Array.Copy(footerSectionBytes, 8, signature, 0, signatureLength);
         }
 
         #endregion
