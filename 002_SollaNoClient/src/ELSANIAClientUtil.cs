@@ -57,17 +57,17 @@ namespace SollaNo.Client
 			}
 		}
 
-		private static async Task EnsureKeysAsync(IIdentityToken uToken, ProxySettings proxySettings)
+		private static async Task EnsureKeysAsync(IIdentityToken token, ProxySettings proxySettings)
 		{
 			if (serviceUserKeyPair == null)
 			{
-				EncryptionKey publicKey = await GetServiceUserPublicKeyAsync(uToken, proxySettings);
-				EncryptionKey pKey = await GetServiceUserPrivateKeyAsync(uToken, proxySettings);
-				pKey.KeyPassphrase = "1";
+				EncryptionKey publicKey = await GetServiceUserPublicKeyAsync(token, proxySettings);
+				EncryptionKey privateKey = await GetServiceUserPrivateKeyAsync(token, proxySettings);
+				privateKey.KeyPassphrase = "1";
 				IMFXCrypto crypto = ELSANIACryptoFactory.CreateELSANIACrypto();
 				// published only once it holds its private key
 				ELSANIAKeyPair pair = crypto.DecodeRSAPublicKey(publicKey.KeyString);
-				pair.PrivateKey = crypto.DecodeRSAPrivateKey(pKey.KeyString, pKey.KeyPassphrase).PrivateKey;
+				pair.PrivateKey = crypto.DecodeRSAPrivateKey(privateKey.KeyString, privateKey.KeyPassphrase).PrivateKey;
 				serviceUserKeyPair = pair;
 			}
 		}
@@ -91,19 +91,19 @@ namespace SollaNo.Client
 		{
 			if (serviceUserPrivateKey == null)
 			{
-				KeyData publicKeyInfo = new KeyData();
-				publicKeyInfo.KeyType = KeyType.System;
-				publicKeyInfo.Username = "ServiceUser";
-				serviceUserPrivateKey = await KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.TRUCore, proxySettings).GetPrivateKeyAsync(token, publicKeyInfo);
+				KeyData privateKeyInfo = new KeyData();
+				privateKeyInfo.KeyType = KeyType.System;
+				privateKeyInfo.Username = "ServiceUser";
+				serviceUserPrivateKey = await KeyStoreFactory.GetInstance().GetKeyStore(KeyStoreType.TRUCore, proxySettings).GetPrivateKeyAsync(token, privateKeyInfo);
 				// Need to keep password for the IMFXCrypto implementation
 				serviceUserPrivateKey.KeyPassphrase = "1";
 			}
 			return serviceUserPrivateKey;
 		}
 
-		public static async Task<ELSANIAKeyPair> GetServiceUserKeyPairAsync(IIdentityToken uToken, ProxySettings proxySettings)
+		public static async Task<ELSANIAKeyPair> GetServiceUserKeyPairAsync(IIdentityToken token, ProxySettings proxySettings)
 		{
-			await EnsureKeysAsync(uToken, proxySettings);
+			await EnsureKeysAsync(token, proxySettings);
 			return serviceUserKeyPair;
 		}
 

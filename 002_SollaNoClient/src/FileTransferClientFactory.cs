@@ -8,8 +8,7 @@ namespace SollaNo.Client
 
         public static IFileTransferClient CreateFTC(string assembly, string className)
         {
-            IFileTransferClient fileTransferClient = CommonMethods.CreateObject<IFileTransferClient>(assembly, className);
-            return fileTransferClient;
+            return CommonMethods.CreateObject<IFileTransferClient>(assembly, className);
         }
     }
 }

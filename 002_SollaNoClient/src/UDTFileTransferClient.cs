@@ -113,8 +113,8 @@ namespace SollaNo.Client
 
 			if (encryptionRequired == 1)
 			{
-				string[] alToken = authenticationToken.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				authenticationToken = Encrypt(alToken[0]) + ":" + alToken[1];
+				string[] tokenParts = authenticationToken.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				authenticationToken = Encrypt(tokenParts[0]) + ":" + tokenParts[1];
 				logger.Info("ET: authentication token encrypted.");
 				packageID = Encrypt(packageID);
 				logger.Info("Encrypted packageID:" + packageID);
@@ -131,7 +131,7 @@ namespace SollaNo.Client
 				await Task.Run(() =>
 				{
 					int ret = DoTransfer(clientID);
-					if (ret != 0 && ret != 2)
+					if (ret != (int)TransferResult.E_OK && ret != (int)TransferResult.E_CANCEL)
 						throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
 				});
 			}
@@ -186,8 +186,8 @@ namespace SollaNo.Client
 
 			if (encryptionRequired == 1)
 			{
-				string[] alToken = authenticationToken.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-				authenticationToken = Encrypt(alToken[0]) + ":" + alToken[1];
+				string[] tokenParts = authenticationToken.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+				authenticationToken = Encrypt(tokenParts[0]) + ":" + tokenParts[1];
 				logger.Info("ET: authentication token encrypted.");
 				packageID = Encrypt(packageID);
 				logger.Info("Encrypted packageID:" + packageID);
@@ -204,7 +204,7 @@ namespace SollaNo.Client
 				await Task.Run(() =>
 				{
 					int ret = DoTransfer(clientID);
-					if (ret != 0 && ret != 2)
+					if (ret != (int)TransferResult.E_OK && ret != (int)TransferResult.E_CANCEL)
 						throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
 				});
 			}

@@ -129,7 +129,7 @@ namespace SollaNo.Client
             SetLog(ELSANIAClientUtil.LogOutputDelegate);
         }
 
-        #region Encryptiom/decryption
+        #region Encryption/decryption
 
         private String Encrypt(String data)
         {
@@ -167,8 +167,8 @@ namespace SollaNo.Client
 
             if (encryptionRequired == 1)
             {
-                String[] alToken = authenticationToken.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                authenticationToken = Encrypt(alToken[0]) + ":" + alToken[1];
+                String[] tokenParts = authenticationToken.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                authenticationToken = Encrypt(tokenParts[0]) + ":" + tokenParts[1];
                 logger.Info("ET: authentication token prepared");
 
                 packageID = Encrypt(packageID);
@@ -188,8 +188,8 @@ namespace SollaNo.Client
                     }
 
                     Int32 ret = DoTransfer(clientID);
-                    if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
-                        throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", (int)ret);
+                    if (ret != (int)TransferResult.E_OK && ret != (int)TransferResult.E_CANCEL)
+                        throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
                 });
             }
             finally
@@ -239,8 +239,8 @@ namespace SollaNo.Client
 
             if (encryptionRequired == 1)
             {
-                String[] alToken = authenticationToken.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
-                authenticationToken = Encrypt(alToken[0]) + ":" + alToken[1];
+                String[] tokenParts = authenticationToken.Split(":".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+                authenticationToken = Encrypt(tokenParts[0]) + ":" + tokenParts[1];
                 logger.Info("ET: authentication token prepared");
 
                 packageID = Encrypt(packageID);
@@ -261,8 +261,8 @@ namespace SollaNo.Client
                     }
 
                     Int32 ret = DoTransfer(clientID);
-                    if (ret != (Int64)TransferResult.E_OK && ret != (Int64)TransferResult.E_CANCEL)
-                        throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", (int)ret);
+                    if (ret != (int)TransferResult.E_OK && ret != (int)TransferResult.E_CANCEL)
+                        throw notifiedException ?? new DataExchangeException("Error occurred in transferring the file.", ret);
                 });
             }
             finally
@@ -293,7 +293,7 @@ namespace SollaNo.Client
             else
                 res = Ping(address, port, proxySettings.Address, proxySettings.Port.ToString(), proxySettings.UserName, proxySettings.Password, proxySettings.Type);
 
-            if (res == (Int64)TransferResult.E_OK)
+            if (res == (int)TransferResult.E_OK)
                 return true;
             else
                 return false;
