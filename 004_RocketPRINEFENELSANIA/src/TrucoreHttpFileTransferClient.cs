@@ -192,7 +192,7 @@ namespace Rocket.PRINEFEN.ELSANIA
             memStream.Write(buffer, 0, buffer.Length);
         }
 
-        private async Task<int> UploadFileDataAsync(IIdentityToken uToken, string url, ChunkData chunk,
+        private async Task<int> UploadFileDataAsync(IIdentityToken token, string url, ChunkData chunk,
           byte[] fileData, long bytesAlreadyUploaded, IProgress<FileTransferProgress> progress,
           CancellationToken ct = default(CancellationToken), int attempt = 1)
         {
@@ -201,11 +201,11 @@ namespace Rocket.PRINEFEN.ELSANIA
             if (proxySettings != null)
                 request.Proxy = CreateProxy();
             else
-                request.Proxy = new WebProxy(); ;
+                request.Proxy = new WebProxy();
 
 
             request.Timeout = 1000 * 60 * IdentityConfig.Settings.Timeout;
-            request.Headers.Add("Authorization", "Bearer " + uToken.JWT);
+            request.Headers.Add("Authorization", "Bearer " + token.JWT);
             request.Method = "POST";
             var boundary = "---------------------------" + DateTime.Now.Ticks.ToString("x", NumberFormatInfo.InvariantInfo);
             request.ContentType = "multipart/form-data; boundary=" + boundary;
@@ -227,11 +227,11 @@ namespace Rocket.PRINEFEN.ELSANIA
             try
             {
                 var written = 0;
-                using (var open = request.GetRequestStream())
+                using (var requestStream = request.GetRequestStream())
                 {
                     // write file header
-                    open.Write(headerBytes, 0, headerBytes.Length);
-                    open.Flush();
+                    requestStream.Write(headerBytes, 0, headerBytes.Length);
+                    requestStream.Flush();
 
                     // write file data in chunks
                     bool isMoreBytes = true;
@@ -246,7 +246,7 @@ namespace Rocket.PRINEFEN.ELSANIA
                         if (offset + size > fileData.Length)
                             size = fileData.Length - offset;
 
-                        open.Write(fileData, offset, size);
+                        requestStream.Write(fileData, offset, size);
                         offset += size;
                         written += size;
 
@@ -264,9 +264,9 @@ namespace Rocket.PRINEFEN.ELSANIA
                     } while (isMoreBytes);
 
                     // write file footer
-                    open.Write(newLineBytes, 0, newLineBytes.Length);
-                    open.Write(boundaryBuffer, 0, boundaryBuffer.Length);
-                    open.Flush();
+                    requestStream.Write(newLineBytes, 0, newLineBytes.Length);
+                    requestStream.Write(boundaryBuffer, 0, boundaryBuffer.Length);
+                    requestStream.Flush();
 
                 }
 
@@ -310,7 +310,7 @@ namespace Rocket.PRINEFEN.ELSANIA
                     {
                         var status = response.StatusCode;
                         if (status == System.Net.HttpStatusCode.Unauthorized || status == System.Net.HttpStatusCode.Forbidden)
-                            throw new DataExchangeException(((HttpWebResponse)((WebException)e).Response).StatusDescription, (int)status);
+                            throw new DataExchangeException(response.StatusDescription, (int)status);
                     }
                 }
 
@@ -321,7 +321,7 @@ namespace Rocket.PRINEFEN.ELSANIA
                 (e as WebException)?.Response?.Dispose();
                 attempt++;
                 await Task.Delay(TimeSpan.FromSeconds(1));
-                return await UploadFileDataAsync(uToken, url, chunk, fileData, bytesAlreadyUploaded, progress, ct, attempt);
+                return await UploadFileDataAsync(token, url, chunk, fileData, bytesAlreadyUploaded, progress, ct, attempt);
 
             }
         }
@@ -335,19 +335,19 @@ namespace Rocket.PRINEFEN.ELSANIA
 
         private IWebProxy CreateProxy()
         {
-            var wp = new WebProxy(proxySettings.Address, proxySettings.Port);
+            var proxy = new WebProxy(proxySettings.Address, proxySettings.Port);
             if (!string.IsNullOrEmpty(proxySettings.UserName) && !string.IsNullOrEmpty(proxySettings.Password))
             {
-                wp.Credentials = new NetworkCredential(proxySettings.UserName, proxySettings.Password);
-                wp.UseDefaultCredentials = false;
+                proxy.Credentials = new NetworkCredential(proxySettings.UserName, proxySettings.Password);
+                proxy.UseDefaultCredentials = false;
             }
             else
-                wp.UseDefaultCredentials = true;
+                proxy.UseDefaultCredentials = true;
 
-            return wp;
+            return proxy;
         }
 
-        private async Task DownloadFileAsync(IIdentityToken uToken, string baseUrl, string packageID, string fileName, string fileGuid,
+        private async Task DownloadFileAsync(IIdentityToken token, string baseUrl, string packageID, string fileName, string fileGuid,
             string targetDir, IProgress<FileTransferProgress> progress, CancellationToken ct = default(CancellationToken), int attempt = 1)
         {
             var filePath = Path.Combine(targetDir, Path.GetFileName(fileName));
@@ -365,14 +365,14 @@ namespace Rocket.PRINEFEN.ELSANIA
             if (proxySettings != null)
                 request.Proxy = CreateProxy();
             else
-                request.Proxy = new WebProxy(); ;
+                request.Proxy = new WebProxy();
 
             request.Timeout = 1000 * 60 * 3;
 
-            if (uToken is RegistrationRequestToken)
-                request.Headers.Add(uToken.GetHeaderName(), uToken.AuthenticationToken);
+            if (token is RegistrationRequestToken)
+                request.Headers.Add(token.GetHeaderName(), token.AuthenticationToken);
             else
-                request.Headers.Add("Authorization", "Bearer " + uToken.JWT);
+                request.Headers.Add("Authorization", "Bearer " + token.JWT);
 
             request.Method = "GET";
 
@@ -485,7 +485,7 @@ namespace Rocket.PRINEFEN.ELSANIA
                     {
                         var status = response.StatusCode;
                         if (status == System.Net.HttpStatusCode.Unauthorized || status == System.Net.HttpStatusCode.Forbidden)
-                            throw new DataExchangeException(((HttpWebResponse)((WebException)e).Response).StatusDescription, (int)status);
+                            throw new DataExchangeException(response.StatusDescription, (int)status);
                     }
                 }
                 if (!(e is SocketException || e is WebException || (e.InnerException != null && (e.InnerException is SocketException || e.InnerException is WebException))) || attempt > 3)
@@ -504,7 +504,7 @@ namespace Rocket.PRINEFEN.ELSANIA
                     startByte = fileInfo.Length;
                 }
                 await Task.Delay(TimeSpan.FromSeconds(1));
-                await DownloadFileAsync(uToken, baseUrl, packageID, fileName, fileGuid, targetDir, progress, ct, attempt);
+                await DownloadFileAsync(token, baseUrl, packageID, fileName, fileGuid, targetDir, progress, ct, attempt);
             }
 
         }
