@@ -57,8 +57,7 @@ namespace Rocket.Prinefen.ELSANIA.Types
         {
             byte[] bytesPlainTextData = System.Text.Encoding.UTF8.GetBytes(data);
             byte[] bytesCipherText = cipher.Encrypt(bytesPlainTextData, false);
-            string result = Convert.ToBase64String(bytesCipherText);
-            return result;
+            return Convert.ToBase64String(bytesCipherText);
         }
 
         /// <summary>
@@ -100,8 +99,7 @@ namespace Rocket.Prinefen.ELSANIA.Types
         {
             byte[] dataToDecrypt = Convert.FromBase64String(data);
             byte[] bytesPlainText = cipher.Decrypt(dataToDecrypt, false);
-            string result = System.Text.Encoding.UTF8.GetString(bytesPlainText);
-            return result;
+            return System.Text.Encoding.UTF8.GetString(bytesPlainText);
         }
     }
 }
