@@ -31,7 +31,7 @@ namespace Rocket.Prinefen.RemoteRepository
             identityUrl = IdentityConfig.Settings.IdentityAPIUrl + "api/identity/";
         }
 
-        public async Task SavePrivateKeyAsync(IIdentityToken uToken, KeyData keyInfo)
+        public async Task SavePrivateKeyAsync(IIdentityToken token, KeyData keyInfo)
         {
             switch (keyInfo.KeyType)
             {
@@ -42,7 +42,7 @@ namespace Rocket.Prinefen.RemoteRepository
                     if (!Directory.Exists(keysDir))
                         Directory.CreateDirectory(keysDir);
 
-                    using (var stream = new FileStream(GetPrivateKeyFilePath(uToken, username),
+                    using (var stream = new FileStream(GetPrivateKeyFilePath(token, username),
                         FileMode.Create, FileAccess.Write))
                     {
                         var preFinalPrivateKey = keyInfo.PrivateKey.KeyBytes;
@@ -65,14 +65,14 @@ namespace Rocket.Prinefen.RemoteRepository
             }
         }
 
-        private async Task SavePrivateKeyLocallyAsync(IIdentityToken uToken, User user, KeyData keyInfo)
+        private async Task SavePrivateKeyLocallyAsync(IIdentityToken token, User user, KeyData keyInfo)
         {
             var keysDir = GetPrivateKeysDir();
 
             if (!Directory.Exists(keysDir))
                 Directory.CreateDirectory(keysDir);
 
-            using (var stream = new FileStream(GetPrivateKeyFilePath(uToken, user.Username),
+            using (var stream = new FileStream(GetPrivateKeyFilePath(token, user.Username),
                 FileMode.Create, FileAccess.Write))
             {
                 var finalPrivateKey = GetFinalKeyBytes(keyInfo.PrivateKey.KeyBytes, user.Username);
@@ -81,11 +81,10 @@ namespace Rocket.Prinefen.RemoteRepository
         }
         private byte[] GetFinalKeyBytes(byte[] keyBytes, string username)
         {
-            var preFinalPrivateKey = keyBytes;
             var keyIDArray = System.Text.Encoding.UTF8.GetBytes(username.ToUpper());
-            var finalPrivateKey = new byte[preFinalPrivateKey.Length + keyIDArray.Length];
+            var finalPrivateKey = new byte[keyBytes.Length + keyIDArray.Length];
             System.Array.Copy(keyIDArray, 0, finalPrivateKey, 0, keyIDArray.Length);
-            System.Array.Copy(preFinalPrivateKey, 0, finalPrivateKey, keyIDArray.Length, preFinalPrivateKey.Length);
+            System.Array.Copy(keyBytes, 0, finalPrivateKey, keyIDArray.Length, keyBytes.Length);
 
             return finalPrivateKey;
         }
@@ -105,12 +104,12 @@ namespace Rocket.Prinefen.RemoteRepository
 
         }
 
-        public async Task SavePublicKeyAsync(IIdentityToken uToken, KeyData keyInfo)
+        public async Task SavePublicKeyAsync(IIdentityToken token, KeyData keyInfo)
         {
             switch (keyInfo.KeyType)
             {
                 case KeyType.User:
-                    await base.PostAsJsonAsync<KeyData>("SaveUserPublicKey", uToken, keyInfo);
+                    await base.PostAsJsonAsync<KeyData>("SaveUserPublicKey", token, keyInfo);
                     break;
                 case KeyType.Master:
                     throw new ServiceException(HttpStatusCode.BadRequest, "Not Supported.");
@@ -121,9 +120,9 @@ namespace Rocket.Prinefen.RemoteRepository
             }
         }
 
-        private async Task<User> GetUserAsync(IIdentityToken uToken)
+        private async Task<User> GetUserAsync(IIdentityToken token)
         {
-            return await base.PostAsJsonAsync<User, IIdentityToken>("Whois", uToken, uToken);
+            return await base.PostAsJsonAsync<User, IIdentityToken>("Whois", token, token);
         }
 
         private string GetPrivateKeysDir()
@@ -131,18 +130,18 @@ namespace Rocket.Prinefen.RemoteRepository
             return Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + "/NGPKeys";
         }
 
-        private string GetPrivateKeyFilePath(IIdentityToken uToken, string username)
+        private string GetPrivateKeyFilePath(IIdentityToken token, string username)
         {
             return Path.Combine(GetPrivateKeysDir(), string.Format("NgpPrivate{0}.key", username));
         }
 
-        public async Task<EncryptionKey> GetPrivateKeyAsync(IIdentityToken uToken, KeyData keyInfo)
+        public async Task<EncryptionKey> GetPrivateKeyAsync(IIdentityToken token, KeyData keyInfo)
         {
             EncryptionKey key=new EncryptionKey();
             switch (keyInfo.KeyType)
             {
                 case KeyType.User:
-                    var filePath = GetPrivateKeyFilePath(uToken, keyInfo.Username);
+                    var filePath = GetPrivateKeyFilePath(token, keyInfo.Username);
                     if (File.Exists(filePath))
                         key.KeyBytes = File.ReadAllBytes(filePath);
                     key.KeyPassphrase = keyInfo.Username;
@@ -150,7 +149,7 @@ namespace Rocket.Prinefen.RemoteRepository
                case KeyType.Master:
                 case KeyType.System:
                 case KeyType.Community:
-                    key = await base.PostAsJsonAsync<EncryptionKey, KeyData>("GetPrivateKey", uToken, keyInfo);
+                    key = await base.PostAsJsonAsync<EncryptionKey, KeyData>("GetPrivateKey", token, keyInfo);
                     key.KeyString = key.KeyString?.Replace("\"", "");
                     break;
                 default:
@@ -160,9 +159,9 @@ namespace Rocket.Prinefen.RemoteRepository
             return key.KeyString == null && key.KeyBytes == null ? null : key;
         }
 
-        public async Task<EncryptionKey> GetPublicKeyAsync(IIdentityToken uToken, KeyData keyInfo)
+        public async Task<EncryptionKey> GetPublicKeyAsync(IIdentityToken token, KeyData keyInfo)
         {
-            var key = await base.PostAsJsonAsync<EncryptionKey, KeyData>("GetPublicKey", uToken, keyInfo);
+            var key = await base.PostAsJsonAsync<EncryptionKey, KeyData>("GetPublicKey", token, keyInfo);
             if (string.IsNullOrEmpty(key.KeyString))
                 return null;
 
@@ -170,11 +169,11 @@ namespace Rocket.Prinefen.RemoteRepository
             return key;
         }
 
-        public async Task CreatePrivateKeyBackupAsync(IIdentityToken uToken, string backupFilePath)
+        public async Task CreatePrivateKeyBackupAsync(IIdentityToken token, string backupFilePath)
         {
-            var user = await GetUserAsync(uToken);
+            var user = await GetUserAsync(token);
             var keyInfo = new KeyData { KeyType = KeyType.User, Username = user.Username };
-            var key = await GetPrivateKeyAsync(uToken, keyInfo);
+            var key = await GetPrivateKeyAsync(token, keyInfo);
             if (key == null)
                 throw new InvalidOperationException("Private key does not exist for the user.");
 
@@ -199,7 +198,7 @@ namespace Rocket.Prinefen.RemoteRepository
             File.WriteAllBytes(backupFilePath, backupKey);
         }
 
-        public async Task RestorePrivateKeyAsync(IIdentityToken uToken, string backupFilePath)
+        public async Task RestorePrivateKeyAsync(IIdentityToken token, string backupFilePath)
         {
             byte[] backupKey;
             try
@@ -211,7 +210,7 @@ namespace Rocket.Prinefen.RemoteRepository
                 throw new ArgumentException("Invalid backup file.", e);
             }
 
-            var user = await GetUserAsync(uToken);
+            var user = await GetUserAsync(token);
             var crypto = ELSANIACryptoFactory.CreateELSANIACrypto();
             var privateKey = crypto.GetPrivateKeyFromBackup(user.Username, backupKey);
             privateKey.Passphrase = user.Username;
@@ -225,13 +224,13 @@ namespace Rocket.Prinefen.RemoteRepository
 
             var finalPrivateKey = GetFinalKeyBytes(keyData.PrivateKey.KeyBytes, user.Username);
             if (crypto.ValidateELSANIAKeyPair(finalPrivateKey, user.PublicKey, user.Username))
-                await SavePrivateKeyLocallyAsync(uToken, user, keyData);
+                await SavePrivateKeyLocallyAsync(token, user, keyData);
             else
                 throw new ArgumentException("Invalid Key Pair.");
         }
-        public async Task SaveUserKeysPair(IIdentityToken uToken, KeyData keyInfo)
+        public async Task SaveUserKeysPair(IIdentityToken token, KeyData keyInfo)
         {
-            await base.PostAsJsonAsync<KeyData>("SaveUserKeysPair", uToken, keyInfo);
+            await base.PostAsJsonAsync<KeyData>("SaveUserKeysPair", token, keyInfo);
         }
     }
 }
