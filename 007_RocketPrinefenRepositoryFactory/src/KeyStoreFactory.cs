@@ -12,7 +12,7 @@ namespace Rocket.Prinefen.Repository.Factory
     public class KeyStoreFactory
     {
 
-        private static readonly KeyStoreFactory objFactory = new KeyStoreFactory();
+        private static readonly KeyStoreFactory instance = new KeyStoreFactory();
 
         private Dictionary<KeyStoreType, IKeyStore> keyStores;
 
@@ -21,7 +21,7 @@ namespace Rocket.Prinefen.Repository.Factory
         /// </summary>
         public static KeyStoreFactory GetInstance()
         {
-            return objFactory;
+            return instance;
         }
 
         /// <summary>
@@ -39,10 +39,10 @@ namespace Rocket.Prinefen.Repository.Factory
         /// <param name="proxySettings">ProxySettings passed to the key store constructor</param>
         public IKeyStore GetKeyStore(KeyStoreType storeType, ProxySettings proxySettings)
         {
-            IKeyStore _store = null;
+            IKeyStore keyStore = null;
 
             if (this.keyStores.ContainsKey(storeType))
-                _store = this.keyStores[storeType];
+                keyStore = this.keyStores[storeType];
             else
             {
                 IdentitySection identity = (IdentitySection)System.Configuration.ConfigurationManager.GetSection("rocket.prinefen/identity");
@@ -61,33 +61,33 @@ namespace Rocket.Prinefen.Repository.Factory
                     {
                         string assemblyString = store.Assembly;
 
-                        string assemblyName = store.ClassName;
+                        string className = store.ClassName;
 
                         Assembly assembly = Assembly.Load(assemblyString);
 
-                        Type type = assembly.GetType(assemblyName, true);
+                        Type type = assembly.GetType(className, true);
 
                         Type[] constructorParametersTypes = Type.EmptyTypes;
                         if (proxySettings != null)
                             constructorParametersTypes = new Type[] { proxySettings.GetType() };
 
-                        ConstructorInfo ci = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, constructorParametersTypes, null);
-                        if (ci == null)
+                        ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, constructorParametersTypes, null);
+                        if (constructor == null)
                         {
-                            throw new ConfigurationException("No parameterless constructor for " + assemblyString + "::" + assemblyName);
+                            throw new ConfigurationException("No parameterless constructor for " + assemblyString + "::" + className);
                         }
                         if (proxySettings != null)
-                            _store = ci.Invoke(new object[] { proxySettings }) as IKeyStore;
+                            keyStore = constructor.Invoke(new object[] { proxySettings }) as IKeyStore;
                         else
-                            _store = ci.Invoke(null) as IKeyStore;
+                            keyStore = constructor.Invoke(null) as IKeyStore;
 
                         // cache instance
-                        this.keyStores[storeType] = _store;
+                        this.keyStores[storeType] = keyStore;
                     }
                 }
             }
 
-            return _store;
+            return keyStore;
         }
     }
 }

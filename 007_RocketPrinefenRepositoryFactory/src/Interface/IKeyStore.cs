@@ -9,16 +9,16 @@ namespace Rocket.Prinefen.Repository.Interface
     /// </summary>
     public interface IKeyStore
     {
-        Task SavePrivateKeyAsync(IIdentityToken uToken, KeyData keyInfo);
+        Task SavePrivateKeyAsync(IIdentityToken token, KeyData keyInfo);
 
-        Task SavePublicKeyAsync(IIdentityToken uToken, KeyData keyInfo);
+        Task SavePublicKeyAsync(IIdentityToken token, KeyData keyInfo);
 
-        Task<EncryptionKey> GetPrivateKeyAsync(IIdentityToken uToken, KeyData keyInfo);
+        Task<EncryptionKey> GetPrivateKeyAsync(IIdentityToken token, KeyData keyInfo);
 
-        Task<EncryptionKey> GetPublicKeyAsync(IIdentityToken uToken, KeyData keyInfo);
+        Task<EncryptionKey> GetPublicKeyAsync(IIdentityToken token, KeyData keyInfo);
 
-        Task CreatePrivateKeyBackupAsync(IIdentityToken uToken, string backupFilePath);
+        Task CreatePrivateKeyBackupAsync(IIdentityToken token, string backupFilePath);
 
-        Task RestorePrivateKeyAsync(IIdentityToken uToken, string backupFilePath);
+        Task RestorePrivateKeyAsync(IIdentityToken token, string backupFilePath);
     }
 }
