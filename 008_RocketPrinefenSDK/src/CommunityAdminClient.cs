@@ -49,8 +49,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP GET
         var response = await client.GetAsync("GetMyCommunities?CommunityName=" + HttpUtility.UrlEncode(CommunityName) + "&companyName=" + HttpUtility.UrlEncode(companyName) + "&StartRowIndex=" + StartRowIndex.ToString() + "&MaxRows=" + MaxRows.ToString()).ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        var lstmembers = await response.Content.ReadAsAsync<List<Community>>().ConfigureAwait(false);
-        return lstmembers;
+        return await response.Content.ReadAsAsync<List<Community>>().ConfigureAwait(false);
       }
     }
     public async Task<List<Community>> GetAllPublicCommunitiesAsync(IIdentityToken token)
@@ -60,8 +59,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP GET
         var response = await client.GetAsync("GetAllPublicCommunities").ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        var lstmembers = await response.Content.ReadAsAsync<List<Community>>().ConfigureAwait(false);
-        return lstmembers;
+        return await response.Content.ReadAsAsync<List<Community>>().ConfigureAwait(false);
       }
     }
     public async Task<List<Community>> GetCommunitiesOfUserAsync(IIdentityToken token, string userUniqueID)
@@ -71,8 +69,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP GET
         var response = await client.GetAsync("GetCommunitiesOfUser?userUniqueID=" + userUniqueID).ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        var lstmembers = await response.Content.ReadAsAsync<List<Community>>().ConfigureAwait(false);
-        return lstmembers;
+        return await response.Content.ReadAsAsync<List<Community>>().ConfigureAwait(false);
       }
     }
     public async Task<List<User>> GetUsersInCommunityAsync(IIdentityToken token, string locationUniqueID, string communityUniqueID)
@@ -82,8 +79,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP GET
         var response = await client.GetAsync("GetUsersInCommunity?locationUniqueID=" + locationUniqueID + "&communityUniqueID=" + communityUniqueID).ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        var lstmembers = await response.Content.ReadAsAsync<List<User>>().ConfigureAwait(false);
-        return lstmembers;
+        return await response.Content.ReadAsAsync<List<User>>().ConfigureAwait(false);
       }
     }
     public async Task JoinCommunityAsync(IIdentityToken token, string communityUniqueID, List<MetaDataField> metaDataFields)
@@ -102,8 +98,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP GET
         var response = await client.GetAsync("GetPendingCommunityMembershipRequests").ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        var lstmembers = await response.Content.ReadAsAsync<List<CommunityMembershipRequest>>().ConfigureAwait(false);
-        return lstmembers;
+        return await response.Content.ReadAsAsync<List<CommunityMembershipRequest>>().ConfigureAwait(false);
       }
     }
     public async Task ApproveCommunityMembershipRequestAsync(IIdentityToken token, CommunityMembershipRequest request)
@@ -122,8 +117,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP POST
         var response = await client.PostAsJsonAsync("InviteToCommunityByEmail?email=" + HttpUtility.UrlEncode(email), communityMemberRequest).ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        var resposne = await response.Content.ReadAsAsync<InvitationResult>().ConfigureAwait(false);
-        return resposne;
+        return await response.Content.ReadAsAsync<InvitationResult>().ConfigureAwait(false);
       }
     }
     public async Task<CommunityMembershipStatus> InviteToCommunityByUserAsync(IIdentityToken token, string communityUniqueId, string userUniqueId)
@@ -133,8 +127,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP POST
         var response = await client.PostAsync("InviteToCommunityByUser?communityUniqueId=" + communityUniqueId + "&userUniqueId=" + userUniqueId + " ", null).ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        var resposne = await response.Content.ReadAsAsync<CommunityMembershipStatus>().ConfigureAwait(false);
-        return resposne;
+        return await response.Content.ReadAsAsync<CommunityMembershipStatus>().ConfigureAwait(false);
       }
     }
 		public async Task<CommunityMembershipStatus> InviteToCommunityByUserAsync(IIdentityToken token, int communityId, int userId)
@@ -144,8 +137,7 @@ namespace Rocket.Prinefen.SDK
 				// HTTP POST
 				var response = await client.PostAsync("InviteToCommunityByUser?communityID=" + communityId.ToString() + "&userID=" + userId.ToString() + " ", null).ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
-				var resposne = await response.Content.ReadAsAsync<CommunityMembershipStatus>().ConfigureAwait(false);
-				return resposne;
+				return await response.Content.ReadAsAsync<CommunityMembershipStatus>().ConfigureAwait(false);
 			}
 		}
 		public async Task<List<CommunityMembershipRequest>> GetSentInvitationsAsync(IIdentityToken token, string communityUniqueID, DateTime? startDate, DateTime? endDate, string email, int requestStatus, int startRecord, int maxRecords)
@@ -168,8 +160,7 @@ namespace Rocket.Prinefen.SDK
         var response = await client.GetAsync(url).ConfigureAwait(false);
 
         response.CustomEnsureSuccessStatusCode();
-        var lstmembers = await response.Content.ReadAsAsync<List<CommunityMembershipRequest>>().ConfigureAwait(false);
-        return lstmembers;
+        return await response.Content.ReadAsAsync<List<CommunityMembershipRequest>>().ConfigureAwait(false);
       }
     }
 
@@ -189,8 +180,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP GET
         var response = await client.GetAsync("GetAllMetaDataFields?communityUniqueId=" + communityUniqueId + "&metaDataType=" + ((int)metaDataType).ToString()).ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        var lstmembers = await response.Content.ReadAsAsync<List<MetaDataField>>().ConfigureAwait(false);
-        return lstmembers;
+        return await response.Content.ReadAsAsync<List<MetaDataField>>().ConfigureAwait(false);
       }
     }
 		public async Task<List<MetaDataField>> GetAllMetaDataFieldsAsync(IIdentityToken token, int communityID, MetaDataType metaDataType)
@@ -200,8 +190,7 @@ namespace Rocket.Prinefen.SDK
 				// HTTP GET
 				var response = await client.GetAsync("GetAllMetaDataFields?communityID=" + communityID.ToString() + "&metaDataType=" + ((int)metaDataType).ToString()).ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
-				var lstmembers = await response.Content.ReadAsAsync<List<MetaDataField>>().ConfigureAwait(false);
-				return lstmembers;
+				return await response.Content.ReadAsAsync<List<MetaDataField>>().ConfigureAwait(false);
 			}
 		}
     
@@ -267,8 +256,7 @@ namespace Rocket.Prinefen.SDK
         var response = await client.GetAsync("GetCommunityRequestUser?communityRequestUniqueId=" + CommunityMembershipRequestUniqueID).ConfigureAwait(false);
         response.EnsureSuccessStatusCode();
         // convert dehydrated DataContract into User model object 
-        var ret = await response.Content.ReadAsAsync<User>().ConfigureAwait(false);
-        return ret;
+        return await response.Content.ReadAsAsync<User>().ConfigureAwait(false);
       }
     }
     public async Task<Community> CommunityAsync(IIdentityToken token, string communityUniqueID)

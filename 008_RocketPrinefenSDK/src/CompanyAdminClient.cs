@@ -23,9 +23,9 @@ namespace Rocket.Prinefen.SDK
         {
         }
 
-        public async Task<List<Company>> GetCompaniesAsync(IIdentityToken uToken, Filter<Company> searchFilter)
+        public async Task<List<Company>> GetCompaniesAsync(IIdentityToken token, Filter<Company> searchFilter)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
             HttpResponseMessage response = await client.PostAsJsonAsync("GetCompanies", searchFilter).ConfigureAwait(false);
 
             response.CustomEnsureSuccessStatusCode();
@@ -33,9 +33,9 @@ namespace Rocket.Prinefen.SDK
             return await response.Content.ReadAsAsync<List<Company>>().ConfigureAwait(false);
         }
 
-        public async Task UpdateCompanyAsync(IIdentityToken uToken, Company company)
+        public async Task UpdateCompanyAsync(IIdentityToken token, Company company)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response = await client.PostAsJsonAsync("UpdateCompany", company).ConfigureAwait(false);
 

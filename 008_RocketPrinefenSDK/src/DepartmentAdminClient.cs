@@ -23,9 +23,9 @@ namespace Rocket.Prinefen.SDK
         {
         }
 
-        public async Task<Department> CreateDepartmentAsync(IIdentityToken uToken, Department department)
+        public async Task<Department> CreateDepartmentAsync(IIdentityToken token, Department department)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response =
                 await client.PostAsJsonAsync("AddDepartment", department).ConfigureAwait(false);
@@ -35,9 +35,9 @@ namespace Rocket.Prinefen.SDK
             return await response.Content.ReadAsAsync<Department>().ConfigureAwait(false);
         }
 
-        public async Task UpdateDepartmentAsync(IIdentityToken uToken, Department department)
+        public async Task UpdateDepartmentAsync(IIdentityToken token, Department department)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response =
                 await client.PostAsJsonAsync("UpdateDepartment", department).ConfigureAwait(false);
@@ -45,27 +45,27 @@ namespace Rocket.Prinefen.SDK
             response.CustomEnsureSuccessStatusCode();
         }
 
-        public async Task AddRemoveUserFromDepartmentAsync(IIdentityToken uToken, string departmentUniqueID, string userUniqueID, bool add)
+        public async Task AddRemoveUserFromDepartmentAsync(IIdentityToken token, string departmentUniqueID, string userUniqueID, bool add)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
             HttpResponseMessage response = await client.GetAsync("AddRemoveUserFromDepartment?userUniqueID=" + userUniqueID
                 + "&departmentUniqueID=" + departmentUniqueID + "&add=" + add.ToString()).ConfigureAwait(false);
 
             response.CustomEnsureSuccessStatusCode();
         }
 
-        public async Task AddRemoveUserFromDepartmentAsync(IIdentityToken uToken, int departmentID, int userID, bool add)
+        public async Task AddRemoveUserFromDepartmentAsync(IIdentityToken token, int departmentID, int userID, bool add)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
             HttpResponseMessage response = await client.GetAsync("AddRemoveUserFromDepartment?departmentID=" + departmentID.ToString()
                 + "&userID=" + userID.ToString() + "&add=" + add.ToString()).ConfigureAwait(false);
 
             response.CustomEnsureSuccessStatusCode();
         }
 
-        public async Task<List<Department>> GetDepartmentsAsync(IIdentityToken uToken, Filter<Department> searchFilter)
+        public async Task<List<Department>> GetDepartmentsAsync(IIdentityToken token, Filter<Department> searchFilter)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response = await client.PostAsJsonAsync("GetDepartments", searchFilter).ConfigureAwait(false);
 
@@ -74,9 +74,9 @@ namespace Rocket.Prinefen.SDK
             return await response.Content.ReadAsAsync<List<Department>>().ConfigureAwait(false);
         }
 
-        public async Task<List<User>> GetUsersNotAssignedToDepartmentAsync(IIdentityToken uToken, string departmentUniqueID)
+        public async Task<List<User>> GetUsersNotAssignedToDepartmentAsync(IIdentityToken token, string departmentUniqueID)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response = await client.GetAsync("GetUsersNotAssignedToDepartment?departmentUniqueID=" + departmentUniqueID);
 
@@ -85,9 +85,9 @@ namespace Rocket.Prinefen.SDK
             return await response.Content.ReadAsAsync<List<User>>();
         }
 
-        public async Task<List<User>> GetUsersNotAssignedToDepartmentAsync(IIdentityToken uToken, int departmentID)
+        public async Task<List<User>> GetUsersNotAssignedToDepartmentAsync(IIdentityToken token, int departmentID)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response = await client.GetAsync("GetUsersNotAssignedToDepartment?departmentID=" + departmentID.ToString());
 
@@ -96,9 +96,9 @@ namespace Rocket.Prinefen.SDK
             return await response.Content.ReadAsAsync<List<User>>();
         }
 
-        public async Task<List<User>> GetUsersAssignedToDepartmentAsync(IIdentityToken uToken, string departmentUniqueID)
+        public async Task<List<User>> GetUsersAssignedToDepartmentAsync(IIdentityToken token, string departmentUniqueID)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response = await client.GetAsync("GetUsersAssignedToDepartment?departmentUniqueID=" + departmentUniqueID).ConfigureAwait(false);
 
@@ -107,9 +107,9 @@ namespace Rocket.Prinefen.SDK
             return await response.Content.ReadAsAsync<List<User>>().ConfigureAwait(false);
         }
 
-        public async Task<List<User>> GetUsersAssignedToDepartmentAsync(IIdentityToken uToken, int departmentID)
+        public async Task<List<User>> GetUsersAssignedToDepartmentAsync(IIdentityToken token, int departmentID)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response = await client.GetAsync("GetUsersAssignedToDepartment?departmentID=" + departmentID.ToString()).ConfigureAwait(false);
 
@@ -118,18 +118,18 @@ namespace Rocket.Prinefen.SDK
             return await response.Content.ReadAsAsync<List<User>>().ConfigureAwait(false);
         }
 
-        public async Task DeactivateDepartmentAsync(IIdentityToken uToken, string departmentUniqueID)
+        public async Task DeactivateDepartmentAsync(IIdentityToken token, string departmentUniqueID)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response = await client.DeleteAsync("DeleteDepartment/" + departmentUniqueID).ConfigureAwait(false);
 
             response.CustomEnsureSuccessStatusCode();
         }
 
-        public async Task DeactivateDepartmentAsync(IIdentityToken uToken, int departmentID)
+        public async Task DeactivateDepartmentAsync(IIdentityToken token, int departmentID)
         {
-            using HttpClient client = GetHttpClient(uToken);
+            using HttpClient client = GetHttpClient(token);
 
             HttpResponseMessage response = await client.DeleteAsync("DeleteDepartment/" + departmentID.ToString()).ConfigureAwait(false);
 

@@ -58,23 +58,22 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task LogoutAsync(IIdentityToken uToken)
+        public async Task LogoutAsync(IIdentityToken token)
         {
-            using (HttpClient client = GetHttpClient(uToken))
+            using (HttpClient client = GetHttpClient(token))
             {
                 var response = await client.GetAsync("Logout").ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
             }
         }
 
-        public async Task<User> WhoisAsync(IIdentityToken uToken, IIdentityToken userToken)
+        public async Task<User> WhoisAsync(IIdentityToken token, IIdentityToken userToken)
         {
-            using (HttpClient client = GetHttpClient(uToken))
+            using (HttpClient client = GetHttpClient(token))
             {
                 var response = await client.PostAsJsonAsync("Whois", userToken).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var user = await response.Content.ReadAsAsync<User>().ConfigureAwait(false);
-                return user;
+                return await response.Content.ReadAsAsync<User>().ConfigureAwait(false);
             }
         }
 
@@ -93,7 +92,7 @@ namespace Rocket.Prinefen.SDK
             return null;
         }
 
-        public async Task<string> CreateKeyAsync(IIdentityToken uToken, KeyData keyData)
+        public async Task<string> CreateKeyAsync(IIdentityToken token, KeyData keyData)
         {
             IMFXCrypto crypto = ELSANIACryptoFactory.CreateELSANIACrypto();
             string privateKeyString = null;
@@ -121,7 +120,7 @@ namespace Rocket.Prinefen.SDK
                     {
                         keyData.PrivateKey.KeyBytes = crypto.EncodeAndEncryptRSAPrivateKeyToBytes(keyPair);
                         keyData.PrivateKey.KeyString = crypto.EncodeAndEncryptRSAPrivateKeyToString(keyPair);
-                        await KeyStore.SavePrivateKeyAsync(uToken, keyData);
+                        await KeyStore.SavePrivateKeyAsync(token, keyData);
                     }
                     else
                     {
@@ -129,35 +128,34 @@ namespace Rocket.Prinefen.SDK
                     }
 
                     keyData.PublicKey.KeyString = crypto.EncodeRSAPublicKeyToString(keyPair);
-                    await KeyStore.SavePublicKeyAsync(uToken, keyData);
+                    await KeyStore.SavePublicKeyAsync(token, keyData);
                     privateKeyString = keyData.PrivateKey.KeyString;
                     break;
                 case KeyType.UserPrivateKeyOnServer:
-                    await PostAsJsonAsync("CreateKey", uToken, keyData);
+                    await PostAsJsonAsync("CreateKey", token, keyData);
                     break;
                 case KeyType.MYTPA_CAC:
-                    await PostAsJsonAsync("CreateKey", uToken, keyData);
+                    await PostAsJsonAsync("CreateKey", token, keyData);
                     break;
             }
 
             return privateKeyString;
         }
 
-        public async Task<EncryptionKey> GetPublicKeyAsync(IIdentityToken uToken, KeyData keyInfo)
+        public async Task<EncryptionKey> GetPublicKeyAsync(IIdentityToken token, KeyData keyInfo)
         {
-            var key = await KeyStore.GetPublicKeyAsync(uToken, keyInfo);      
+            var key = await KeyStore.GetPublicKeyAsync(token, keyInfo);      
             return key;
         }      
 
-        public async Task<EncryptionKey> GetPrivateKeyAsync(IIdentityToken uToken, KeyData keyInfo)
+        public async Task<EncryptionKey> GetPrivateKeyAsync(IIdentityToken token, KeyData keyInfo)
         {
-            var key = await KeyStore.GetPrivateKeyAsync(uToken, keyInfo);
-            return key;
+            return await KeyStore.GetPrivateKeyAsync(token, keyInfo);
         }
 
-        public async Task CreatePrivateKeyBackupAsync(IIdentityToken uToken, string backupFilePath)
+        public async Task CreatePrivateKeyBackupAsync(IIdentityToken token, string backupFilePath)
         {
-            await KeyStore.CreatePrivateKeyBackupAsync(uToken, backupFilePath);
+            await KeyStore.CreatePrivateKeyBackupAsync(token, backupFilePath);
         }
 
         private IKeyStore KeyStore
@@ -168,65 +166,62 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task RestorePrivateKeyAsync(IIdentityToken uToken, string backupFilePath)
+        public async Task RestorePrivateKeyAsync(IIdentityToken token, string backupFilePath)
         {
-            await KeyStore.RestorePrivateKeyAsync(uToken, backupFilePath);
+            await KeyStore.RestorePrivateKeyAsync(token, backupFilePath);
         }
 
-        public async Task PingAsync(IIdentityToken uToken)
+        public async Task PingAsync(IIdentityToken token)
         {
-            using (HttpClient client = GetHttpClient(uToken))
+            using (HttpClient client = GetHttpClient(token))
             {
                 var response = await client.GetAsync("Ping").ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
             }
         }
 
-        public async Task<List<string>> GetStandardsAsync(IIdentityToken uToken, string userUniqueID)
+        public async Task<List<string>> GetStandardsAsync(IIdentityToken token, string userUniqueID)
         {
-            using (HttpClient client = GetHttpClient(uToken))
+            using (HttpClient client = GetHttpClient(token))
             {
                 var response = await client.GetAsync("GetStandards?userUniqueID=" + userUniqueID).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var standards = await response.Content.ReadAsAsync<List<string>>().ConfigureAwait(false);
-                return standards;
+                return await response.Content.ReadAsAsync<List<string>>().ConfigureAwait(false);
             }
         }
 
-        public async Task<List<string>> GetStandardsAsync(IIdentityToken uToken, int userId)
+        public async Task<List<string>> GetStandardsAsync(IIdentityToken token, int userId)
         {
-            using (HttpClient client = GetHttpClient(uToken))
+            using (HttpClient client = GetHttpClient(token))
             {
                 var response = await client.GetAsync("GetStandards?userId=" + userId).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var standards = await response.Content.ReadAsAsync<List<string>>().ConfigureAwait(false);
-                return standards;
+                return await response.Content.ReadAsAsync<List<string>>().ConfigureAwait(false);
             }
         }
 
-        public async Task<string> GetStandardLinkAsync(IIdentityToken uToken, int userId, string standardType)
+        public async Task<string> GetStandardLinkAsync(IIdentityToken token, int userId, string standardType)
         {
-            return (await GetStringAsync("GetStandardLink?userId=" + userId + "&standardType=" + WebUtility.UrlEncode(standardType), uToken).ConfigureAwait(false)).Replace("\"", "");
+            return (await GetStringAsync("GetStandardLink?userId=" + userId + "&standardType=" + WebUtility.UrlEncode(standardType), token).ConfigureAwait(false)).Replace("\"", "");
         }
-        public async Task<string> GetStandardLinkAsync(IIdentityToken uToken, string userUniqueID, string standardType)
+        public async Task<string> GetStandardLinkAsync(IIdentityToken token, string userUniqueID, string standardType)
         {
-            return (await GetStringAsync("GetStandardLink?userUniqueID=" + userUniqueID + "&standardType=" + WebUtility.UrlEncode(standardType), uToken).ConfigureAwait(false)).Replace("\"", "");
+            return (await GetStringAsync("GetStandardLink?userUniqueID=" + userUniqueID + "&standardType=" + WebUtility.UrlEncode(standardType), token).ConfigureAwait(false)).Replace("\"", "");
         }
 
-        public async Task<int> GetMaxResultSetSize(IIdentityToken uToken)
+        public async Task<int> GetMaxResultSetSize(IIdentityToken token)
         {
-            using (HttpClient client = GetHttpClient(uToken))
+            using (HttpClient client = GetHttpClient(token))
             {
                 var response = await client.GetAsync("GetMaxResultSetSize").ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var maxRecords = await response.Content.ReadAsAsync<int>().ConfigureAwait(false);
-                return maxRecords;
+                return await response.Content.ReadAsAsync<int>().ConfigureAwait(false);
             }
         }
 
-        public async Task UpdateUserPolicyAsync(IIdentityToken uToken, bool isPolicyAccepted)
+        public async Task UpdateUserPolicyAsync(IIdentityToken token, bool isPolicyAccepted)
         {
-            await PostAsJsonAsync("UpdateUserPolicy?isPolicyAccepted=" + isPolicyAccepted, uToken, (Object)null);                       
+            await PostAsJsonAsync("UpdateUserPolicy?isPolicyAccepted=" + isPolicyAccepted, token, (Object)null);                       
         }
 
 
@@ -239,26 +234,22 @@ namespace Rocket.Prinefen.SDK
 
         public async Task<MFAChallenge> TriggerNewMFAChallengeAsync(string username, string serial)
         {
-            var mfaChallenge = await PostAsJsonAsync<MFAChallenge, object>("TriggerNewMFAChallenge?username=" + Uri.EscapeDataString(username) + "&serial=" + Uri.EscapeDataString(serial), null, null);
-            return mfaChallenge;
+            return await PostAsJsonAsync<MFAChallenge, object>("TriggerNewMFAChallenge?username=" + Uri.EscapeDataString(username) + "&serial=" + Uri.EscapeDataString(serial), null, null);
         }
 
         public async Task<KeyData> GetAdhocServiceKeyPairAsync()
         {
-            var keyData = await GetAsync<KeyData>("GetAdhocServiceKeyPair", null);
-            return keyData;
+            return await GetAsync<KeyData>("GetAdhocServiceKeyPair", null);
         }
 
         public async Task<IdentityToken> AuthenticateAsync(Credentials credentials)
         {
-            var identityToken = await PostAsJsonAsync<IdentityToken, Credentials>("Authenticate", null, credentials);
-            return identityToken;
+            return await PostAsJsonAsync<IdentityToken, Credentials>("Authenticate", null, credentials);
         }
 
         public async Task<IdentityToken> RefreshJwtAsync(string token)
         {
-            var identityToken = await GetAsync<IdentityToken>("RefreshJwt?token=" + token, null);
-            return identityToken;
+            return await GetAsync<IdentityToken>("RefreshJwt?token=" + token, null);
         }
     }
 }

@@ -16,9 +16,9 @@ namespace Rocket.Prinefen.SDK
         public LocationAdminClient() : base(IdentityConfig.Settings.IdentityAPIUrl + "/api/location/") { }
         public LocationAdminClient(ProxySettings proxySettings) : base(IdentityConfig.Settings.IdentityAPIUrl + "/api/location/", proxySettings) { }
 
-        public async Task<List<Location>> GetLocationsAsync(IIdentityToken uToken, Filter<Location> searchFilter)
+        public async Task<List<Location>> GetLocationsAsync(IIdentityToken token, Filter<Location> searchFilter)
         {
-            using (HttpClient client = GetHttpClient(uToken))
+            using (HttpClient client = GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync<Filter<Location>>("GetLocations", searchFilter).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
@@ -27,18 +27,18 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task UpdateLocationAsync(IIdentityToken uToken, Location location)
+        public async Task UpdateLocationAsync(IIdentityToken token, Location location)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync<Location>("UpdateLocation", location).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
             }
         }
 
-        public async Task<List<User>> GetLocationUsersAsync(IIdentityToken uToken, string locationUniqueID, Filter<User> searchFilter)
+        public async Task<List<User>> GetLocationUsersAsync(IIdentityToken token, string locationUniqueID, Filter<User> searchFilter)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync<Filter<User>>("GetLocationUsers?locationUniqueID=" + locationUniqueID, searchFilter).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
@@ -47,9 +47,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<User>> GetLocationUsersAsync(IIdentityToken uToken, int locationID, Filter<User> searchFilter)
+        public async Task<List<User>> GetLocationUsersAsync(IIdentityToken token, int locationID, Filter<User> searchFilter)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync<Filter<User>>("GetLocationUsers?locationID=" + locationID, searchFilter).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
@@ -74,8 +74,7 @@ namespace Rocket.Prinefen.SDK
             {
                 var response = await client.GetAsync("GetLocation?locationUniqueID=" + locationUniqueID).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var location1 = await response.Content.ReadAsAsync<Location>().ConfigureAwait(false);
-                return location1;
+                return await response.Content.ReadAsAsync<Location>().ConfigureAwait(false);
             }
         }
         public async Task<Location> GetLocationAsync(IIdentityToken token, int locationID)
@@ -84,8 +83,7 @@ namespace Rocket.Prinefen.SDK
             {
                 var response = await client.GetAsync("GetLocation?locationID=" + locationID).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var location = await response.Content.ReadAsAsync<Location>().ConfigureAwait(false);
-                return location;
+                return await response.Content.ReadAsAsync<Location>().ConfigureAwait(false);
             }
         }
 
@@ -95,8 +93,7 @@ namespace Rocket.Prinefen.SDK
             {
                 var response = await client.GetAsync("GetLocationsOfCompany?companyUniqueID=" + companyUniqueID).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var locationList = await response.Content.ReadAsAsync<List<Location>>().ConfigureAwait(false);
-                return locationList;
+                return await response.Content.ReadAsAsync<List<Location>>().ConfigureAwait(false);
             }
         }
 
@@ -106,8 +103,7 @@ namespace Rocket.Prinefen.SDK
             {
                 var response = await client.GetAsync("GetUserLocation?userUniqueID=" + userUniqueID).ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var location = await response.Content.ReadAsAsync<Location>().ConfigureAwait(false);
-                return location;
+                return await response.Content.ReadAsAsync<Location>().ConfigureAwait(false);
             }
         }
 
@@ -117,8 +113,7 @@ namespace Rocket.Prinefen.SDK
             {
                 var response = await client.GetAsync("GetMyLocation").ConfigureAwait(false);
                 response.CustomEnsureSuccessStatusCode();
-                var location = await response.Content.ReadAsAsync<Location>().ConfigureAwait(false);
-                return location;
+                return await response.Content.ReadAsAsync<Location>().ConfigureAwait(false);
             }
         }
 
@@ -128,8 +123,7 @@ namespace Rocket.Prinefen.SDK
 			{ 
 				var response = await client.GetAsync("GetCompleteUpdateForLocations?locationID=" + LocationId).ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
-				var location = await response.Content.ReadAsAsync<List<Location>>().ConfigureAwait(false);
-				return location;
+				return await response.Content.ReadAsAsync<List<Location>>().ConfigureAwait(false);
 			}
 		}
 		
@@ -139,8 +133,7 @@ namespace Rocket.Prinefen.SDK
 			{ 
 				var response = await client.GetAsync("GetCompleteUpdateForLocations?LocationUniqueId=" + LocationUniqueId).ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
-				var location = await response.Content.ReadAsAsync<List<Location>>().ConfigureAwait(false);
-				return location;
+				return await response.Content.ReadAsAsync<List<Location>>().ConfigureAwait(false);
 			}
 		}
 

@@ -127,9 +127,9 @@ namespace Rocket.Prinefen.SDK
                 response.CustomEnsureSuccessStatusCode();
             }
         }
-        public async Task<List<Company>> GetCompaniesForSubscriptionAsync(IIdentityToken uToken, string subscriptionUniqueId, string productUniqueId, bool unAssignedCompanies)
+        public async Task<List<Company>> GetCompaniesForSubscriptionAsync(IIdentityToken token, string subscriptionUniqueId, string productUniqueId, bool unAssignedCompanies)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 var uri = "GetCompaniesForSubscription?subscriptionUniqueId=" + subscriptionUniqueId + "&productUniqueId=" + productUniqueId + "&unAssignedCompanies=" + unAssignedCompanies.ToString();
 
@@ -140,9 +140,9 @@ namespace Rocket.Prinefen.SDK
                 return await response.Content.ReadAsAsync<List<Company>>().ConfigureAwait(false);
             }
         }
-        public async Task<List<Location>> GetLocationsForSubscriptionAsync(IIdentityToken uToken, string subscriptionUniqueId, string productUniqueId, string companyUniqueID, bool unAssignedLocations)
+        public async Task<List<Location>> GetLocationsForSubscriptionAsync(IIdentityToken token, string subscriptionUniqueId, string productUniqueId, string companyUniqueID, bool unAssignedLocations)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 var uri = "GetLocationsForSubscription?subscriptionUniqueId=" + subscriptionUniqueId + "&productUniqueId=" + productUniqueId + "&companyUniqueID=" + companyUniqueID + "&unAssignedLocations=" + unAssignedLocations.ToString();
 
@@ -153,9 +153,9 @@ namespace Rocket.Prinefen.SDK
                 return await response.Content.ReadAsAsync<List<Location>>().ConfigureAwait(false);
             }
         }
-        public async Task<List<User>> GetUsersForSubscriptionAsync(IIdentityToken uToken, string subscriptionUniqueId, string productUniqueId, string companyUniqueID, string locationUniqueID, bool unAssignedUsers)
+        public async Task<List<User>> GetUsersForSubscriptionAsync(IIdentityToken token, string subscriptionUniqueId, string productUniqueId, string companyUniqueID, string locationUniqueID, bool unAssignedUsers)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 var uri = "GetUsersForSubscription?subscriptionUniqueId=" + subscriptionUniqueId + "&productUniqueId=" + productUniqueId + "&companyUniqueID=" + companyUniqueID + "&locationUniqueID=" + locationUniqueID + "&unAssignedUsers=" + unAssignedUsers.ToString();
 
@@ -166,9 +166,9 @@ namespace Rocket.Prinefen.SDK
                 return await response.Content.ReadAsAsync<List<User>>().ConfigureAwait(false);
             }
         }
-        public async Task<List<User>> GetUsersForSubscriptionAsync(IIdentityToken uToken, int subscriptionId, int productId, int companyID, int locationID, bool unAssignedUsers)
+        public async Task<List<User>> GetUsersForSubscriptionAsync(IIdentityToken token, int subscriptionId, int productId, int companyID, int locationID, bool unAssignedUsers)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 var uri = "GetUsersForSubscription?subscriptionId=" + subscriptionId.ToString() + "&productId=" + productId.ToString() + "&companyID=" + companyID.ToString() + "&locationID=" + locationID.ToString() + "&unAssignedUsers=" + unAssignedUsers.ToString();
 

@@ -43,9 +43,9 @@ namespace Rocket.Prinefen.SDK
 
         #endregion Constructor
 
-        public async Task CancelPackageActionAsync(IIdentityToken uToken, string packageID, string Comments)
+        public async Task CancelPackageActionAsync(IIdentityToken token, string packageID, string Comments)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsync("CancelPackageAction?packageID=" + HttpUtility.UrlEncode(packageID) + "&Comments=" + HttpUtility.UrlEncode(Comments), new object(), new JsonMediaTypeFormatter() { SerializerSettings = serializerSettings }).ConfigureAwait(false);
 
@@ -55,9 +55,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<Package>> GetPackagesAsync(IIdentityToken uToken, PackageFilters filter, string type)
+        public async Task<List<Package>> GetPackagesAsync(IIdentityToken token, PackageFilters filter, string type)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
 
                 HttpResponseMessage response = await client.PostAsync("GetPackages?type=" + HttpUtility.UrlEncode(type), filter, new JsonMediaTypeFormatter() { SerializerSettings = serializerSettings }).ConfigureAwait(false);
@@ -76,9 +76,9 @@ namespace Rocket.Prinefen.SDK
         }
 
 
-        public async Task<Package> GetPackageAsync(IIdentityToken uToken, string packageId, int? RecipientID = null)
+        public async Task<Package> GetPackageAsync(IIdentityToken token, string packageId, int? RecipientID = null)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 string url = string.Format("GetPackage?packageId={0}", HttpUtility.UrlEncode(packageId));
                 if (RecipientID != null) url += string.Format("&RecipientID={0}", RecipientID);
@@ -95,7 +95,7 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<Recipient>> FindPartnersAsync(IIdentityToken uToken, string CommunityUniqueID, string companyname, string locationname, string departmentname, 
+        public async Task<List<Recipient>> FindPartnersAsync(IIdentityToken token, string CommunityUniqueID, string companyname, string locationname, string departmentname, 
             string firstname, string lastname, string email, string phone, string supplierCode, string sortExpression, int startRowIndex, int maxRecords,
             int? locationId = null, int? communityID = null, int? senderID = null)
         {
@@ -107,7 +107,7 @@ namespace Rocket.Prinefen.SDK
             if (communityID != null) url = url + "&communityID=" + communityID;
             if (senderID != null) url = url + "&senderID=" + senderID;
 
-                using (HttpClient client = base.GetHttpClient(uToken))
+                using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync(url).ConfigureAwait(false);
 
@@ -120,7 +120,7 @@ namespace Rocket.Prinefen.SDK
 
         }
 
-        public async Task<int> FindPartnersCountAsync(IIdentityToken uToken, string CommunityUniqueID, string companyname, string locationname, string departmentname, 
+        public async Task<int> FindPartnersCountAsync(IIdentityToken token, string CommunityUniqueID, string companyname, string locationname, string departmentname, 
             string firstname, string lastname, string email, string phone, string supplierCode, int? senderID = null )
         {
             string url = "FindPartnersCount?CommunityUniqueID=" + HttpUtility.UrlEncode(CommunityUniqueID) + "&companyname=" + HttpUtility.UrlEncode(companyname) + " &locationname=" +
@@ -128,7 +128,7 @@ namespace Rocket.Prinefen.SDK
                 " &email=" + HttpUtility.UrlEncode(email) + " &phone=" + HttpUtility.UrlEncode(phone) + " &supplierCode=" + HttpUtility.UrlEncode(supplierCode);
             if (senderID != null) url = url + "&senderID=" + senderID;
 
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync(url).ConfigureAwait(false);
 
@@ -141,9 +141,9 @@ namespace Rocket.Prinefen.SDK
 
         }
 
-        public async Task<Package> CreatePackageAsync(IIdentityToken uToken, Package pkg)
+        public async Task<Package> CreatePackageAsync(IIdentityToken token, Package pkg)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsync("CreatePackage", pkg, new JsonMediaTypeFormatter() { SerializerSettings = serializerSettings }).ConfigureAwait(false);
 
@@ -155,9 +155,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task ActionPackageAsync(IIdentityToken uToken, PackageActionsDetail packageActionDetails)
+        public async Task ActionPackageAsync(IIdentityToken token, PackageActionsDetail packageActionDetails)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsync("ActionPackage", packageActionDetails, new JsonMediaTypeFormatter() { SerializerSettings = serializerSettings }).ConfigureAwait(false);
 
@@ -167,10 +167,10 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<MetaDataField>> GetSendMetaDataFieldsOfCommunityAsync(IIdentityToken uToken, 
+        public async Task<List<MetaDataField>> GetSendMetaDataFieldsOfCommunityAsync(IIdentityToken token, 
             List<User> recipients, string communityUniqueID)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsync("GetSendMetaDataFieldsOfCommunity?communityUniqueID=" + HttpUtility.UrlEncode(communityUniqueID), recipients, new JsonMediaTypeFormatter() { SerializerSettings = serializerSettings }).ConfigureAwait(false);
 
@@ -182,9 +182,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<bool> CanSendEmergencyPackageAsync(IIdentityToken uToken, string communityUniqueID)
+        public async Task<bool> CanSendEmergencyPackageAsync(IIdentityToken token, string communityUniqueID)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync("CanSendEmergencyPackage?communityUniqueID=" + HttpUtility.UrlEncode(communityUniqueID)).ConfigureAwait(false);
 
@@ -196,9 +196,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task SaveTPContactsAsync(IIdentityToken uToken, List<Recipient> recipients)
+        public async Task SaveTPContactsAsync(IIdentityToken token, List<Recipient> recipients)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync("SaveTPContacts", recipients).ConfigureAwait(false);
 
@@ -208,9 +208,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task SaveTPContactsAsync(IIdentityToken uToken, List<Recipient> recipients, int senderID)
+        public async Task SaveTPContactsAsync(IIdentityToken token, List<Recipient> recipients, int senderID)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync("SaveTPContacts?senderID=" + senderID, recipients).ConfigureAwait(false);
 
@@ -220,9 +220,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<bool> CanAddUnRegisteredContactAsync(IIdentityToken uToken)
+        public async Task<bool> CanAddUnRegisteredContactAsync(IIdentityToken token)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync("CanAddUnRegisteredContact").ConfigureAwait(false);
 
@@ -234,9 +234,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<bool> CanAddUnRegisteredContactAsync(IIdentityToken uToken, int senderID)
+        public async Task<bool> CanAddUnRegisteredContactAsync(IIdentityToken token, int senderID)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync("CanAddUnRegisteredContact?senderID=" + senderID).ConfigureAwait(false);
 
@@ -248,9 +248,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<int> SaveUnRegisteredTPContactAsync(IIdentityToken uToken, Recipient unRegisteredRecipient)
+        public async Task<int> SaveUnRegisteredTPContactAsync(IIdentityToken token, Recipient unRegisteredRecipient)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync("SaveUnRegisteredTPContact", unRegisteredRecipient).ConfigureAwait(false);
 
@@ -262,9 +262,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<int> SaveUnRegisteredTPContactAsync(IIdentityToken uToken, Recipient unRegisteredRecipient, int senderID)
+        public async Task<int> SaveUnRegisteredTPContactAsync(IIdentityToken token, Recipient unRegisteredRecipient, int senderID)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync("SaveUnRegisteredTPContact?senderID=" + senderID,
                     unRegisteredRecipient).ConfigureAwait(false);
@@ -277,9 +277,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<Recipient>> GetAllMyContactsAsync(IIdentityToken uToken)
+        public async Task<List<Recipient>> GetAllMyContactsAsync(IIdentityToken token)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync("GetAllMyContacts").ConfigureAwait(false);
 
@@ -291,9 +291,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<Recipient>> GetAllMyContactsAsync(IIdentityToken uToken, int senderID)
+        public async Task<List<Recipient>> GetAllMyContactsAsync(IIdentityToken token, int senderID)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync("GetAllMyContacts?senderID=" + senderID).ConfigureAwait(false);
 
@@ -305,9 +305,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task RemoveContactsAsync(IIdentityToken uToken, List<Recipient> recipient)
+        public async Task RemoveContactsAsync(IIdentityToken token, List<Recipient> recipient)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync("RemoveContacts", recipient).ConfigureAwait(false);
 
@@ -317,9 +317,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<Recipient>> GetCommunityUsersWithKeysAsync(IIdentityToken uToken, string CommunityUniqueID)
+        public async Task<List<Recipient>> GetCommunityUsersWithKeysAsync(IIdentityToken token, string CommunityUniqueID)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync("GetCommunityUsersWithKeys?CommunityUniqueID=" + HttpUtility.UrlEncode(CommunityUniqueID)).ConfigureAwait(false);
                 #region Errors
@@ -330,7 +330,7 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<User>> GetAllTradingPartnerUsersForCompanyAsync(IIdentityToken uToken, List<int> locationIDs, int startRecord,int recordCount)
+        public async Task<List<User>> GetAllTradingPartnerUsersForCompanyAsync(IIdentityToken token, List<int> locationIDs, int startRecord,int recordCount)
         {
             Location objLoc = new Location();            
             List<Location> lstobjLocs = new List<Location>();
@@ -340,7 +340,7 @@ namespace Rocket.Prinefen.SDK
                 objLoc.LocationId = ID;
                 lstobjLocs.Add(objLoc);
             }
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync("GetAllTradingPartnerUsersForCompany?startRecord=" + startRecord + "&recordCount=" +
                    recordCount, lstobjLocs).ConfigureAwait(false);
@@ -353,7 +353,7 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<User>> GetAllTradingPartnerUsersForCompanyAsync(IIdentityToken uToken, List<string> locationUniqueIDs, int startRecord, int recordCount)
+        public async Task<List<User>> GetAllTradingPartnerUsersForCompanyAsync(IIdentityToken token, List<string> locationUniqueIDs, int startRecord, int recordCount)
         {
             Location objLoc = new Location();
             List<Location> lstobjLocs = new List<Location>();
@@ -363,7 +363,7 @@ namespace Rocket.Prinefen.SDK
                 objLoc.LocationUniqueID = uID;
                 lstobjLocs.Add(objLoc);
             }
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.PostAsJsonAsync("GetAllTradingPartnerUsersForCompany?startRecord=" + startRecord + "&recordCount=" +
                    recordCount, lstobjLocs).ConfigureAwait(false);
@@ -376,9 +376,9 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<IncrementalUpdateResult> GetIncrementalUpdateAsync(IIdentityToken uToken, DateTime LastSuccessfulDTinGMT, List<int> locationIDs)
+        public async Task<IncrementalUpdateResult> GetIncrementalUpdateAsync(IIdentityToken token, DateTime LastSuccessfulDTinGMT, List<int> locationIDs)
         {
-            using (HttpClient client = base.GetHttpClient(uToken))
+            using (HttpClient client = base.GetHttpClient(token))
             {
                 HttpResponseMessage response = await client.GetAsync("GetIncrementalUpdate?LastSuccessfulDTinGMT=" + LastSuccessfulDTinGMT.ToString("yyyy-MM-dd HH:mm:ss") +
                     "&locationIDs=" + HttpUtility.UrlEncode(string.Join(",", locationIDs.ToArray())));
@@ -393,43 +393,43 @@ namespace Rocket.Prinefen.SDK
             }
         }
 
-        public async Task<List<PackageRecipientHistory>> GetPackageRecipientHistoryAsync(IIdentityToken uToken, string packageID)
+        public async Task<List<PackageRecipientHistory>> GetPackageRecipientHistoryAsync(IIdentityToken token, string packageID)
         {
-            return await GetAsync<List<PackageRecipientHistory>>("GetPackageRecipientHistory?packageID=" + HttpUtility.UrlEncode(packageID), uToken).ConfigureAwait(false);
+            return await GetAsync<List<PackageRecipientHistory>>("GetPackageRecipientHistory?packageID=" + HttpUtility.UrlEncode(packageID), token).ConfigureAwait(false);
         }
 
-        public async Task<int> GetPackageReportCountAsync(IIdentityToken uToken, PackageFilters filter)
+        public async Task<int> GetPackageReportCountAsync(IIdentityToken token, PackageFilters filter)
         {
-            return await PostAsJsonAsync<int, PackageFilters>("GetPackageReportCount", uToken, filter).ConfigureAwait(false);
+            return await PostAsJsonAsync<int, PackageFilters>("GetPackageReportCount", token, filter).ConfigureAwait(false);
         }
 
-        public async Task UpdatePackagePayloadsAsync(IIdentityToken uToken, Package package)
+        public async Task UpdatePackagePayloadsAsync(IIdentityToken token, Package package)
         {
-            await PostAsJsonAsync("UpdatePackagePayloads", uToken, package).ConfigureAwait(false);
+            await PostAsJsonAsync("UpdatePackagePayloads", token, package).ConfigureAwait(false);
         }
 
-        public async Task<BidPackage> AddFilesToBidAsync(IIdentityToken uToken, BidPackage package)
+        public async Task<BidPackage> AddFilesToBidAsync(IIdentityToken token, BidPackage package)
         {
-            return await PostAsJsonAsync<BidPackage, BidPackage>("AddFilesToBid", uToken, package);
+            return await PostAsJsonAsync<BidPackage, BidPackage>("AddFilesToBid", token, package);
         }
 
-        public async Task<BidPackage> GetBidPackageAsync(IIdentityToken uToken, int bidID)
+        public async Task<BidPackage> GetBidPackageAsync(IIdentityToken token, int bidID)
         {
-            return await GetAsync<BidPackage>("GetBidPackage?bidID=" + bidID, uToken);
+            return await GetAsync<BidPackage>("GetBidPackage?bidID=" + bidID, token);
         }
 
-        public async Task ActivateUploadedBidFilesAsync(IIdentityToken uToken, BidPackage bidPackage)
+        public async Task ActivateUploadedBidFilesAsync(IIdentityToken token, BidPackage bidPackage)
         {
-            await PostAsJsonAsync<BidPackage>("ActivateUploadedBidFiles", uToken, bidPackage);
+            await PostAsJsonAsync<BidPackage>("ActivateUploadedBidFiles", token, bidPackage);
         }
-        public async Task<List<PackagePayload>> GetBidTransactionFilesAsync(IIdentityToken uToken, int bidID, string transactionID, int bidTransactionID, int bidTransType)
+        public async Task<List<PackagePayload>> GetBidTransactionFilesAsync(IIdentityToken token, int bidID, string transactionID, int bidTransactionID, int bidTransType)
         {
-            return await GetAsync<List<PackagePayload>>("GetBidTransactionFiles?bidID=" + bidID + "&transactionID=" + HttpUtility.UrlEncode(transactionID) + "&bidTransactionID=" + bidTransactionID + "&bidTransType=" + bidTransType, uToken);
+            return await GetAsync<List<PackagePayload>>("GetBidTransactionFiles?bidID=" + bidID + "&transactionID=" + HttpUtility.UrlEncode(transactionID) + "&bidTransactionID=" + bidTransactionID + "&bidTransType=" + bidTransType, token);
         }
 
-        public async Task DownloadRFQAsync(IIdentityToken uToken, string transactionID, string fileGuids)
+        public async Task DownloadRFQAsync(IIdentityToken token, string transactionID, string fileGuids)
         {
-            await PostAsAsync("DownloadRFQ?transactionID=" + HttpUtility.UrlEncode(transactionID) + "&fileGuids=" + HttpUtility.UrlEncode(fileGuids), uToken, null);
+            await PostAsAsync("DownloadRFQ?transactionID=" + HttpUtility.UrlEncode(transactionID) + "&fileGuids=" + HttpUtility.UrlEncode(fileGuids), token, null);
         }
 
         public async Task<Package> GetEMGPackageAsycn(string packageId, int regRequestID)
@@ -437,19 +437,19 @@ namespace Rocket.Prinefen.SDK
             return await GetAsync<Package>("GetEMGPackage?packageId=" + HttpUtility.UrlEncode(packageId) + "&regRequestID=" + regRequestID);
         }
 
-        public async Task<List<PackagePayload>> GetBidTransactionFilesToEditAsync(IIdentityToken uToken, int bidID, string transactionID, int bidTransType, int bidTransactionID)
+        public async Task<List<PackagePayload>> GetBidTransactionFilesToEditAsync(IIdentityToken token, int bidID, string transactionID, int bidTransType, int bidTransactionID)
         {
-            return await GetAsync<List<PackagePayload>>("GetBidTransactionFilesToEdit?bidID=" + bidID + "&transactionID=" + HttpUtility.UrlEncode(transactionID) + "&bidTransType=" + bidTransType + "&bidTransactionID=" + bidTransactionID, uToken);
+            return await GetAsync<List<PackagePayload>>("GetBidTransactionFilesToEdit?bidID=" + bidID + "&transactionID=" + HttpUtility.UrlEncode(transactionID) + "&bidTransType=" + bidTransType + "&bidTransactionID=" + bidTransactionID, token);
         }
 
-        public async Task<ReportViewModel<UserGroup>> SearchGroupContactsAsync(IIdentityToken uToken, string groupName, string sortExpression, int startRowIndex, int maxRows)
+        public async Task<ReportViewModel<UserGroup>> SearchGroupContactsAsync(IIdentityToken token, string groupName, string sortExpression, int startRowIndex, int maxRows)
         {
-            return await GetAsync<ReportViewModel<UserGroup>>("SearchGroupContacts?groupName=" + HttpUtility.UrlEncode(groupName) + "&sortExpression=" + HttpUtility.UrlEncode(sortExpression) + "&startRowIndex=" + startRowIndex + "&maxRows=" + maxRows, uToken);
+            return await GetAsync<ReportViewModel<UserGroup>>("SearchGroupContacts?groupName=" + HttpUtility.UrlEncode(groupName) + "&sortExpression=" + HttpUtility.UrlEncode(sortExpression) + "&startRowIndex=" + startRowIndex + "&maxRows=" + maxRows, token);
         }
 
-        public async Task AddGroupsToContactListAsync(IIdentityToken uToken, List<UserGroup> groups)
+        public async Task AddGroupsToContactListAsync(IIdentityToken token, List<UserGroup> groups)
         {
-            await PostAsJsonAsync<List<UserGroup>>("AddGroupsToContactList", uToken, groups);
+            await PostAsJsonAsync<List<UserGroup>>("AddGroupsToContactList", token, groups);
         }
     }
 }

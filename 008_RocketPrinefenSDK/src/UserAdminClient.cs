@@ -26,12 +26,12 @@ namespace Rocket.Prinefen.SDK
 		/// <summary>
 		/// Searches for User matching the provided fields.
 		/// </summary>
-		/// <param name="uToken">The u token.</param>
+		/// <param name="token">The token.</param>
 		/// <param name="searchFilter">The search filter.</param>
 		/// <returns></returns>
-		public async Task<User> GetUserAsync(IIdentityToken uToken, Filter<User> searchFilter)
+		public async Task<User> GetUserAsync(IIdentityToken token, Filter<User> searchFilter)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response =
 						await
@@ -45,12 +45,12 @@ namespace Rocket.Prinefen.SDK
 		/// <summary>
 		/// Gets the users.
 		/// </summary>
-		/// <param name="uToken">The u token.</param>
+		/// <param name="token">The token.</param>
 		/// <param name="searchFilter">The search filter.</param>
 		/// <returns></returns>
-		public async Task<List<User>> GetUsersAsync(IIdentityToken uToken, Filter<User> searchFilter)
+		public async Task<List<User>> GetUsersAsync(IIdentityToken token, Filter<User> searchFilter)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response =
 						await
@@ -61,9 +61,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task UpdateUserAsync(IIdentityToken uToken, User user)
+		public async Task UpdateUserAsync(IIdentityToken token, User user)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response =
 						await
@@ -73,9 +73,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task UserActionAsync(IIdentityToken uToken, string userUniqueID, API.Models.UserAction action)
+		public async Task UserActionAsync(IIdentityToken token, string userUniqueID, API.Models.UserAction action)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response =
 						await
@@ -90,9 +90,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task DeleteUserAsync(IIdentityToken uToken, string userUniqueID)
+		public async Task DeleteUserAsync(IIdentityToken token, string userUniqueID)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response =
 						await
@@ -106,9 +106,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task DeleteUserAsync(IIdentityToken uToken, int userID)
+		public async Task DeleteUserAsync(IIdentityToken token, int userID)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response =
 						await
@@ -122,9 +122,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task UpdateRoleAsync(IIdentityToken uToken, string userUniqueID, Role role, bool enable)
+		public async Task UpdateRoleAsync(IIdentityToken token, string userUniqueID, Role role, bool enable)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response =
 						await
@@ -138,9 +138,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<User> CreateUserAsync(IIdentityToken uToken, User user, bool isNewLocation, bool isNewCompany)
+		public async Task<User> CreateUserAsync(IIdentityToken token, User user, bool isNewLocation, bool isNewCompany)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				var response =
 					await client
@@ -150,9 +150,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<List<Role>> GetUserRolesAsync(IIdentityToken uToken, string userUniqueID)
+		public async Task<List<Role>> GetUserRolesAsync(IIdentityToken token, string userUniqueID)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response = await client.GetAsync("GetUserRoles?userUniqueID=" + userUniqueID).ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
@@ -160,9 +160,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<List<Role>> GetUserRolesAsync(IIdentityToken uToken, int userID)
+		public async Task<List<Role>> GetUserRolesAsync(IIdentityToken token, int userID)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response = await client.GetAsync("GetUserRoles?userID=" + userID).ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
@@ -170,9 +170,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<List<Role>> GetRolesUserCanAssignAsync(IIdentityToken uToken)
+		public async Task<List<Role>> GetRolesUserCanAssignAsync(IIdentityToken token)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response = await client.GetAsync("GetRolesUserCanAssign").ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
@@ -180,9 +180,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<SupportCase> GetSupportCaseAsync(IIdentityToken uToken)
+		public async Task<SupportCase> GetSupportCaseAsync(IIdentityToken token)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response = await client.GetAsync("GetSupportCase").ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
@@ -190,9 +190,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task SubmitSupportCaseAsync(IIdentityToken uToken, SupportCase supportCase)
+		public async Task SubmitSupportCaseAsync(IIdentityToken token, SupportCase supportCase)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				var response = await client.PostAsJsonAsync("SubmitSupportCase", supportCase).ConfigureAwait(false);
 
@@ -202,9 +202,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<int> UpdateUserStatusAsync(IIdentityToken uToken, int updatedUserID, string statusName)
+		public async Task<int> UpdateUserStatusAsync(IIdentityToken token, int updatedUserID, string statusName)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				var response = await client.PostAsJsonAsync("UpdateUserStatus?updatedUserID=" + updatedUserID + "&statusName=" + statusName, new object()).ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
@@ -217,12 +217,12 @@ namespace Rocket.Prinefen.SDK
 		/// <summary>
 		/// Get the emergency send link.
 		/// </summary>
-		/// <param name="uToken">The base token call made using.</param>
+		/// <param name="token">The base token call made using.</param>
 		/// <param name="userID">The user requesting the email to be sent for.</param>
 		/// <returns>Returns the emergency send link</returns>
-		public async Task<string> GetEmergencySendLinkAsync(IIdentityToken uToken, int userID)
+		public async Task<string> GetEmergencySendLinkAsync(IIdentityToken token, int userID)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				var response = await client.GetAsync("GetEmergencySendLink?userID=" + userID).ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();

@@ -30,14 +30,13 @@ namespace Rocket.Prinefen.SDK
 			{
 				var response = await client.GetAsync("GetMyProfile").ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
-				var profile = await response.Content.ReadAsAsync<UserProfile>().ConfigureAwait(false);
-				return profile;
+				return await response.Content.ReadAsAsync<UserProfile>().ConfigureAwait(false);
 			}
 		}
 
-		public async Task ChangeUserPasswordAsync(IIdentityToken uToken, string passWord)
+		public async Task ChangeUserPasswordAsync(IIdentityToken token, string passWord)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response =
 						await
@@ -51,9 +50,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<UserProfile> UpdateUserProfileAsync(IIdentityToken uToken, UserProfile userProfile)
+		public async Task<UserProfile> UpdateUserProfileAsync(IIdentityToken token, UserProfile userProfile)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				var response = await client
 							.PostAsJsonAsync("UpdateUserProfile", userProfile)
@@ -65,9 +64,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<List<TimeZone>> GetTimeZonesAsync(IIdentityToken uToken)
+		public async Task<List<TimeZone>> GetTimeZonesAsync(IIdentityToken token)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response = await client.GetAsync("GetTimeZones").ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
@@ -75,9 +74,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<List<Language>> GetLanguagesAsync(IIdentityToken uToken)
+		public async Task<List<Language>> GetLanguagesAsync(IIdentityToken token)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response = await client.GetAsync("GetLanguages").ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
@@ -85,9 +84,9 @@ namespace Rocket.Prinefen.SDK
 			}
 		}
 
-		public async Task<List<SecretQuestion>> GetSecretQuestionsAsync(IIdentityToken uToken)
+		public async Task<List<SecretQuestion>> GetSecretQuestionsAsync(IIdentityToken token)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				HttpResponseMessage response = await client.GetAsync("GetSecretQuestions").ConfigureAwait(false);
 				response.CustomEnsureSuccessStatusCode();
@@ -98,36 +97,35 @@ namespace Rocket.Prinefen.SDK
 		/// <summary>
 		/// Get the additional emails of the user.
 		/// </summary>
-		/// <param name="uToken">The prinefen identity token.</param>
+		/// <param name="token">The prinefen identity token.</param>
 		/// <returns>Returns User emails</returns> 
-		public async Task<UserEmails> GetAdditionalEmailsAsync(IIdentityToken uToken)
+		public async Task<UserEmails> GetAdditionalEmailsAsync(IIdentityToken token)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				var response = await client.GetAsync("GetAdditionalEmails");
 				response.CustomEnsureSuccessStatusCode();
-				var userEmails = await response.Content.ReadAsAsync<UserEmails>();
-				return userEmails; 
+				return await response.Content.ReadAsAsync<UserEmails>(); 
 			}
 		}
 
 		/// <summary>
 		/// Save the additional emails of the user.
 		/// </summary>
-		/// <param name="uToken">The prinefen identity token.</param>
+		/// <param name="token">The prinefen identity token.</param>
 		/// <param name="emails">The additional emails of user.</param>
-		public async Task SaveAdditionalEmailsAsync(IIdentityToken uToken, List<string> emails)
+		public async Task SaveAdditionalEmailsAsync(IIdentityToken token, List<string> emails)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				var response = await client.PostAsJsonAsync("SaveAdditionalEmails", emails);
 				response.CustomEnsureSuccessStatusCode();
 			}
 		}
 
-		public async Task<List<AnnouncementsModel>> LoadAnnouncementsAsync(IIdentityToken uToken)
+		public async Task<List<AnnouncementsModel>> LoadAnnouncementsAsync(IIdentityToken token)
 		{
-			using (var client = GetHttpClient(uToken))
+			using (var client = GetHttpClient(token))
 			{
 				var response = await client.GetAsync("LoadAnnouncements");
 				response.CustomEnsureSuccessStatusCode();
@@ -138,35 +136,35 @@ namespace Rocket.Prinefen.SDK
 		/// <summary>
 		/// Get the messages to display on login page
 		/// </summary>
-		public async Task<List<AnnouncementsModel>> GetSystemMessagesForLogin(IIdentityToken uToken)
+		public async Task<List<AnnouncementsModel>> GetSystemMessagesForLogin(IIdentityToken token)
 		{
-			return await GetAsync<List<AnnouncementsModel>>("GetSystemMessagesForLogin", uToken);
+			return await GetAsync<List<AnnouncementsModel>>("GetSystemMessagesForLogin", token);
 		}
 
 		/// <summary>
 		/// Get the Count of announcement messages that user haven't marked as read
 		/// </summary>
-		public async Task<AnnouncementsModel> GetUnReadMessageCountForLoginUser(IIdentityToken uToken)
+		public async Task<AnnouncementsModel> GetUnReadMessageCountForLoginUser(IIdentityToken token)
 		{
-			return await GetAsync<AnnouncementsModel>("GetUnReadMessageCountForLoginUser", uToken);
+			return await GetAsync<AnnouncementsModel>("GetUnReadMessageCountForLoginUser", token);
 		}
 
 		/// <summary>
 		/// Update the status of announcement message for the user
 		/// </summary>
-		public async Task UpdateAnnouncmentStatusByMessageByUserAsync(IIdentityToken uToken, int announcementID)
+		public async Task UpdateAnnouncmentStatusByMessageByUserAsync(IIdentityToken token, int announcementID)
 		{
-			await PostAsAsync("UpdateAnnouncmentStatusByMessageByUser?announcementID=" + announcementID, uToken);
+			await PostAsAsync("UpdateAnnouncmentStatusByMessageByUser?announcementID=" + announcementID, token);
 		}
 
 		/// <summary>
 		/// Updates the value for do not show o mfa message.
 		/// </summary>
-		/// <param name="uToken">The u token.</param>
+		/// <param name="token">The token.</param>
 		/// <param name="donotShowMFAMessage">Set to true if donotShowMFAMessage should be true; else false</param>
-		public async Task UpdateDonotShowMFAMessageAsync(IIdentityToken uToken, bool donotShowMFAMessage)
+		public async Task UpdateDonotShowMFAMessageAsync(IIdentityToken token, bool donotShowMFAMessage)
 		{
-			await PostAsAsync("UpdateDonotShowMFAMessage?donotShowMFAMessage=" + donotShowMFAMessage, uToken);
+			await PostAsAsync("UpdateDonotShowMFAMessage?donotShowMFAMessage=" + donotShowMFAMessage, token);
 		}
 
 		#region CC Emails
