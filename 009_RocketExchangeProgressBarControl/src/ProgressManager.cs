@@ -377,10 +377,6 @@ namespace RocketExchangeProgressBarControl
 
                 return progress;
             }
-            catch (Exception)
-            {
-                throw;
-            }
             finally
             {
                 progressLock.Release();

@@ -105,10 +105,10 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
             }
         }
 
-        public static void DeleteDirectory(string target_dir)
+        public static void DeleteDirectory(string targetDir)
         {
-            string[] files = Directory.GetFiles(target_dir);
-            string[] dirs = Directory.GetDirectories(target_dir);
+            string[] files = Directory.GetFiles(targetDir);
+            string[] dirs = Directory.GetDirectories(targetDir);
 
             foreach (string file in files)
             {
@@ -121,7 +121,7 @@ namespace RocketExchangeProgressBarControl.ProgressTypes
                 DeleteDirectory(dir);
             }
 
-            Directory.Delete(target_dir, false);
+            Directory.Delete(targetDir, false);
         }
 
 
