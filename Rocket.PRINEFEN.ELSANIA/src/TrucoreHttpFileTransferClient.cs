@@ -3,6 +3,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Rocket.Prinefen.ELSANIA.Types.Interfaces;
 using Rocket.Prinefen.SDK.Common;
+using Rocket.Prinefen.API.Models;
 using Rocket.Prinefen.API.Models.Common;
 using SollaNo.Client;
 using SollaNo.Crypto;
@@ -409,7 +410,7 @@ namespace Rocket.PRINEFEN.ELSANIA
                             }
                             else
                             {
-                                message = "The response could not be obtained. This problem might be caused by your antivirus blocking TruExchangeDesktopClient.exe.";
+                                message = ErrorMessages.RESPONSE_OBTAIN_ERROR_MESSAGE;
                             }
                         }
                         if (message == string.Empty)
@@ -471,7 +472,7 @@ namespace Rocket.PRINEFEN.ELSANIA
                         }
                         else
                         {
-                            throw new DataExchangeException("The response could not be obtained. This problem might be caused by your antivirus blocking TruExchangeDesktopClient.exe.", 1046);
+                            throw new DataExchangeException(ErrorMessages.RESPONSE_OBTAIN_ERROR_MESSAGE, ErrorMessages.RESPONSE_OBTAIN_ERROR_ID);
                         }
                     }
                 }
