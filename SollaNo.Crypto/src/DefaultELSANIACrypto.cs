@@ -52,8 +52,7 @@ namespace SollaNo.Crypto
             EncryptionUtil.put_key_id(privateKey.Passphrase, encodedKeyWithMetaData, 16);
             Array.Copy(encodedKey, 0, encodedKeyWithMetaData, 32, encodedKey.Length);
             var encryptedPrivateL1 = EncryptPrivateKeyL1(encodedKeyWithMetaData, privateKey.Passphrase);
-            var encryptedPrivateL2 = EncryptPrivateKeyL2(encryptedPrivateL1, privateKey.Passphrase);
-            return encryptedPrivateL2;
+            return EncryptPrivateKeyL2(encryptedPrivateL1, privateKey.Passphrase);
         }
 
         private byte[] EncryptPrivateKeyL1(byte[] privateKey, string passphrase)
@@ -117,8 +116,7 @@ namespace SollaNo.Crypto
             var rsaPrivateKey = privateKey.PrivateKey;
             var keyPair = DotNetUtilities.GetRsaKeyPair(rsaPrivateKey);
             var privateKeyInfo = PrivateKeyInfoFactory.CreatePrivateKeyInfo(keyPair.Private);
-            var encodedKey = privateKeyInfo.GetEncoded();
-            return encodedKey;
+            return privateKeyInfo.GetEncoded();
         }
 
 
