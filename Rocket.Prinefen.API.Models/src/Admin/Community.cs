@@ -190,8 +190,7 @@ namespace Rocket.Prinefen.API.Models.Admin
         //Returns the subscription removal setting for User based on user type defined on community(either internal or external- Internal implies User belongs to ENTITY = Organization and External implies User is Retail User)
         public SubscriptionRemovalUserType GetSubscriptionRemovalUserType()
         {
-            SubscriptionRemovalUserType returnValue = (SubscriptionRemovalUserType)this.SubscriptionRemovalUserType;
-            return returnValue;
+            return (SubscriptionRemovalUserType)this.SubscriptionRemovalUserType;
         }
 
         //Returns list of dates in format DD/MM/YY DD/MM/YY..etc which should be used to send warning emails to the user before his subscription is removed.

@@ -77,8 +77,7 @@ namespace Rocket.Prinefen.API.Models.Admin
         }
         public MetaDataFieldType GetFieldType()
         {
-            MetaDataFieldType _metaDataFieldType = (MetaDataFieldType)FieldType;
-            return _metaDataFieldType;
+            return (MetaDataFieldType)FieldType;
         }
         public bool IsMandatory()
         {
