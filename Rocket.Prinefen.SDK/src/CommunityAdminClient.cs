@@ -373,8 +373,7 @@ namespace Rocket.Prinefen.SDK
         // HTTP POST
         var response = await client.PostAsJsonAsync("AddSupplierCode", supplierCodeItem).ConfigureAwait(false);
         response.CustomEnsureSuccessStatusCode();
-        string result = await response.Content.ReadAsAsync<string>().ConfigureAwait(false);
-        return result;
+        return await response.Content.ReadAsAsync<string>().ConfigureAwait(false);
       }
     }
     public async Task DisableUsersOnCommunityAsync(IIdentityToken token, List<string> listOfUserUniqueIDs, string locationUniqueID, string communityUniqueID)

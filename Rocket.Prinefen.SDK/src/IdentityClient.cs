@@ -228,8 +228,7 @@ namespace Rocket.Prinefen.SDK
         public async Task<LoginResult> LoginMFAAsync(Credentials credentials)
         {
             var json = await PostAsJsonAndGetStringAsync("LoginMFA", null, credentials);
-            var loginResult = JsonConvert.DeserializeObject<LoginResult>(json);
-            return loginResult;
+            return JsonConvert.DeserializeObject<LoginResult>(json);
         }
 
         public async Task<MFAChallenge> TriggerNewMFAChallengeAsync(string username, string serial)
