@@ -38,7 +38,7 @@ namespace LannoTia
 
         private RegistryKey softwareKey;
         private RegistryKey classesKey;
-        private RegistryKey checkmfxKey;
+        private RegistryKey sollanoKey;
 
         private int bidID = 0;
         private int bidTransType = 0;
@@ -57,9 +57,9 @@ namespace LannoTia
         {
             InitializeComponent();
 
-            softwareKey = softwareKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
+            softwareKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
             classesKey = softwareKey.OpenSubKey(@"SOFTWARE\Classes", true);
-            checkmfxKey = classesKey.OpenSubKey("sollano");
+            sollanoKey = classesKey.OpenSubKey("sollano");
 
             System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls |
                    System.Net.SecurityProtocolType.Tls11 |
@@ -77,21 +77,21 @@ namespace LannoTia
 
                 MainViewModel.setCulture("en-US");
 
-                string elsaniaKey = string.Empty;
+                string externalURL = string.Empty;
 
-                if (checkmfxKey == null || ApplicationDeployment.IsNetworkDeployed)
+                if (sollanoKey == null || ApplicationDeployment.IsNetworkDeployed)
                 {
                     bool isSuccess = registerApp();
 
-                    checkmfxKey = classesKey.OpenSubKey("sollano");
+                    sollanoKey = classesKey.OpenSubKey("sollano");
 
                     if (isSuccess)
                     {
-                        if (checkmfxKey != null)
+                        if (sollanoKey != null)
                         {
-                            elsaniaKey = ReadPreviousArguments();
+                            externalURL = ReadPreviousArguments();
 
-                            if (string.IsNullOrEmpty(elsaniaKey))
+                            if (string.IsNullOrEmpty(externalURL))
                             {
                                 MessageBox.Show("TRUexchange Web Client component installed successfully.", "Success", MessageBoxButton.OK, MessageBoxImage.Information);
                             }
@@ -110,14 +110,14 @@ namespace LannoTia
 
                 if (cmds.Length == 2)
                 {
-                    elsaniaKey = cmds[1];
+                    externalURL = cmds[1];
                 }
 
-                if (!string.IsNullOrEmpty(elsaniaKey))
+                if (!string.IsNullOrEmpty(externalURL))
                 {
                     logger.LogInfoMessage("Started with external URL");
 
-                    bool result = ApplicationUtils.parseExternalURL(elsaniaKey, out lang, out token, out action, out sessionID, out packageID, out fileId, out bidID, out bidTransID, out bidTransType, out fileGuids);
+                    bool result = ApplicationUtils.parseExternalURL(externalURL, out lang, out token, out action, out sessionID, out packageID, out fileId, out bidID, out bidTransID, out bidTransType, out fileGuids);
 
                     MainViewModel.setCulture(lang);
 
@@ -146,7 +146,7 @@ namespace LannoTia
                         }
                     }
 
-                    CheckApplicationUpdates(elsaniaKey);
+                    CheckApplicationUpdates(externalURL);
 
                     this.Hide();
 
@@ -490,14 +490,14 @@ namespace LannoTia
 
                 using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
                 using var classesKey = baseKey.OpenSubKey(@"SOFTWARE\Classes", true);
-                using var elsaniaKey = classesKey.CreateSubKey("sollano");
+                using var sollanoKey = classesKey.CreateSubKey("sollano");
 
-                result = SetRegValue(elsaniaKey, "", @"URL:SollaNo Protocol");
-                elsaniaKey.SetValue("URL Protocol", "");
-                using var iconKey = elsaniaKey.CreateSubKey("DefaultIcon");
+                result = SetRegValue(sollanoKey, "", @"URL:SollaNo Protocol");
+                sollanoKey.SetValue("URL Protocol", "");
+                using var iconKey = sollanoKey.CreateSubKey("DefaultIcon");
                 result = SetRegValue(iconKey, "", appName + ",1");
 
-                using var commandKey = elsaniaKey.CreateSubKey(@"shell\open\command");
+                using var commandKey = sollanoKey.CreateSubKey(@"shell\open\command");
                 result = SetRegValue(commandKey, "", "\"" + appPath + "\" \"%1\"");
 
             }
@@ -514,14 +514,14 @@ namespace LannoTia
         {
             bool result = false;
 
-            var tempKeyValue = string.Empty;
+            var currentValue = string.Empty;
 
             if (regKey.GetValue(name) != null)
             {
-                tempKeyValue = regKey.GetValue(name).ToString();
+                currentValue = regKey.GetValue(name).ToString();
             }
 
-            if (!value.Equals(tempKeyValue))
+            if (!value.Equals(currentValue))
             {
                 regKey.SetValue(name, value);
                 result = true;

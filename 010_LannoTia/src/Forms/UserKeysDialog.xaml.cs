@@ -68,8 +68,7 @@ namespace LannoTia.Forms
         {
             this.IsEnabled = false;
 
-            var isKeysCorrect = await PRINEFENManager.Instance.createUserKeys().ConfigureAwait(false);
-            IsKeysCorrect = isKeysCorrect;
+            IsKeysCorrect = await PRINEFENManager.Instance.createUserKeys().ConfigureAwait(false);
             await this.Dispatcher.InvokeAsync(() =>
             {
                 Close();

@@ -89,7 +89,7 @@ namespace LannoTia.PRINEFEN
         /// <summary>
         /// User Communities List
         /// </summary>
-        private List<Community> communitesList = null;
+        private List<Community> communitiesList = null;
 
         /// <summary>
         /// Contacts Locker
@@ -162,7 +162,7 @@ namespace LannoTia.PRINEFEN
             TimeSpan expiringAt = CommonMethods.ReadJWT(_token.JWT).ValidTo.Subtract(DateTime.UtcNow);
             logger.Debug("Token expiring after minutes: " + expiringAt.TotalMinutes.ToString());
 
-            IIdentityToken refreshedToken = null; ;
+            IIdentityToken refreshedToken = null;
             try
             {
                 if (expiringAt.TotalMinutes < 2)
@@ -260,14 +260,12 @@ namespace LannoTia.PRINEFEN
         public async Task<EncryptionKey> getRecipientPublicKey(Recipient recipient)
         {
             IdentityClient client = WebRequestUtils.createIdentityClient();
-            KeyData privateKeyInfo = new KeyData()
+            KeyData publicKeyInfo = new KeyData()
             {
                 KeyType = KeyType.User,
-                UserUniqueID = ((User)recipient).UserUniqueID
+                UserUniqueID = recipient.UserUniqueID
             };
-            EncryptionKey key = await client.GetPublicKeyAsync(_token, privateKeyInfo).ConfigureAwait(false);
-
-            return key;
+            return await client.GetPublicKeyAsync(_token, publicKeyInfo).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -283,12 +281,11 @@ namespace LannoTia.PRINEFEN
             lockCommunities.Wait();
             try
             {
-                if (communitesList == null || communitesList.Count == 0)
+                if (communitiesList == null || communitiesList.Count == 0)
                 {
-                    List<Community> userCommuntiesList = await WebRequestUtils.getUserCommunities().ConfigureAwait(false);
-                    communitesList = userCommuntiesList;
+                    communitiesList = await WebRequestUtils.getUserCommunities().ConfigureAwait(false);
                 }
-                foreach (Community community in communitesList)
+                foreach (Community community in communitiesList)
                 {
                     if (community.CommunityID == communityID)
                     {
@@ -312,12 +309,11 @@ namespace LannoTia.PRINEFEN
             lockCommunities.Wait();
             try
             {
-                if (communitesList == null || communitesList.Count == 0)
+                if (communitiesList == null || communitiesList.Count == 0)
                 {
-                    List<Community> userCommuntiesList = await WebRequestUtils.getUserCommunities().ConfigureAwait(false);
-                    communitesList = userCommuntiesList;
+                    communitiesList = await WebRequestUtils.getUserCommunities().ConfigureAwait(false);
                 }
-                foreach (Community community in communitesList)
+                foreach (Community community in communitiesList)
                 {
                     if (community.CommunityUniqueID.Equals(communityUniqueID))
                     {
@@ -353,8 +349,7 @@ namespace LannoTia.PRINEFEN
                 IIdentityToken token = this._token;
                 if (_userProfile == null || doExplicitly)
                 {
-                    UserProfile profile = await WebRequestUtils.getUserProfile(token).ConfigureAwait(false);
-                    _userProfile = profile;
+                    _userProfile = await WebRequestUtils.getUserProfile(token).ConfigureAwait(false);
                 }
                 return _userProfile;
             }
@@ -378,8 +373,7 @@ namespace LannoTia.PRINEFEN
                 }));
                 return false;
             }
-            UserProfile userProfile = await getUserProfile(false).ConfigureAwait(false);
-            _userProfile = userProfile;
+            _userProfile = await getUserProfile(false).ConfigureAwait(false);
 
             IdentityClient idClient = WebRequestUtils.createIdentityClient();
             KeyData privateKeyInfo = new KeyData()
@@ -456,8 +450,7 @@ namespace LannoTia.PRINEFEN
                 }));
                 return;
             }
-            UserProfile userProfile = await getUserProfile(false).ConfigureAwait(false);
-            _userProfile = userProfile;
+            _userProfile = await getUserProfile(false).ConfigureAwait(false);
 
             IdentityClient idClient = WebRequestUtils.createIdentityClient();
             KeyData privateKeyInfo = new KeyData()
@@ -499,8 +492,7 @@ namespace LannoTia.PRINEFEN
                 }));
                 return;
             }
-            UserProfile userProfile = await getUserProfile(false).ConfigureAwait(false);
-            _userProfile = userProfile;
+            _userProfile = await getUserProfile(false).ConfigureAwait(false);
 
             IdentityClient idClient = WebRequestUtils.createIdentityClient();
             KeyData privateKeyInfo = new KeyData()
@@ -536,13 +528,12 @@ namespace LannoTia.PRINEFEN
         public async Task backupPrivateKey(string backupLocalFilePath)
         {
             IIdentityToken token = this._token;
-            string backupFilePath = backupLocalFilePath;
 
             bool isKeyPairValid = await PRINEFENManager.Instance.isKeyPairValid(CommunityEncryptionType.UserkeystoredontheServer).ConfigureAwait(false);
 
             UserProfile profile = await getUserProfile(!isKeyPairValid).ConfigureAwait(false);
 
-            await WebRequestUtils.backupUserPrivateKey(token, backupFilePath, profile).ConfigureAwait(false);
+            await WebRequestUtils.backupUserPrivateKey(token, backupLocalFilePath, profile).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -552,19 +543,19 @@ namespace LannoTia.PRINEFEN
         /// <param name="isInvalidKeyPair">Private key part is of valid key pair</param>
         public async Task<bool> resolveKeys(bool doShowCreateButton, bool isInvalidKeyPair)
         {
-            bool _isKeysCorrect;
+            bool isKeysCorrect;
             lockKeys.Wait();
             try
             {
-                _isKeysCorrect = false;
+                isKeysCorrect = false;
 
                 await Application.Current.Dispatcher.InvokeAsync(new Action(() =>
                 {
                     Forms.UserKeysDialog userKeysDialog = new Forms.UserKeysDialog(doShowCreateButton, isInvalidKeyPair);
                     userKeysDialog.ShowDialog();
-                    _isKeysCorrect = userKeysDialog.IsKeysCorrect;
+                    isKeysCorrect = userKeysDialog.IsKeysCorrect;
                 }));
-                return _isKeysCorrect;
+                return isKeysCorrect;
             }
             finally
             {

@@ -146,10 +146,10 @@ namespace LannoTia.PRINEFEN
         /// <summary>
         /// Gets the roles for current user
         /// </summary>
-        /// <param name="_userProfile">UserProfile</param>
-        public static async Task<List<Role>> getUserRoles(UserProfile _userProfile)
+        /// <param name="userProfile">UserProfile</param>
+        public static async Task<List<Role>> getUserRoles(UserProfile userProfile)
         {
-            return await createUserAdminClient().GetUserRolesAsync(PRINEFENManager.Instance.GetToken(), _userProfile.UserUniqueID).ConfigureAwait(false);
+            return await createUserAdminClient().GetUserRolesAsync(PRINEFENManager.Instance.GetToken(), userProfile.UserUniqueID).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -494,11 +494,11 @@ namespace LannoTia.PRINEFEN
             string targetPath = string.Empty;
             string defaultProtocol = UserSettings.Default.DefaultProtocol;
             TRUShareClient truShareClient;
-            PRINEFENManager tpanager = PRINEFENManager.Instance;
+            PRINEFENManager manager = PRINEFENManager.Instance;
 
-            bool isKeyPairValid = await tpanager.isKeyPairValid(package.CommunityEncryptionType).ConfigureAwait(false);
+            bool isKeyPairValid = await manager.isKeyPairValid(package.CommunityEncryptionType).ConfigureAwait(false);
 
-            var userProfile = await tpanager.getUserProfile(!isKeyPairValid).ConfigureAwait(false);
+            var userProfile = await manager.getUserProfile(!isKeyPairValid).ConfigureAwait(false);
             var keysForUpload = await GetKeysForUploadAsync(userProfile, package);
             var senderPrivateKeyInfo = keysForUpload.Item1;
             var recipientPassphraseKeys = keysForUpload.Item2;
@@ -621,7 +621,7 @@ namespace LannoTia.PRINEFEN
         {
             using (HttpClient httpClient = new HttpClient())
             {
-                HttpResponseMessage responseMsg = await httpClient.GetAsync(IdentityConfig.Settings.WebURL + "/api/share/GetUpdatedOnWebClientSession?wcSessionid=" + wcSessionid).ConfigureAwait(false); ;
+                HttpResponseMessage responseMsg = await httpClient.GetAsync(IdentityConfig.Settings.WebURL + "/api/share/GetUpdatedOnWebClientSession?wcSessionid=" + wcSessionid).ConfigureAwait(false);
                 responseMsg.CustomEnsureSuccessStatusCode();
                 Session = await responseMsg.Content.ReadAsAsync<WebClientSession>().ConfigureAwait(false);
             }
@@ -961,15 +961,15 @@ namespace LannoTia.PRINEFEN
             }
             else
             {
-                var f = Path.GetFileNameWithoutExtension(fileName);
-                var e = Path.GetExtension(fileName);
+                var name = Path.GetFileNameWithoutExtension(fileName);
+                var extension = Path.GetExtension(fileName);
                 do
                 {
                     copyNumber++;
                 }
-                while (File.Exists(String.Format("{0}\\{1} ({2}){3}", filePath, f, copyNumber, e)) && copyNumber != Int32.MaxValue);
+                while (File.Exists(String.Format("{0}\\{1} ({2}){3}", filePath, name, copyNumber, extension)) && copyNumber != Int32.MaxValue);
 
-                return String.Format("{0} ({1}){2}", f, copyNumber, e);
+                return String.Format("{0} ({1}){2}", name, copyNumber, extension);
             }
         }
 
@@ -982,9 +982,9 @@ namespace LannoTia.PRINEFEN
         public static async Task downloadFilesAuto(IIdentityToken token, string localPath, Package package, string tempPath, CancellationTokenSource tokenSource)
         {
             KeyData recipientPrivateKeyInfo = await GetRecipientKeyInfoForDownloadAsync(package);
-            PRINEFENManager tpanager = PRINEFENManager.Instance;
-            bool isKeyPairValid = await tpanager.isKeyPairValid(package.CommunityEncryptionType).ConfigureAwait(false);
-            var userProfile = await tpanager.getUserProfile(!isKeyPairValid).ConfigureAwait(false);
+            PRINEFENManager manager = PRINEFENManager.Instance;
+            bool isKeyPairValid = await manager.isKeyPairValid(package.CommunityEncryptionType).ConfigureAwait(false);
+            var userProfile = await manager.getUserProfile(!isKeyPairValid).ConfigureAwait(false);
             ELSANIAClient elsaniaClient = createElsaniaClient(UserSettings.Default.DefaultProtocol);
 
             if (!System.IO.Directory.Exists(tempPath))
@@ -1340,9 +1340,9 @@ namespace LannoTia.PRINEFEN
 
             if (PRINEFENManager.Instance.RegistrationRequestID == 0)
             {
-                var tpanager = PRINEFENManager.Instance;
-                bool isKeyPairValid = await tpanager.isKeyPairValid(package.CommunityEncryptionType).ConfigureAwait(false);
-                userProfile = await tpanager.getUserProfile(!isKeyPairValid).ConfigureAwait(false);
+                var manager = PRINEFENManager.Instance;
+                bool isKeyPairValid = await manager.isKeyPairValid(package.CommunityEncryptionType).ConfigureAwait(false);
+                userProfile = await manager.getUserProfile(!isKeyPairValid).ConfigureAwait(false);
             }
             else
             {
@@ -1353,10 +1353,10 @@ namespace LannoTia.PRINEFEN
 
             if (userProfile != null)
             {
-                var re = package.Recipients.Find(r => r.UserID == userProfile.UserID);
-                if (re != null)
+                var recipient = package.Recipients.Find(r => r.UserID == userProfile.UserID);
+                if (recipient != null)
                 {
-                    isEmg = re.RegistrationRequestID > 0;
+                    isEmg = recipient.RegistrationRequestID > 0;
                 }
             }
 

@@ -22,9 +22,7 @@ namespace LannoTia.Utils
         {
             try
             {
-                String deployment = string.Empty;
-
-                deployment = "Offline";
+                String deployment = "Offline";
                 
 
                 return string.Format("VERSIONINFO {0} {1} {2}.", typeof(ApplicationUtils).Assembly.GetName().Version,
@@ -51,7 +49,7 @@ namespace LannoTia.Utils
         /// <returns>true if url parse successfully else false</returns>
         public static bool parseExternalURL(string url, out string lang, out string token, out string action, out string sessionID,out String packageid, out int fileId, out int bidID, out string bidTransID, out int bidTransType, out string fileGuids)
         {
-            String urlRegex = "sollano://";
+            String urlScheme = "sollano://";
             packageid = string.Empty;
             action = string.Empty;
             token = string.Empty;
@@ -65,9 +63,9 @@ namespace LannoTia.Utils
 
             url = url.Replace('\\', '/');
 
-             if (url.StartsWith(urlRegex))
+             if (url.StartsWith(urlScheme))
             {
-                url = url.Substring(urlRegex.Length);
+                url = url.Substring(urlScheme.Length);
                 String[] data = url.Split("/".ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
                 if (data.Length < 3)

@@ -74,7 +74,7 @@ namespace LannoTia.Utils
             if (string.IsNullOrEmpty(UserSettings.Default.DownloadPath) || !Directory.Exists(UserSettings.Default.DownloadPath))
             {
                 IntPtr pathPtr;
-                int hr = KnownFolder.SHGetKnownFolderPath(KnownFolder.Downloads, 0x00008800, IntPtr.Zero, out pathPtr);
+                int hr = KnownFolder.SHGetKnownFolderPath(KnownFolder.Downloads, (uint)(KnownFolder.KnownFolderFlags.Create | KnownFolder.KnownFolderFlags.Init), IntPtr.Zero, out pathPtr);
                 if (hr >= 0)
                 {
                     string path = Marshal.PtrToStringUni(pathPtr);
@@ -93,16 +93,16 @@ namespace LannoTia.Utils
         /// Check any file in received list is under process in transfer manager.
         /// </summary>
         /// <param name="files"></param>
-        /// <param name="trasactionRefNumber"></param>
+        /// <param name="transactionRefNumber"></param>
         /// <returns></returns>
-        public static string isAnyFileInProcess(List<PackagePayload> files, string trasactionRefNumber)
+        public static string isAnyFileInProcess(List<PackagePayload> files, string transactionRefNumber)
         {
 
             foreach (var file in files)
             {
 
                 string fileName = file.FileName;
-                if (TransferManager.Instance.isFileInUse(trasactionRefNumber + fileName))
+                if (TransferManager.Instance.isFileInUse(transactionRefNumber + fileName))
                 {
                     return fileName;
                 }
@@ -112,23 +112,23 @@ namespace LannoTia.Utils
         }
         public static string bytesToString(double bytes)
         {
-            double ret = bytes / 1024;
-            double ret2 = ret / 1024;
-            double ret3 = ret2 / 1024;
-            if (ret3 >= 1)
+            double kb = bytes / 1024;
+            double mb = kb / 1024;
+            double gb = mb / 1024;
+            if (gb >= 1)
             {
 
-                return string.Format("{0:0.00} GB", ret3);
+                return string.Format("{0:0.00} GB", gb);
             }
-            else if (ret2 >= 1)
+            else if (mb >= 1)
             {
-                return string.Format("{0:0.00} MB", ret2);
+                return string.Format("{0:0.00} MB", mb);
 
             }
             else
             {
                 // in KB
-                return string.Format("{0:0.00} KB", ret);
+                return string.Format("{0:0.00} KB", kb);
             }
 
         }
@@ -136,39 +136,38 @@ namespace LannoTia.Utils
 
         public static string bitrateToString(double bytes)
         {
-            double ret = bytes / 1000;
+            double kbit = bytes / 1000;
 
-            if (ret < 1000)
+            if (kbit < 1000)
             {
-                return string.Format("{0:0.00} kbit", ret);
+                return string.Format("{0:0.00} kbit", kbit);
             }
 
-            double ret2 =  ret / 1000;
+            double mbit =  kbit / 1000;
 
-            if (ret2 < 1000)
+            if (mbit < 1000)
             {
-                return string.Format("{0:0.00} Mbit", ret2);
+                return string.Format("{0:0.00} Mbit", mbit);
             }
 
 
-            double ret3 =  ret2 / 1000;
-            return string.Format("{0:0.00} Gbit", ret3);
+            double gbit =  mbit / 1000;
+            return string.Format("{0:0.00} Gbit", gbit);
 
         }
 
         public static ImageSource ToImageSource(Icon icon)
         {
-            ImageSource imageSource = Imaging.CreateBitmapSourceFromHIcon(
+            return Imaging.CreateBitmapSourceFromHIcon(
                     icon.Handle,
                     Int32Rect.Empty,
                     BitmapSizeOptions.FromEmptyOptions());
-            return imageSource;
             
         }
 
         public static void updateAutoProtocolPort(ProgressInfo value)
         {
-            if ("Auto".Equals(UserSettings.Default.DefaultProtocol) || string.IsNullOrEmpty(UserSettings.Default.DefaultProtocol))
+            if (ELSANIAClient.AutoProtocol.Equals(UserSettings.Default.DefaultProtocol) || string.IsNullOrEmpty(UserSettings.Default.DefaultProtocol))
             {
                 if (ELSANIAConfig.Settings.Protocols != null)
                 {
@@ -195,7 +194,7 @@ namespace LannoTia.Utils
         public static string GetConfigureClientHelpUrl(UserProfile userProfile)
         {
             string url = IdentityConfig.Settings.WebURL;
-            if (url.EndsWith("/") == true)
+            if (url.EndsWith("/"))
             {
                 url += string.Format(CONFIGURE_CLIENT_HELP_URL_SUFFIX, string.Empty );
             }

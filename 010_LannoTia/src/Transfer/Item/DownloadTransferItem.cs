@@ -4,6 +4,7 @@ using LannoTia.PRINEFEN;
 using LannoTia.Transfer.Data;
 using LannoTia.Transfer.Manager;
 using LannoTia.Utils;
+using Rocket.Prinefen.API.Models;
 using Rocket.Prinefen.API.Models.Package;
 using Rocket.Prinefen.ELSANIA.Types.Models;
 using Rocket.PRINEFEN.ELSANIA;
@@ -69,7 +70,7 @@ namespace LannoTia.Transfer.Item
             {
                 await stopped().ConfigureAwait(false);
             }
-            catch (DataExchangeException e) when (!Resume && (e.ErrorCode == 1012 || e.ErrorCode == 1010))
+            catch (DataExchangeException e) when (!Resume && (e.ErrorCode == ErrorMessages.PRIVATE_KEY_NOT_FOUND || e.ErrorCode == ErrorMessages.INVALID_KEY_PAIR))
             {
                 await ProgressManager.Instance.removeProgress(package.TransactionRefNumber).ConfigureAwait(false);
                 throw;

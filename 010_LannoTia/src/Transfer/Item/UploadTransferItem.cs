@@ -4,6 +4,7 @@ using LannoTia.PRINEFEN;
 using LannoTia.Transfer.Data;
 using LannoTia.Transfer.Manager;
 using LannoTia.Utils;
+using Rocket.Prinefen.API.Models;
 using Rocket.Prinefen.API.Models.Package;
 using Rocket.Prinefen.ELSANIA.Types.Models;
 using Rocket.PRINEFEN.ELSANIA;
@@ -87,7 +88,7 @@ namespace LannoTia.Transfer.Item
             {
                 await stopped().ConfigureAwait(false);
             }
-            catch (DataExchangeException e) when (e.ErrorCode == 1012 || e.ErrorCode == 1010)
+            catch (DataExchangeException e) when (e.ErrorCode == ErrorMessages.PRIVATE_KEY_NOT_FOUND || e.ErrorCode == ErrorMessages.INVALID_KEY_PAIR)
             {
                 logger.LogException(e);
                 ProgressManager.Instance.setActionStatus(package.TransactionRefNumber, ProgressActions.Error);
@@ -108,7 +109,7 @@ namespace LannoTia.Transfer.Item
             // a missing or broken key pair: restore or create it, then send again, as TransferManager.startDownloadTransfer does
             if (keyError != null)
             {
-                if (await PRINEFENManager.Instance.resolveKeys(false, keyError.ErrorCode == 1010).ConfigureAwait(false))
+                if (await PRINEFENManager.Instance.resolveKeys(false, keyError.ErrorCode == ErrorMessages.INVALID_KEY_PAIR).ConfigureAwait(false))
                 {
                     ProgressManager.Instance.resetActionStatus(package.TransactionRefNumber);
                     await start(true).ConfigureAwait(false);

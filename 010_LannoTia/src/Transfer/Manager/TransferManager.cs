@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Rocket.Prinefen.Common.Utilities;
+using Rocket.Prinefen.API.Models;
 using Rocket.Prinefen.API.Models.Package;
 using Rocket.PRINEFEN.ELSANIA;
 using System.Windows;
@@ -185,10 +186,10 @@ namespace LannoTia.Transfer.Manager
                 logger.LogException(dataExchangeEx);
 
                 //ELSANIA1012-Invalid public key-4 / ELSANIA1010-Invalid key pair-38   
-                if (dataExchangeEx.ErrorCode == 1012 || dataExchangeEx.ErrorCode == 1010)
+                if (dataExchangeEx.ErrorCode == ErrorMessages.PRIVATE_KEY_NOT_FOUND || dataExchangeEx.ErrorCode == ErrorMessages.INVALID_KEY_PAIR)
                 {
                     isPrivateKeyError = true;
-                    isKeyPairInvalid = dataExchangeEx.ErrorCode == 1010;
+                    isKeyPairInvalid = dataExchangeEx.ErrorCode == ErrorMessages.INVALID_KEY_PAIR;
                     // its row is gone: a Clear of the transaction's next row must not end it again
                     removeTransferItem(downloadItem);
                 }                
@@ -278,9 +279,7 @@ namespace LannoTia.Transfer.Manager
         /// <returns></returns>
         public async Task startUploadTransfer(List<string> files, Package package, Action notifySending)
         {
-            UploadTransferItem uploadItem = null;
-
-            uploadItem = new UploadTransferItem(files, package, notifySending);
+            UploadTransferItem uploadItem = new UploadTransferItem(files, package, notifySending);
             addTransferItem(uploadItem);
 
             await uploadItem.start().ConfigureAwait(false);
